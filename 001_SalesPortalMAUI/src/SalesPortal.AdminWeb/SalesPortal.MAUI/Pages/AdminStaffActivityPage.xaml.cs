@@ -1,0 +1,7 @@
+using SalesPortal.MAUI.ViewModels;
+
+namespace SalesPortal.MAUI.Pages;
+
+public partial class AdminStaffActivityPage : ContentPage
+{
+}

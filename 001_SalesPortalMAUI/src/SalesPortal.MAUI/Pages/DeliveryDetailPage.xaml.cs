@@ -1,0 +1,10 @@
+namespace SalesPortal.MAUI.Pages;
+
+public partial class DeliveryDetailPage : ContentPage
+{
+    public DeliveryDetailPage(ViewModels.DeliveryDetailViewModel vm)
+    {
+        InitializeComponent();
+        BindingContext = vm;
+    }
+}

@@ -1,0 +1,12 @@
+using SalesPortal.MAUI.ViewModels;
+
+namespace SalesPortal.MAUI.Pages;
+
+public partial class ShopSettlePage : ContentPage
+{
+    public ShopSettlePage(ShopSettleViewModel vm)
+    {
+        InitializeComponent();
+        BindingContext = vm;
+    }
+}

@@ -1,0 +1,3 @@
+namespace SalesPortal.MAUI.ViewModels;
+
+public enum OverrideChoice { Follow, Allow, Block }

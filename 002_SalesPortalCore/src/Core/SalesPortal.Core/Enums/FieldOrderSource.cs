@@ -1,0 +1,7 @@
+namespace SalesPortal.Core.Enums;
+
+public enum FieldOrderSource
+{
+    FlowForm = 1,
+    WhatsAppCart = 2
+}

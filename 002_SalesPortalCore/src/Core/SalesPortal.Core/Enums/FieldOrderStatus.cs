@@ -1,0 +1,11 @@
+namespace SalesPortal.Core.Enums;
+
+public enum FieldOrderStatus
+{
+    Draft = 1,
+    Placed = 2,
+    Approved = 3,
+    Dispatched = 4,
+    Delivered = 5,
+    Cancelled = 6
+}

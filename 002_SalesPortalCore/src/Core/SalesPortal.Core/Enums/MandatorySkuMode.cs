@@ -1,0 +1,7 @@
+namespace SalesPortal.Core.Enums;
+
+public enum MandatorySkuMode
+{
+    Advisory = 1,
+    Warn = 2
+}

@@ -1,0 +1,10 @@
+namespace SalesPortal.Core.Enums;
+
+public enum PaymentMode
+{
+    Cash = 1,
+    Credit = 2,
+    Online = 3,
+    Upi = 4,
+    Cheque = 5
+}

@@ -1,0 +1,8 @@
+namespace SalesPortal.Core.Enums;
+
+public enum PriceScope
+{
+    Region = 1,
+    ShopCategory = 2,
+    RatingBand = 3
+}

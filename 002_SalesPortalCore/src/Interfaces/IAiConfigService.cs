@@ -1,0 +1,3 @@
+namespace SalesPortal.Core.Interfaces;
+
+public record AiConfigDto(bool IsEnabled, bool HasApiKey, string Model);

@@ -1,0 +1,7 @@
+namespace SalesPortal.Core.Interfaces;
+
+public enum CollectionSource
+{
+    Door = 1,
+    Office = 2
+}

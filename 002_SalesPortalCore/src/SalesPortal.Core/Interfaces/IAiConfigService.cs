@@ -1,0 +1,3 @@
+namespace SalesPortal.Core.Interfaces;
+
+public record UpdateAiConfigRequest(bool IsEnabled, string ApiKey, string Model);

@@ -1,0 +1,42 @@
+using SalesPortal.Core.Entities;
+
+namespace SalesPortal.Core.Interfaces;
+
+public interface IOrderBookService
+{
+    /// <summary>
+    /// Orders the calling user can see in the unified order book.
+    /// • Admin   → every order in the tenant (or every tenant for a super-admin).
+    /// • Manager → every order placed by a staff member under this manager.
+    /// • Staff / Sales → orders the user placed plus orders placed against shops they covered via routes.
+    /// Results are ordered by <see cref="Order.PlacedAt"/> descending.
+    /// </summary>
+    Task<IReadOnlyList<OrderListItemDto>> GetMyOrderBookAsync(OrderBookQuery query);
+}
+
+/// <summary>Convenience filters applied in addition to role-based access.</summary>
+public enum OrderBookFilter
+{
+    All = 0,
+    Placed = 1,
+    Accepted = 2,
+    Delivered = 3,
+    Rejected = 4,
+    Today = 10,
+    ThisMonth = 11,
+}
+
+/// <param name="RouteId">
+///   Restrict to orders placed by staff who were assigned to this route's weekday on the order date.
+///   Powers the per-route drill-down in the Staff Insights "Orders by route" tab.
+/// </param>
+/// <param name="ShopId">Restrict to orders placed against a specific shop (e.g. shop drill-down).</param>
+public record OrderBookQuery(
+    OrderBookFilter Filter = OrderBookFilter.All,
+    DateTime? From = null,
+    DateTime? To = null,
+    int? PlacedByUserId = null,
+    string? Search = null,
+    int Take = 200,
+    int? RouteId = null,
+    int? ShopId = null);

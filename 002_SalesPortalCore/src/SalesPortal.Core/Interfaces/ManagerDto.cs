@@ -1,0 +1,3 @@
+namespace SalesPortal.Core.Interfaces;
+
+public record ManagerDto(int Id, string Name);

@@ -1,0 +1,3 @@
+namespace SalesPortal.Core.Interfaces;
+
+public record ReassignRequest(int? UserId);

@@ -1,0 +1,13 @@
+using SalesPortal.Core.Enums;
+
+namespace SalesPortal.Core.Interfaces;
+
+public record SaveStaffMemberRequest(int? Id, string Name, string? PhoneNumber, StaffType StaffType, bool IsActive);
+
+public partial record StaffMemberDto(
+    int Id,
+    int? UserId,
+    string Name,
+    string? PhoneNumber,
+    StaffType StaffType,
+    bool IsActive);

@@ -1,0 +1,7 @@
+namespace SalesPortal.Core.Interfaces;
+
+public enum ReportFormat
+{
+    Pdf = 1,
+    Excel = 2,
+}
