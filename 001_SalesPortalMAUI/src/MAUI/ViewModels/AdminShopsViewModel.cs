@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SalesPortal.Core.Enums;
+using SalesPortal.Core.Interfaces;
 using SalesPortal.MAUI.Services;
 
 namespace SalesPortal.MAUI.ViewModels;
@@ -492,37 +493,4 @@ public partial class AdminShopsViewModel(IApiService api, SalesPortal.MAUI.Field
     // Response shape for POST /field/admin/shops/{id}/close and /reopen.
     private record CloseShopResultDto(bool Success, string Message,
                                       int RoutesRemovedFrom, decimal OutstandingAtClosure);
-
-    /// <summary>
-    /// One shop as field/admin/shops returns it.
-    /// </summary>
-    public record AdminShopDto(
-        int Id,
-        string ShopName,
-        string OwnerName,
-        string Phone,
-        string Category,
-        string City,
-        string Address,
-        string GstNumber,
-        double? Latitude,
-        double? Longitude,
-        bool IsActive,
-        bool IsVerified,
-        ShopApprovalStatus ApprovalStatus,
-        string ApprovalNote,
-        string CancellationNote,
-        DateTime? ApprovalAt,
-        string ApprovalByName,
-        int ResubmitCount,
-        int? SalesmanId,
-        string RegisteredByName,
-        decimal Outstanding,
-        decimal? CreditLimit,
-        DateTime CreatedAt,
-        DateTime? ClosedAt = null,
-        string ClosureReason = null,
-        string ClosedByName = null,
-        DateTime? ReopenedAt = null,
-        IReadOnlyList<string> RouteNames = null);
 }

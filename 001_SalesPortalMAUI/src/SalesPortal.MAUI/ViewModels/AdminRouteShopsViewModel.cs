@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using SalesPortal.Core.Interfaces;
 using SalesPortal.MAUI.Services;
 
 namespace SalesPortal.MAUI.ViewModels;
@@ -45,7 +46,7 @@ public partial class AdminRouteShopsViewModel : ObservableObject
             if (route is null) { Message = "That beat could not be loaded."; return; }
             RouteName = route.Name;
 
-            var shops = await _api.GetAsync<List<AdminShopsViewModel.AdminShopDto>>("field/admin/shops") ?? [];
+            var shops = await _api.GetAsync<List<AdminShopDto>>("field/admin/shops") ?? [];
             _allShops = shops
                 .Where(s => s.ApprovalStatus != Core.Enums.ShopApprovalStatus.Rejected)
                 .OrderBy(s => s.ShopName)

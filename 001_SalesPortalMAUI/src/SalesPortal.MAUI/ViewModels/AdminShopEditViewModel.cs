@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Controls;
+using SalesPortal.Core.Interfaces;
 using SalesPortal.MAUI.Services;
 
 namespace SalesPortal.MAUI.ViewModels;
@@ -46,7 +47,7 @@ public partial class AdminShopEditViewModel : ObservableObject
         IsBusy = true;
         try
         {
-            var s = await _api.GetAsync<AdminShopsViewModel.AdminShopDto>($"field/admin/shops/{ShopId}");
+            var s = await _api.GetAsync<AdminShopDto>($"field/admin/shops/{ShopId}");
             if (s is null) { Message = "That shop could not be loaded."; return; }
 
             ShopName = s.ShopName;

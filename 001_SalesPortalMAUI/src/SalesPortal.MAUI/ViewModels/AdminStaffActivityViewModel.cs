@@ -9,6 +9,7 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using SalesPortal.Core.Enums;
+using SalesPortal.Core.Interfaces;
 using SalesPortal.Core.Models;
 using SalesPortal.Core.Time;
 using SalesPortal.MAUI.Services;
@@ -157,14 +158,4 @@ public partial class AdminStaffActivityViewModel : ObservableObject
         var kept = parts.Where(p => !string.IsNullOrWhiteSpace(p)).ToList();
         return kept.Count == 0 ? "Nothing recorded" : string.Join(" · ", kept);
     }
-
-    public record StaffActivityDto(int UserId, string UserName, UserRole Role,
-        DateTime FromUtc, DateTime ToUtc, int Days, StaffActivitySummaryDto Summary,
-        IReadOnlyList<StaffActivityEntryDto> Entries);
-
-    public record StaffActivitySummaryDto(int Orders, decimal OrderValue, int ShopsRegistered,
-        int Deliveries, decimal Collected, int Returns, int Visits, int DaysActive);
-
-    public record StaffActivityEntryDto(string Kind, DateTime At, string Title, string? Detail,
-        decimal? Amount, double? Latitude, double? Longitude);
 }

@@ -1,0 +1,3 @@
+namespace SalesPortal.Core.Pagination
+{
+}
