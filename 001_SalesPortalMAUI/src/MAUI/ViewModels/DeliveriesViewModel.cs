@@ -244,7 +244,7 @@ public partial class DeliveriesViewModel : ObservableObject
                 BillNumber = c.BillNumber,
                 AmountDue = c.AmountDue,
                 AmountCollected = c.AmountCollected,
-                Status = c.EffectiveStatus
+                Status = (DeliveryStatus)c.EffectiveStatus
             });
         }
 

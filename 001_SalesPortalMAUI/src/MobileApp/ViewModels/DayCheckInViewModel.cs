@@ -107,6 +107,22 @@ public partial class DayCheckInViewModel : ObservableObject
         }
     }
 
+    /// Shows the day as the server holds it: not started, checked in, or closed by the check-out.
+    private void Apply(DayDto? day)
+    {
+        if (day is null) return;
+        IsCheckedIn = day.CheckedInAt is not null;
+        IsClosed = day.CheckedOutAt is not null;
+        DayLabel = day.WorkDate.Date == Ist.Today ? "Today" : day.WorkDate.ToString("ddd d MMM");
+        TimeLabel = string.Join(" · ", new[]
+        {
+            day.CheckedInAt is { } inAt ? $"In {Ist.ToIst(inAt):hh:mm tt}" : null,
+            day.CheckedOutAt is { } outAt ? $"Out {Ist.ToIst(outAt):hh:mm tt}" : null,
+        }.Where(s => s is not null));
+        PlaceLabel = day.CheckedOutPlaceName ?? day.CheckedInPlaceName ?? "";
+        Prompt = IsClosed ? "Your day is closed" : IsCheckedIn ? "Check out when you finish for the day" : "Check in to start your day";
+    }
+
     public record DayRequest(
         DateTime WorkDate,
         double? Latitude,

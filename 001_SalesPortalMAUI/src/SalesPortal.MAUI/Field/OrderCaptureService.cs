@@ -282,8 +282,8 @@ public class OrderCaptureService : IOrderCaptureService
         var donderedAt = DateTime.UtcNow;
 
         var order = new SyncOrderDto(ClientRefId: clientRefId, ShopId: shopId,
-            ShopClientRefId: shopClientRefId, OrderedAt: donderedAt, Latitude: check.Latitude,
-            Longitude: check.Longitude, ExpectedDeliveryDate: deliveryDate, Notes: notes,
+            ShopClientRefId: shopClientRefId, CapturedAt: donderedAt, Latitude: check.Latitude,
+            Longitude: check.Longitude, DeliveryDate: deliveryDate, Notes: notes,
             IsGstApplicable: isGstApplicable, Items: items);
         var dispatch = await this.captureSender.SendOrderAsync(order, "the order", ct);
 

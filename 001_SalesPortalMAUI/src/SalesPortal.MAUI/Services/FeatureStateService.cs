@@ -1,15 +1,5 @@
 namespace SalesPortal.MAUI.Services;
 
-public interface IFeatureStateService
-{
-    /// <summary>Effective feature set (master ∧ org ∧ group). Empty/unknown = no enforcement.</summary>
-    IReadOnlySet<string> Current { get; }
-
-    Task<IReadOnlySet<string>> RefreshAsync();
-
-    void Clear();
-}
-
 public class FeatureStateService : IFeatureStateService
 {
     const string CacheKey = "effective_features";

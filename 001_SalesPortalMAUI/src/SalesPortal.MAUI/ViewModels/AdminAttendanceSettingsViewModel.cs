@@ -60,7 +60,7 @@ public partial class AdminAttendanceSettingsViewModel : ObservableObject
         Message = null;
         try
         {
-            var (result, location) = await OrderCaptureService.TryGetCurrentFixAsync(TimeSpan.Zero);
+            var (result, location) = await OrderCaptureService.TryGetCurrentFixAsync(TimeSpan.Zero, CancellationToken.None);
             if (location is null)
             {
                 Message = result switch

@@ -100,8 +100,8 @@ public partial class AdminMandatorySkuEditViewModel(IApiService api) : Observabl
         MinQuantity = rule.MinQuantity.ToString(System.Globalization.CultureInfo.InvariantCulture);
         ReminderMessage = rule.Message;
         SelectedScopeIndex = rule.AppliesTo switch { RuleAppliesTo.Category => 1, RuleAppliesTo.Beat => 2, _ => 0 };
-        ScopeValue = rule.AppliesValue;
-        SelectedModeIndex = rule.Mode == MandatoryMode.Warn ? 1 : 0;
+        ScopeValue = rule.AppliesToValue;
+        SelectedModeIndex = rule.Mode == MandatorySkuMode.Warn ? 1 : 0;
         IsActive = rule.IsActive;
         HasWindow = rule.ValidFrom is not null || rule.ValidTo is not null;
         ValidFrom = rule.ValidFrom is { } from ? Ist.ToIst(from).Date : Ist.Today;
@@ -135,7 +135,7 @@ public partial class AdminMandatorySkuEditViewModel(IApiService api) : Observabl
                 message = string.IsNullOrWhiteSpace(ReminderMessage) ? null : ReminderMessage.Trim(),
                 appliesTo = (int)scope,
                 appliesValue = NeedsScopeValue ? ScopeValue!.Trim() : null,
-                mode = (int)(SelectedModeIndex == 1 ? MandatoryMode.Warn : MandatoryMode.Advisory),
+                mode = (int)(SelectedModeIndex == 1 ? MandatorySkuMode.Warn : MandatorySkuMode.Advisory),
                 // The picked day is sent as that day's midnight, marked as UTC.
                 validFrom = HasWindow ? DateTime.SpecifyKind(ValidFrom.Date, DateTimeKind.Utc) : (DateTime?)null,
                 validTo = HasWindow ? DateTime.SpecifyKind(ValidTo.Date, DateTimeKind.Utc) : (DateTime?)null,

@@ -104,7 +104,7 @@ public partial class AdminOfferEditViewModel : ObservableObject
         HasEndDate = offer.ValidUntil is not null;
         // The picker shows the server's calendar day for the end date.
         if (offer.ValidUntil is { } until)
-            ValidUntil = DateTime.SpecifyKind(IstTime.FromUtc(until).Date, DateTimeKind.Utc);
+            ValidUntil = DateTime.SpecifyKind(Ist.ToIst(until).Date, DateTimeKind.Utc);
     }
 
     // ---- photo ---------------------------------------------------------------------------

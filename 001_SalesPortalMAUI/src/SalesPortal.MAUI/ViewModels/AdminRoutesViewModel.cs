@@ -147,11 +147,11 @@ public partial class AdminRoutesViewModel : ObservableObject
 
         await Shell.Current.GoToAsync("fieldmap", new Dictionary<string, object>
         {
-            [nameof(MapViewModel.Mode)]       = "beat",
-            [nameof(MapViewModel.Title)]      = row.Name,
-            [nameof(MapViewModel.RouteId)]    = row.Id,
-            [nameof(MapViewModel.Stops)]      = stops,
-            [nameof(MapViewModel.Unlocated)]  = row.ShopCount - row.LocatedCount
+            [nameof(FieldMapViewModel.Mode)]  = "beat",
+            ["Title"]                         = row.Name,
+            ["RouteId"]                       = row.Id,
+            [nameof(FieldMapViewModel.Stops)] = stops,
+            ["Unlocated"]                     = row.ShopCount - row.LocatedCount
         });
     }
 

@@ -34,7 +34,7 @@ public partial class AdminStaffEditViewModel : ObservableObject
     public IReadOnlyList<string> RoleLabels => StaffRoles.Labels;
 
     /// <summary>The consequence of the currently chosen role.</summary>
-    public string RoleHint => StaffRoles.Assignable[Clamp(SelectedRoleIndex)].Hint;
+    public string RoleHint => StaffRoles.Assignable[Clamp(SelectedRoleIndex)].Detail;
 
     partial void OnSelectedRoleIndexChanged(int value) => OnPropertyChanged(nameof(RoleHint));
 

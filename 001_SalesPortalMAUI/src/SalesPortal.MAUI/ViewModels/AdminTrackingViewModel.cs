@@ -237,7 +237,7 @@ public partial class AdminTrackingViewModel : ObservableObject
                 person.FullName,
                 person.Role,
                 roleDefault: tracking?.RoleDefault ?? false,
-                initialOverride: tracking?.Override);
+                own: tracking?.Override);
         }));
 
         return rows.ToList();

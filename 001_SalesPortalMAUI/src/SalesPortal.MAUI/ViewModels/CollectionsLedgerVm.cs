@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using SalesPortal.Core.Finance;
 using SalesPortal.Core.Time;
 using SalesPortal.MAUI.Services;
 
@@ -21,6 +20,9 @@ public class OpenInvoiceRow
     public decimal Received    => InvoicedAmount - Outstanding;
     public string Subtitle    => $"{EntryDate.ToIst():dd MMM yyyy} · invoiced ₹{InvoicedAmount:N2} · received ₹{Received:N2}";
     public string OutstandingLabel => $"₹{Outstanding:N2}";
+
+    /// <summary>A write-off is against a bill, so only an invoice with its delivery and something left on it can be settled alone.</summary>
+    public bool CanSettleAlone => DeliveryId.HasValue && Outstanding > 0;
     public string AgeLabel    => AgeDays switch
     {
         <= 30 => $"{AgeDays} days",

@@ -71,6 +71,9 @@ public partial class AdminShopRow
     /// <summary>False when no GST number was recorded.</summary>
     public bool HasGstNumber => !string.IsNullOrWhiteSpace(GstNumber);
 
+    /// <summary>True once the shop has been closed.</summary>
+    public bool IsClosed => ClosedAt.HasValue;
+
     /// <summary>False once closed.</summary>
     public bool IsOpen => !IsClosed;
 

@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
-using SalesPortal.Core.Contracts.Field;
 using SalesPortal.Core.Enums;
 using SalesPortal.Core.Time;
 using SalesPortal.MAUI.Services;

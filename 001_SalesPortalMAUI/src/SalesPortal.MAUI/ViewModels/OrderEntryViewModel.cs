@@ -406,11 +406,11 @@ public partial class OrderEntryViewModel : ObservableObject
                 deliveryDate: DeliveryDate,
                 notes: Notes,
                 isGstApplicable: IsGstApplicable,
-                placedForShopName: Shop.ShopName,
-                cancellationToken: default,
+                shopNameForSummary: Shop.ShopName,
+                ct: default,
                 // Office staff are not standing in the shop — the geofence never applied to them
                 // and would otherwise block saving outright.
-                allowOutsideGeofence: await IsDeskRoleAsync());
+                bypassGeofence: await IsDeskRoleAsync());
 
             if (!ok)
             {

@@ -1,4 +1,3 @@
-using SalesPortal.Core.Dtos;
 using SalesPortal.Core.Enums;
 
 namespace SalesPortal.MAUI.ViewModels;

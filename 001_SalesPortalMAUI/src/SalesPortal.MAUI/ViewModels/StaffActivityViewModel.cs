@@ -34,6 +34,7 @@ public partial class ActivityRow
         _ => ThemeColors.Get("TextSubtle", "#0F172A"),
     };
     public string AmountLabel => Amount is null ? "" : Amount.Value.ToString("N0", CultureInfo.CurrentCulture);
+    public bool HasPosition => Latitude.HasValue && Longitude.HasValue;
     public string PositionLabel => HasPosition ? "" : "No location recorded";
 }
 

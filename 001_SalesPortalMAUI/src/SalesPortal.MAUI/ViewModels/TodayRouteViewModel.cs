@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SalesPortal.Core;
+using Time = SalesPortal.Core.Time;
 using SalesPortal.MAUI.Field;
 using SalesPortal.MAUI.Services;
 
@@ -299,5 +300,6 @@ public partial class RouteShopItem : ObservableObject
         OwnerName, Phone, Address,
     }.Where(s => !string.IsNullOrWhiteSpace(s)));
 
+    public bool HasLocation => Latitude.HasValue && Longitude.HasValue;
     public bool HasNoLocation => !HasLocation;
 }

@@ -19,7 +19,7 @@ public interface IOrderCaptureService
 
     /// <summary>Save the order locally, then attempt to push it.  Returns the local id on success.
     /// Pass bypassGeofence=true only after the rep explicitly overrode the geofence warning.</summary>
-    Task<(bool ok, GeofenceCheck Geofence, Guid? LocalClientRefId, CaptureResult Result)> CaptureOrderAsync(
+    Task<(bool Captured, GeofenceCheck Check, Guid? ClientRefId, CaptureResult Dispatch)> CaptureOrderAsync(
         int? shopId,
         Guid? shopClientRefId,
         double? shopLatitude,
@@ -36,13 +36,13 @@ public interface IOrderCaptureService
     /// Capture a shop's GPS location, geofence-checked against the shop's coordinates.
     /// Does not save an order.
     /// </summary>
-    Task<(bool ok, GeofenceCheck Geofence, double? Latitude, double? Longitude, CaptureResult Result)> CaptureShopLocationAsync(
+    Task<(bool Captured, GeofenceCheck Check, double? Latitude, double? Longitude, CaptureResult Dispatch)> CaptureShopLocationAsync(
         int shopId, string? shopNameForSummary, CancellationToken ct = default);
 
     /// <summary>
     /// Log a visit that ended without an order, with the reason and an optional short note.
     /// </summary>
-    Task<(bool ok, GeofenceCheck Geofence, CaptureResult Result)> LogNoSaleAsync(
+    Task<(bool Logged, GeofenceCheck Check, CaptureResult Dispatch)> LogNoSaleAsync(
         int shopId, double? shopLatitude, double? shopLongitude,
         VisitNoSaleReason reason, string? note, CancellationToken ct = default);
 }

@@ -10,7 +10,7 @@ public interface IShopCaptureService
     /// <summary>
     /// Save a brand-new shop.  Returns the local cache id and whether an outbox row was queued.
     /// </summary>
-    Task<(Guid LocalCacheId, bool Queued, CaptureResult Result)> RegisterShopAsync(
+    Task<(Guid ClientRefId, bool LocationCaptured, CaptureResult Result)> RegisterShopAsync(
         string shopName,
         string? ownerName,
         string? phone,

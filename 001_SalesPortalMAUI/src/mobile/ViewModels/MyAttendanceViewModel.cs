@@ -110,6 +110,22 @@ public partial class MyAttendanceViewModel : ObservableObject
         }
     }
 
+    /// <summary>Shows the day as the office holds it; with nothing back, the screen stays as it was.</summary>
+    private void Apply(MyAttendanceDto? day)
+    {
+        if (day is null) return;
+        IsMarked = day.Status is not null;
+        IsOfficeSet = day.IsOfficeSet;
+        DateLabel = day.WorkDate.ToString("dddd, d MMMM");
+        StatusLabel = StaffTypes.StatusLabel(day.Status);
+        StatusColor = StaffTypes.StatusColor(day.Status);
+        Detail = !day.IsOfficeSet ? "The office's location is not set yet, so attendance cannot be marked from the phone."
+            : day.Status is null ? $"Mark yourself present within {day.RadiusMetres} m of the office."
+            : day.Source != Core.Enums.AttendanceSource.Self ? "Marked by the office."
+            : $"Marked at {(day.MarkedAt is { } at ? Ist.ToIst(at).ToString("hh:mm tt") : "")}"
+              + (day.DistanceMetres is { } m ? $", {m:0} m from the office." : ".");
+    }
+
     private void Show(string text, bool isError)
     {
         Message = text;

@@ -8,4 +8,10 @@ public record ShopOrderDetailDto(
     string? ShopName = null,
     string? ShopPhone = null,
     string? ShopAddress = null,
-    string? ShopGstNumber = null);
+    string? ShopGstNumber = null)
+{
+    // The order editor reads these off the detail itself; they are the order's own.
+    public string Reference => Order.OrderNumber;
+    public string? Notes => Order.Notes;
+    public DateTime? DeliveryDate => Order.DeliveryDate;
+}

@@ -10,4 +10,8 @@ public partial record StaffMemberDto(
     string Name,
     string? PhoneNumber,
     StaffType StaffType,
-    bool IsActive);
+    bool IsActive)
+{
+    /// <summary>Whether the person signs in to the app: the list entry is tied to a user account.</summary>
+    public bool HasLogin => UserId is not null;
+}

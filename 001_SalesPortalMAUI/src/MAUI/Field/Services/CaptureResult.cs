@@ -22,6 +22,15 @@ public enum CaptureDispatch
     Unconfirmed = 4
 }
 
+/// <summary>The outcome of one send, worded for the person who made it.</summary>
+/// <param name="Message">What to tell them: why it was not sent, what the server said, or that it arrived.</param>
+/// <param name="ServerId">The record's id on the server once it is there, so a screen can open it.</param>
+public record CaptureResult(CaptureDispatch Dispatch, string Message, int? ServerId = null)
+{
+    /// <summary>Only a send the server took may be reported as saved; an unconfirmed one cannot be claimed either way.</summary>
+    public bool IsSafe => Dispatch == CaptureDispatch.Sent;
+}
+
 public interface ICaptureSender
 {
     /// <summary>Why nothing can be sent right now, or null when sending is allowed.</summary>

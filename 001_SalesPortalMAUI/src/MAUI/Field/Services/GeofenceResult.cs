@@ -10,5 +10,9 @@ public enum GeofenceResult
     ShopHasNoLocation = 4,
     LocationServicesOff = 5,
     Offline = 7,
-    FixTooCoarse = 6
+    FixTooCoarse = 6,
+
+    // The order capture's names for the same answers.
+    OutsideGeofence = TooFar,
+    LocationTooImprecise = FixTooCoarse
 }

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using SalesPortal.Core.Interfaces;
-using SalesPortal.Core.Utils;
 using SalesPortal.MAUI.Services;
 
 namespace SalesPortal.MAUI.Field;

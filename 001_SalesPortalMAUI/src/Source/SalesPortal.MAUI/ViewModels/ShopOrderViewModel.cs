@@ -188,6 +188,9 @@ public partial class ShopOrderLine : ObservableObject
     public string Title => string.IsNullOrWhiteSpace(VariantLabel) ? ProductName : $"{ProductName} · {VariantLabel}";
 
     public bool HasReturn => ReturnedQuantity > 0;
+
+    /// <summary>True once the door has said how much of this line the shop took.</summary>
+    public bool HasDoorOutcome => DeliveredQuantity is not null;
     public string? DeliveredLabel => DeliveredQuantity is { } d ? "Delivered " + WithUnit(d) + " of " + WithUnit(Quantity) : null;
     public string? ReturnedLabel => HasReturn ? "Came back " + WithUnit(ReturnedQuantity) + " — " + (ReturnReason ?? "no reason recorded") : null;
 

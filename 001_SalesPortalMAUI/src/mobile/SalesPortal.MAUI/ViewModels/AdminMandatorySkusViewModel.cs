@@ -112,5 +112,5 @@ public partial class AdminMandatorySkusViewModel : ObservableObject
 
     public record MandatorySkuDto(int Id, int ProductId, string ProductName, decimal MinQuantity,
         string? Message, RuleAppliesTo AppliesTo, string? AppliesToValue, MandatorySkuMode Mode,
-        DateTime? ValidFrom, DateTime? ValidTo, bool IsActive);
+        DateTime? ValidFrom, DateTime? ValidTo, bool IsActive, string? ProductSku = null);
 }

@@ -6,5 +6,14 @@ public enum DeliveryStatus
     OutForDelivery = 2,
     Delivered = 3,
     Failed = 4,
-    PartiallyDelivered = 5
+    PartiallyDelivered = 5,
+
+    // The app's names for the same states.
+    InTransit = OutForDelivery,
+    Completed = Delivered,
+    PartlyDelivered = PartiallyDelivered,
+    PartDelivered = PartiallyDelivered,
+
+    /// <summary>Called off before it went out; finished, so it can no longer be moved.</summary>
+    Cancelled = 6
 }

@@ -6,5 +6,11 @@ public enum PaymentMode
     Credit = 2,
     Online = 3,
     Upi = 4,
-    Cheque = 5
+    Cheque = 5,
+
+    // The app's names for the same modes.
+    BankTransfer = Online,
+    BankOnline = Online,
+    UpiIndia = Upi,
+    UpiGateway = Upi
 }

@@ -10,5 +10,14 @@ public enum StockMovementKind
     Production = 3,
     Damage = 4,
     Sale = 5,
-    Return = 6
+    Return = 6,
+
+    // The stock screens' names for the same kinds.
+    Opening = Count,
+    Counted = Count,
+    StockIn = Purchase,
+    Purchased = Purchase,
+    DamagedOrLost = Damage,
+    Delivered = Sale,
+    Returned = Return
 }

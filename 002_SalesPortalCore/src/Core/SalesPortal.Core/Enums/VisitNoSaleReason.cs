@@ -12,5 +12,9 @@ public enum VisitNoSaleReason
     StockSufficient = 3,
     PriceOrCredit = 4,
     WillOrderLater = 5,
-    Other = 99
+    Other = 99,
+
+    // The no-order sheet's names for the same reasons.
+    OwnerNotAvailable = OwnerUnavailable,
+    EnoughStock = StockSufficient
 }

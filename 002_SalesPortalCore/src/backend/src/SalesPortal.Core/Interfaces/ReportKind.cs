@@ -7,4 +7,9 @@ public enum ReportKind
     Collections = 2,
     Visits = 3,
     SkuMovement = 4,
+
+    // The app's report hub names the same reports; the name travels in the URL, so the server reads both.
+    Sales = Orders,
+    OrdersAndCollections = Collections,
+    Products = SkuMovement,
 }
