@@ -5,15 +5,17 @@ namespace SalesPortal.MAUI.Pages;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Storage;
-using SalesPortal.Core.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using SalesPortal.MAUI.ViewModels;
-using SalesPortal.MAUI.Constants;
 
 public partial class FieldShopsPage : ContentPage
 {
-    public FieldShopsPage()
+    /// <summary>The x:Name field of the generated layout (FieldShopsPage.Layout.cs), which assigns it.</summary>
+    private CollectionView AllShopList;
+
+    public FieldShopsPage(FieldShopsViewModel vm)
     {
         InitializeComponent();
+        BindingContext = vm;
     }
 }

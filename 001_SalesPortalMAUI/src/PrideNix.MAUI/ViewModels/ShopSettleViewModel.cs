@@ -48,6 +48,7 @@ public partial class ShopSettleViewModel : ObservableObject, IQueryAttributable
     public string AlreadyWrittenOffLabel => $"₹{AlreadyWrittenOff:N2} has already been written off here";
 
     public string CreditLimitLabel => CreditLimit is { } l ? $"Credit limit ₹{l:N0}" : "";
+    public bool HasCreditLimit => CreditLimit is not null;
 
     partial void OnOutstandingChanged(decimal value)
     {

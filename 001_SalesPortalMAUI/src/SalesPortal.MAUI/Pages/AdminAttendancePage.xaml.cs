@@ -5,9 +5,9 @@ namespace SalesPortal.MAUI.Pages;
 
 public partial class AdminAttendancePage : ContentPage
 {
-    public AdminAttendancePage()
+    public AdminAttendancePage(AdminAttendanceViewModel vm)
     {
         InitializeComponent();
-        BindingContext = AppShell.BootAdminStaff ?? new AdminStaffViewModel();
+        BindingContext = vm;
     }
 }

@@ -6,6 +6,12 @@ namespace SalesPortal.MAUI.Pages;
 /// <summary>The admin's "Manage" tab — a list of back-office areas rather than a dashboard of their own.</summary>
 public partial class AdminHubPage : ContentPage
 {
+    public AdminHubPage(ViewModels.AdminHubViewModel vm)
+    {
+        InitializeComponent();
+        BindingContext = vm;
+    }
+
     private void InitializeComponent()
     {
         Title = "Manage";

@@ -9,9 +9,10 @@ namespace SalesPortal.MAUI.Pages;
 /// </summary>
 public partial class AdminStaffActivityPage : ContentPage
 {
-    public AdminStaffActivityPage()
+    public AdminStaffActivityPage(AdminStaffActivityViewModel vm)
     {
         InitializeComponent();
+        BindingContext = vm;
     }
 
     private void InitializeComponent()
@@ -135,7 +136,7 @@ public partial class AdminStaffActivityPage : ContentPage
 
         var timeline = new VerticalStackLayout { Spacing = 12 };
         timeline.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(nameof(AdminStaffActivityViewModel.Timeline)));
-        BindableLayout.SetItemTemplate(timeline, new DataTemplate(CreateActivityDayView));
+        BindableLayout.SetItemTemplate(timeline, new DataTemplate(new xg { root = this }.LoadDataTemplate));
         content.Children.Add(timeline);
 
         var scrollView = new ScrollView { Content = content };

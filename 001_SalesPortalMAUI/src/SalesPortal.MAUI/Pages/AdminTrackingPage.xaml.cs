@@ -267,6 +267,34 @@ public partial class AdminTrackingPage : ContentPage
         Content = root;
     }
 
+    /// <summary>One tracked person: name, role, whether they follow their role or are an exception, and the switch.</summary>
+    private static object BuildStaffRow()
+    {
+        var name = new Label { FontSize = 15, FontAttributes = FontAttributes.Bold };
+        name.SetBinding(Label.TextProperty, nameof(TrackedStaffRow.FullName));
+        name.SetDynamicResource(Label.TextColorProperty, "TextPrimary");
+
+        var role = new Label { FontSize = 12 };
+        role.SetBinding(Label.TextProperty, nameof(TrackedStaffRow.RoleLabel));
+        role.SetDynamicResource(Label.TextColorProperty, "TextMuted");
+
+        var state = new Label { FontSize = 11 };
+        state.SetBinding(Label.TextProperty, nameof(TrackedStaffRow.StateLabel));
+        state.SetBinding(Label.TextColorProperty, nameof(TrackedStaffRow.StateColor));
+
+        var tracked = new Switch { VerticalOptions = LayoutOptions.Center };
+        tracked.SetBinding(Switch.IsToggledProperty, nameof(TrackedStaffRow.IsTracked));
+        tracked.SetDynamicResource(Switch.OnColorProperty, "Success");
+
+        var grid = new Grid { ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) } };
+        grid.Add(new VerticalStackLayout { Spacing = 2, Children = { name, role, state } }, 0, 0);
+        grid.Add(tracked, 1, 0);
+
+        var card = CreateCard("Border");
+        card.Content = grid;
+        return card;
+    }
+
     private static Frame CreateCard(string borderColorKey)
     {
         var frame = new Frame

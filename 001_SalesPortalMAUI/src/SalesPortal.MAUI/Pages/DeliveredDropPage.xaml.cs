@@ -7,6 +7,7 @@ public partial class DeliveredDropPage : ContentPage
     public DeliveredDropPage(DeliveredDropViewModel vm)
     {
         InitializeComponent();
+        LineList.ItemTemplate = new DataTemplate(new DeliveryLineTemplate().LoadDataTemplate);
         BindingContext = vm;
     }
 }

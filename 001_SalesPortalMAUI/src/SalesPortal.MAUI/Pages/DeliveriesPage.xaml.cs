@@ -8,6 +8,13 @@ public partial class DeliveriesPage : ContentPage
     public DeliveriesPage(DeliveriesViewModel viewModel)
     {
         InitializeComponent();
+        DropList.ItemTemplate = new DataTemplate(new DeliveryItemTemplate { root = this }.LoadDataTemplate);
         BindingContext = viewModel;
+    }
+
+    /// <summary>The drop card (generated under obj/) reads its commands through the page's drop list.</summary>
+    private sealed partial class DeliveryItemTemplate
+    {
+        internal DeliveriesPage root = null!;
     }
 }

@@ -3,19 +3,12 @@ namespace SalesPortal.MAUI.Pages;
 using CommunityToolkit.Maui.Converters;
 using Microsoft.Maui.Controls.Xaml;
 using SalesPortal.MAUI;
-using SalesPortal.MAUI.Controls;
 using SalesPortal.MAUI.ViewModels;
 
 // FIELD SALES — map of stops with a tap-to-preview sheet.
 
 public partial class FieldMapPage : ContentPage
 {
-    public FieldMapPage()
-    {
-        InitializeComponent();
-        Content = BuildLayout();
-    }
-
     private double _fieldSheetAreaHeight = 420;
 
     private void OnFieldSheetSizeChanged(object? sender, EventArgs e)
@@ -55,7 +48,9 @@ public partial class FieldMapPage : ContentPage
         // Map
         var mapSource = new HtmlWebViewSource();
         mapSource.SetBinding(HtmlWebViewSource.HtmlProperty, static (FieldMapViewModel vm) => vm.MapHtml);
-        var map = new WebView { Source = mapSource };
+        var map = MapView = new WebView { Source = mapSource };
+        map.Navigating += OnMapNavigating;
+        map.Navigated += OnMapNavigated;
 
         // Preview sheet for the selected stop
         var stopName = new Label { FontSize = 16, FontAttributes = FontAttributes.Bold };
@@ -108,7 +103,7 @@ public partial class FieldMapPage : ContentPage
         sheet.SetBinding(IsVisibleProperty, static (FieldMapViewModel vm) => vm.Selected, converter: new IsNotNullConverter());
 
         // Stop list
-        var stopsList = new CollectionView();
+        var stopsList = StopList = new CollectionView { ItemTemplate = new DataTemplate(new StopItemTemplate { root = this }.LoadDataTemplate) };
         stopsList.SetBinding(ItemsView.ItemsSourceProperty, static (FieldMapViewModel vm) => vm.Stops);
 
         var root = new Grid

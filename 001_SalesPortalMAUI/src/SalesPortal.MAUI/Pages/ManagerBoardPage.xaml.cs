@@ -4,5 +4,16 @@ namespace SalesPortal.MAUI.Pages;
 
 public partial class ManagerBoardPage : ContentPage
 {
-    public ManagerBoardPage() => InitializeComponent();
+    public ManagerBoardPage(ManagerBoardViewModel vm)
+    {
+        InitializeComponent();
+        BoardList.ItemTemplate = new DataTemplate(new BoardRowTemplate { root = this }.LoadDataTemplate);
+        BindingContext = vm;
+    }
+
+    /// <summary>The drop card (maui-app/Pages) looks its converters up through the page.</summary>
+    private sealed partial class BoardRowTemplate
+    {
+        internal ManagerBoardPage root = null!;
+    }
 }

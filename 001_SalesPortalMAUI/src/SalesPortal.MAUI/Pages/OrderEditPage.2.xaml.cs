@@ -10,9 +10,10 @@ namespace SalesPortal.MAUI.Pages;
 /// </summary>
 public partial class OrderEditPage : ContentPage
 {
-    public OrderEditPage()
+    public OrderEditPage(OrderEditViewModel vm)
     {
         InitializeComponent();
+        BindingContext = vm;
     }
 
     /// <summary>

@@ -2,7 +2,6 @@ using CommunityToolkit.Maui.Views;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using SalesPortal.Core.Models;
 using SalesPortal.MAUI.Field;
 using SalesPortal.MAUI.ViewModels;
 
@@ -12,11 +11,6 @@ namespace SalesPortal.MAUI.Pages;
 [QueryProperty(nameof(ReturnTo), "ReturnTo")]
 public partial class OrderEditPage : ContentPage
 {
-    public OrderEditPage()
-    {
-        InitializeComponent();
-    }
-
     public string? OrderNo { get; set; }
 
     public string? ReturnTo { get; set; }

@@ -71,7 +71,7 @@ public partial class OrderEditPage : ContentPage
         };
         emptyLabel.SetDynamicResource(Label.TextColorProperty, "TextMuted");
         linesView.EmptyView = emptyLabel;
-        linesView.ItemTemplate = new DataTemplate(LoadLineTemplate);
+        linesView.ItemTemplate = new DataTemplate(CreateLineView);
         body.Children.Add(linesView);
 
         // Add a product
@@ -99,7 +99,7 @@ public partial class OrderEditPage : ContentPage
         var productsView = new CollectionView { HeightRequest = 150 };
         productsView.SetBinding(ItemsView.ItemsSourceProperty, "FilteredProducts");
         productsView.SetBinding(IsVisibleProperty, new Binding("HasSelection", converter: invertBool));
-        productsView.ItemTemplate = new DataTemplate(LoadProductTemplate);
+        productsView.ItemTemplate = CreateProductItemTemplate();
         addStack.Children.Add(productsView);
 
         var selectionStack = new VerticalStackLayout { Spacing = 8 };

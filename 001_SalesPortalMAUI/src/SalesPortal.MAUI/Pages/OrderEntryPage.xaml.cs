@@ -6,7 +6,7 @@ namespace SalesPortal.MAUI.Pages;
 
 public partial class OrderEntryPage : ContentPage
 {
-    public OrderEntryPage(AdminStaffViewModel tenantViewModel)
+    public OrderEntryPage(OrderEntryViewModel tenantViewModel)
     {
         InitializeComponent();
         BindingContext = tenantViewModel;

@@ -8,9 +8,10 @@ namespace SalesPortal.MAUI.Pages;
 /// date range, shop, salesperson and search filters, the result rows, and PDF / Excel downloads.</summary>
 public partial class ReportViewPage : ContentPage
 {
-    public ReportViewPage()
+    public ReportViewPage(ReportViewModel vm)
     {
         InitializeComponent();
+        BindingContext = vm;
     }
 
     private void InitializeComponent()
@@ -282,7 +283,7 @@ public partial class ReportViewPage : ContentPage
         var rowsList = new CollectionView
         {
             EmptyView = emptyView,
-            ItemTemplate = new DataTemplate(CreateRowItem),
+            ItemTemplate = new DataTemplate(new ReportRowTemplate { root = this }.LoadDataTemplate),
         };
         rowsList.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(ReportViewModel.Rows)));
         refreshView.Content = rowsList;

@@ -3,8 +3,6 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using CoreMAUI = Microsoft.Maui.Controls;
-using WinRT;
-using WinRT.Interop;
 
 namespace SalesPortal.MAUI.Pages;
 

@@ -6,6 +6,9 @@ namespace SalesPortal.MAUI.Pages;
 
 public partial class ReturnsListPage : ContentPage
 {
+	/// <summary>The x:Name field of the generated layout, which assigns it; the return card binds its commands through it.</summary>
+	private CollectionView ReturnList;
+
 	private void InitializeComponent()
 	{
 		Title = "Returns";
@@ -134,7 +137,7 @@ public partial class ReturnsListPage : ContentPage
 		emptyState.Children.Add(emptyHint);
 		ReturnList.EmptyView = emptyState;
 
-		ReturnList.ItemTemplate = new DataTemplate(() => new global::SalesPortal.MAUI.Controls.HandedReturnCard());
+		ReturnList.ItemTemplate = CreateReturnTemplate();
 
 		listRefreshing.Content = ReturnList;
 		pageGrid.Children.Add(listRefreshing);

@@ -14,19 +14,19 @@ public partial class ShopOrderDetailPage : ContentPage
 		totalAmountLabel.SetBinding(Label.TextProperty,
 			$"{nameof(ShopOrderDetailViewModel.Order)}.{nameof(ShopOrderRow.TotalAmount)}");
 
-		var editButton = new Button();
+		var editButton = new Button { Text = "Edit order" };
 		editButton.SetBinding(Button.CommandProperty, nameof(ShopOrderDetailViewModel.EditOrderCommand));
 		editButton.SetBinding(VisualElement.IsVisibleProperty, nameof(ShopOrderDetailViewModel.ShowEditButton));
 
-		var cancelButton = new Button();
+		var cancelButton = new Button { Text = "Cancel order" };
 		cancelButton.SetBinding(Button.CommandProperty, nameof(ShopOrderDetailViewModel.CancelOrderCommand));
 		cancelButton.SetBinding(VisualElement.IsVisibleProperty, nameof(ShopOrderDetailViewModel.CanCancel));
 
-		var returnButton = new Button();
+		var returnButton = new Button { Text = "Return items" };
 		returnButton.SetBinding(Button.CommandProperty, nameof(ShopOrderDetailViewModel.ReturnItemsCommand));
 		returnButton.SetBinding(VisualElement.IsVisibleProperty, nameof(ShopOrderDetailViewModel.CanRaiseReturn));
 
-		var recordPaymentButton = new Button();
+		var recordPaymentButton = new Button { Text = "Record payment" };
 		recordPaymentButton.SetBinding(Button.CommandProperty, nameof(ShopOrderDetailViewModel.RecordPaymentCommand));
 		recordPaymentButton.SetBinding(VisualElement.IsVisibleProperty, nameof(ShopOrderDetailViewModel.CanSchedule));
 

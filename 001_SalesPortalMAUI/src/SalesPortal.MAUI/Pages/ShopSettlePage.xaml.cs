@@ -7,6 +7,13 @@ public partial class ShopSettlePage : ContentPage
     public ShopSettlePage(ShopSettleViewModel vm)
     {
         InitializeComponent();
+        WriteOffList.ItemTemplate = new DataTemplate(new WriteOffRowTemplate { root = this }.LoadDataTemplate);
         BindingContext = vm;
+    }
+
+    /// <summary>The write-off card (ShopSettlePage.2) binds Reverse through the page's write-off list.</summary>
+    private sealed partial class WriteOffRowTemplate
+    {
+        internal ShopSettlePage root = null!;
     }
 }

@@ -62,6 +62,8 @@ public partial class AttendanceRow : ObservableObject
 
     public int StaffMemberId => Row.StaffMemberId;
     public string Name => Row.Name;
+    /// <summary>The first letters of the first two words of the name, for the row's badge.</summary>
+    public string Initials => string.Concat(Name.Split(' ', StringSplitOptions.RemoveEmptyEntries).Take(2).Select(w => char.ToUpperInvariant(w[0])));
     public string TypeLabel => StaffTypes.LabelFor(Row.StaffType) + (Row.HasLogin ? "" : " · no login");
     public string StatusLabel => StaffTypes.StatusLabel(Row.Status);
     public Color StatusColor => StaffTypes.StatusColor(Row.Status);

@@ -40,6 +40,8 @@ public partial class MapStop : ObservableObject
         OnPropertyChanged("HasDistance");
     }
 
+    public bool HasDistance => MetresFromMe is not null;
+
     public string DistanceLabel
         => MetresFromMe is null ? "" : MetresFromMe < 1000 ? $"{MetresFromMe:F0} m away" : $"{MetresFromMe / 1000:F1} km away";
 

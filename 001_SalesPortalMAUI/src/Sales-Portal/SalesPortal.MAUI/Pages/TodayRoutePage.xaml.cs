@@ -6,9 +6,13 @@ namespace SalesPortal.MAUI.Pages;
 
 public partial class TodayRoutePage : ContentPage
 {
-    public TodayRoutePage()
+    /// <summary>The x:Name field of the generated layout, which assigns it and registers the name.</summary>
+    private CollectionView ShopList;
+
+    public TodayRoutePage(TodayRouteViewModel vm)
     {
         InitializeComponent();
+        BindingContext = vm;
         Shell.SetNavBarIsVisible(this, false);
     }
 

@@ -10,9 +10,11 @@ namespace SalesPortal.MAUI.Pages;
 /// bound to the page view model's commands.</summary>
 public partial class CollectionsPage : ContentPage
 {
-    public CollectionsPage()
+    public CollectionsPage(CollectionsViewModel vm)
     {
         InitializeComponent();
+        BindingContext = vm;
+        Lifecycle.OnAppearing(vm.LoadCommand, true);
         RowList.ItemTemplate = CreateRowTemplate();
     }
 

@@ -89,6 +89,7 @@ public partial class AdminShopsPage : ContentPage
 
         var shopsList = new CollectionView();
         shopsList.SetBinding(ItemsView.ItemsSourceProperty, new Binding(nameof(AdminShopsViewModel.Shops)));
+        shopsList.ItemTemplate = new DataTemplate(CreateShopCard);
 
         var refreshView = new RefreshView { Content = shopsList };
         refreshView.SetBinding(RefreshView.CommandProperty, new Binding(nameof(AdminShopsViewModel.LoadCommand)));

@@ -5,11 +5,6 @@ namespace SalesPortal.MAUI.Pages;
 
 public partial class AdminProductEditPage : ContentPage
 {
-    public AdminProductEditPage()
-    {
-        InitializeComponent();
-    }
-
     private void InitializeComponent()
     {
         SetBinding(Page.TitleProperty, new Binding(nameof(AdminProductEditViewModel.Title)));
@@ -95,7 +90,7 @@ public partial class AdminProductEditPage : ContentPage
 
         var packs = new VerticalStackLayout { Spacing = 10 };
         packs.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Packs"));
-        BindableLayout.SetItemTemplate(packs, new DataTemplate(LoadPackTemplate));
+        BindableLayout.SetItemTemplate(packs, CreatePackRowTemplate());
         form.Children.Add(packs);
 
         var noPacks = Caption("No packs. The product is ordered as itself, at the price above.", 12, "TextSubtle");
@@ -336,6 +331,17 @@ public partial class AdminProductEditPage : ContentPage
         button.SetDynamicResource(Button.TextColorProperty, "Brand");
         button.SetDynamicResource(Button.BorderColorProperty, "BrandTintStrong");
         return button;
+    }
+
+    /// <summary>A unit the admin can tap instead of typing it; it fills the default unit.</summary>
+    private static object LoadUnitSuggestionTemplate()
+    {
+        var chip = OutlineButton("", "UseUnitCommand", 12, 32, 16);
+        chip.SetBinding(Button.TextProperty, new Binding("."));
+        chip.SetBinding(Button.CommandProperty, new Binding("UseUnitCommand",
+            source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(AdminProductEditViewModel))));
+        chip.SetBinding(Button.CommandParameterProperty, new Binding("."));
+        return chip;
     }
 
     private static IValueConverter Converter(string key) =>

@@ -7,6 +7,9 @@ namespace SalesPortal.MAUI.Pages;
 
 public partial class CollectionsPage : ContentPage
 {
+    /// <summary>The x:Name field of the generated layout, which assigns it; the row template binds its commands through it.</summary>
+    private CollectionView RowList;
+
     [System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(RowList))]
     private void InitializeComponent()
     {
@@ -158,7 +161,7 @@ public partial class CollectionsPage : ContentPage
 
         var collectorList = new CollectionView();
         collectorList.SetBinding(ItemsView.ItemsSourceProperty, nameof(CollectionsViewModel.ByCollector));
-        collectorList.ItemTemplate = new DataTemplate(CreateCollectorRowView);
+        collectorList.ItemTemplate = CreateCollectorRowTemplate();
         listStack.Children.Add(collectorList);
 
         var everyCollectionLabel = new Label { Text = "Every collection", FontSize = 13, FontAttributes = FontAttributes.Bold };
@@ -193,7 +196,7 @@ public partial class CollectionsPage : ContentPage
         emptyView.Children.Add(emptyHint);
         RowList.EmptyView = emptyView;
 
-        RowList.ItemTemplate = new DataTemplate(CreateCollectionRowView);
+        RowList.ItemTemplate = CreateRowTemplate();
         listStack.Children.Add(RowList);
 
         var scrollView = new ScrollView { Content = listStack };

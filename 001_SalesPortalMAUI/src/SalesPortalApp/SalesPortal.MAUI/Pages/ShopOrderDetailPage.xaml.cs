@@ -1,13 +1,9 @@
 using System.ComponentModel;
 using SalesPortal.MAUI.Services;
 using SalesPortal.MAUI.ViewModels;
-using WinRT;
-using WinRT.SalesPortal_MAUIVtableClasses;
 
 namespace SalesPortal.MAUI.Pages;
 
-[WinRTRuntimeClassName("Microsoft.UI.Xaml.Data.INotifyPropertyChanged")]
-[WinRTExposedType(typeof(SalesPortal_MAUI_ViewModels_AdminStaffViewModelWinRTTypeDetails))]
 public partial class ShopOrderDetailPage : ContentPage
 {
     private static DataTemplate CreateOrderLineTemplate() => new DataTemplate(() =>

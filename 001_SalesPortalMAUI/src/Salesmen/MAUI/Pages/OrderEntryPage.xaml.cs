@@ -58,7 +58,9 @@ public partial class OrderEntryPage : ContentPage
         {
             ItemTemplate = new DataTemplate(() =>
             {
-                var item = new ContentView { Padding = new Thickness(8) };
+                var title = new Label();
+                title.SetBinding(Label.TextProperty, nameof(CachedProduct.Title));
+                var item = new ContentView { Padding = new Thickness(8), Content = title };
                 var tap = new TapGestureRecognizer();
                 tap.SetBinding(TapGestureRecognizer.CommandProperty, static (OrderEntryViewModel vm) => vm.SelectProductCommand,
                     source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(OrderEntryViewModel)));
@@ -118,7 +120,7 @@ public partial class OrderEntryPage : ContentPage
         selectionPanel.Children.Add(addToOrder);
 
         // Order lines
-        var lines = new CollectionView();
+        var lines = LineList = new CollectionView { ItemTemplate = new DataTemplate(new LineItemTemplate { root = this }.LoadDataTemplate) };
         lines.SetBinding(ItemsView.ItemsSourceProperty, static (OrderEntryViewModel vm) => vm.Lines);
 
         var linesGst = new Label();
@@ -145,6 +147,9 @@ public partial class OrderEntryPage : ContentPage
         totalGst.SetBinding(VisualElement.IsVisibleProperty, static (OrderEntryViewModel vm) => vm.HasGst);
         totalGst.SetBinding(Label.TextProperty, static (OrderEntryViewModel vm) => vm.GstTotal);
 
+        var saveOrder = new Button { Text = "Save order" };
+        saveOrder.SetBinding(Button.CommandProperty, static (OrderEntryViewModel vm) => vm.SaveOrderCommand);
+
         return new VerticalStackLayout
         {
             Spacing = 8,
@@ -165,7 +170,8 @@ public partial class OrderEntryPage : ContentPage
                 deliveryDate,
                 notes,
                 subTotal,
-                totalGst
+                totalGst,
+                saveOrder
             }
         };
     }

@@ -12,7 +12,7 @@ public partial class AdminProductEditPage : ContentPage
         {
             if (long.TryParse(value, out var id))
             {
-                _ = _vm.LoadProductAsync(id);
+                _vm.ProductId = (int)id;
             }
         }
     }
@@ -24,7 +24,6 @@ public partial class AdminProductEditPage : ContentPage
         InitializeComponent();
         _vm = viewModel;
         BindingContext = viewModel;
-        viewModel.Close += OnViewModelClose;
     }
 
     private async void OnViewModelClose()
