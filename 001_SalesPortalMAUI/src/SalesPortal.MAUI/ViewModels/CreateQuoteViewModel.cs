@@ -113,15 +113,19 @@ public partial class QuoteItemEntry : ObservableObject
     string _unit = "pcs";
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(LineTotal))]
     decimal _quantity = 1;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(LineTotal))]
     decimal _unitPrice;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(LineTotal))]
     decimal _discountPercent;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(LineTotal))]
     decimal _taxPercent = 18;
 
     public decimal LineTotal => Quantity * UnitPrice * (1 - DiscountPercent / 100) * (1 + TaxPercent / 100);
