@@ -74,16 +74,23 @@ internal static class Screen
 
     public static string? TextOf(Label label) => label.Text is { Length: > 0 } text ? text : label.FormattedText?.ToString();
 
-    /// <summary>The text of the label next to a switch or check box (the one before it, else the one after).</summary>
-    public static string? LabelBeside(VisualElement toggle) => Beside(toggle) is { } label ? TextOf(label) : null;
+    /// <summary>
+    /// The text of the label next to a switch or check box: the view before it, else the one after, being a label
+    /// or holding one (a title with its explanation beside the switch).
+    /// </summary>
+    public static string? LabelBeside(VisualElement toggle) => Beside(toggle) is { } label ? TextOf(label)?.Trim() : null;
 
     private static Label? Beside(VisualElement toggle)
     {
         if (toggle.Parent is not { } parent) return null;
         var siblings = Shown(parent).ToList();
         var at = siblings.IndexOf(toggle);
-        if (at > 0 && siblings[at - 1] is Label before && !string.IsNullOrWhiteSpace(TextOf(before))) return before;
-        if (at >= 0 && at + 1 < siblings.Count && siblings[at + 1] is Label after && !string.IsNullOrWhiteSpace(TextOf(after))) return after;
+        foreach (var i in new[] { at - 1, at + 1 })
+        {
+            if (at < 0 || i < 0 || i >= siblings.Count || siblings[i] is Switch or CheckBox or ItemsView) continue;
+            var label = new[] { siblings[i] }.Concat(Flatten(siblings[i])).OfType<Label>().FirstOrDefault(l => !string.IsNullOrWhiteSpace(TextOf(l)));
+            if (label is not null) return label;
+        }
         return null;
     }
 
