@@ -38,6 +38,7 @@ public static class MauiProgram
 
         // ViewModels (transient — one per page instance)
         builder.Services.AddTransient<LoginViewModel>();
+        builder.Services.AddTransient<ForgotPasswordViewModel>();
         builder.Services.AddTransient<DashboardViewModel>();
         builder.Services.AddTransient<QuotesViewModel>();
         builder.Services.AddTransient<QuoteDetailViewModel>();
