@@ -130,11 +130,12 @@ internal static partial class Commands
 
     /// <summary>
     /// Splits "FIELD TEXT" at the field: named by its placeholder or picker title, its x:Name, or a label shown
-    /// before it (since the previous field); exact names first, then contained ones, longest field name first.
+    /// before it (since the previous field); exact names first, then contained in a placeholder, then in a label,
+    /// longest field name first.
     /// </summary>
     private static (VisualElement View, string Text)? Field(string rest, Func<VisualElement, bool> kind, Func<VisualElement, string, bool> fits)
     {
-        var fields = new List<(VisualElement View, List<string> Keys)>();
+        var fields = new List<(VisualElement View, string? Own, List<string> Keys)>();
         var labels = new List<string>();
         foreach (var v in Everything())
         {
@@ -142,18 +143,23 @@ internal static partial class Commands
                 labels.Add(text.Trim());
             if (v is not (InputView or Picker or DatePicker)) continue;
             var own = v switch { InputView i => i.Placeholder, Picker p => p.Title, _ => "date" };
-            if (kind(v)) fields.Add((v, own is { Length: > 0 } ? [.. labels, own] : [.. labels]));
+            if (kind(v)) fields.Add((v, own, own is { Length: > 0 } ? [.. labels, own] : [.. labels]));
             labels.Clear();
         }
         var splits = Splits(rest).ToList();
-        foreach (var exact in new[] { true, false })
+        foreach (var pass in new[] { 0, 1, 2 })
         {
             foreach (var (name, tail) in splits)
             {
                 var named = Screen.Roots().Select(r => r.FindByName(name)).FirstOrDefault(n => n is not null);
-                foreach (var (view, keys) in fields)
+                foreach (var (view, own, keys) in fields)
                 {
-                    var hit = exact ? view == named || keys.Any(k => k.Equals(name, AnyCase)) : keys.Any(k => k.Contains(name, AnyCase));
+                    var hit = pass switch
+                    {
+                        0 => view == named || keys.Any(k => k.Equals(name, AnyCase)),
+                        1 => own?.Contains(name, AnyCase) == true,
+                        _ => keys.Any(k => k.Contains(name, AnyCase)),
+                    };
                     if (hit && fits(view, tail)) return (view, tail);
                 }
             }
