@@ -63,7 +63,7 @@ public sealed class OtpCode : OtpVerification
 /// Everything the server knows, in memory; one per server, so each test host starts fresh. Requests run in
 /// parallel, so handlers hold <see cref="Gate"/> while they read or change it.
 /// </summary>
-public sealed class Store
+public sealed partial class Store
 {
     public Lock Gate { get; } = new();
     public List<Tenant> Tenants { get; } = [];
