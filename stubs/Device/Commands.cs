@@ -14,7 +14,7 @@ internal sealed class CommandException(string message) : Exception(message);
 internal static partial class Commands
 {
     private const string Usage =
-        "tap TEXT [N] | type FIELD TEXT | pick FIELD ITEM | answer [TEXT] | go ROUTE | back | menu [ITEM] | gps LAT LON | offline | online | photo FILE | quit";
+        "tap TEXT [N] | type FIELD[#N] TEXT | pick FIELD[#N] ITEM | answer [TEXT] | go ROUTE | back | menu [ITEM] | gps LAT LON | offline | online | photo FILE | quit";
 
     private const StringComparison AnyCase = StringComparison.OrdinalIgnoreCase;
 
@@ -131,7 +131,7 @@ internal static partial class Commands
     /// <summary>
     /// Splits "FIELD TEXT" at the field: named by its placeholder or picker title, its x:Name, or a label shown
     /// before it (since the previous field); exact names first, then contained in a placeholder, then in a label,
-    /// longest field name first.
+    /// longest field name first. "FIELD#N" is the Nth field the name fits, for rows that repeat a placeholder.
     /// </summary>
     private static (VisualElement View, string Text)? Field(string rest, Func<VisualElement, bool> kind, Func<VisualElement, string, bool> fits)
     {
@@ -149,8 +149,11 @@ internal static partial class Commands
         var splits = Splits(rest).ToList();
         foreach (var pass in new[] { 0, 1, 2 })
         {
-            foreach (var (name, tail) in splits)
+            foreach (var (field, tail) in splits)
             {
+                var numbered = Numbered().Match(field);
+                var (name, nth) = numbered.Success ? (numbered.Groups[1].Value, int.Parse(numbered.Groups[2].Value)) : (field, 1);
+                var seen = 0;
                 var named = Screen.Roots().Select(r => r.FindByName(name)).FirstOrDefault(n => n is not null);
                 foreach (var (view, own, keys) in fields)
                 {
@@ -160,7 +163,7 @@ internal static partial class Commands
                         1 => own?.Contains(name, AnyCase) == true,
                         _ => keys.Any(k => k.Contains(name, AnyCase)),
                     };
-                    if (hit && fits(view, tail)) return (view, tail);
+                    if (hit && fits(view, tail) && ++seen == nth) return (view, tail);
                 }
             }
         }
@@ -182,6 +185,9 @@ internal static partial class Commands
 
     [GeneratedRegex(@"\S+")]
     private static partial Regex Word();
+
+    [GeneratedRegex(@"^(.+)#(\d+)$")]
+    private static partial Regex Numbered();
 
     /// <summary>Closes the first dialog offering the answer as a button; else a prompt takes it as its text.</summary>
     private static string? Answer(string rest)
