@@ -14,7 +14,7 @@ internal sealed class CommandException(string message) : Exception(message);
 internal static partial class Commands
 {
     private const string Usage =
-        "tap TEXT [N] | type FIELD TEXT | pick FIELD ITEM | answer [TEXT] | go ROUTE | back | menu [ITEM] | gps LAT LON | offline | online | photo FILE | quit";
+        "tap TEXT [N] | type FIELD[#N] TEXT | pick FIELD ITEM | answer [TEXT] | go ROUTE | back | menu [ITEM] | gps LAT LON | offline | online | photo FILE | quit";
 
     private const StringComparison AnyCase = StringComparison.OrdinalIgnoreCase;
 
@@ -96,7 +96,12 @@ internal static partial class Commands
 
     private static string? Type(string rest)
     {
-        var (view, text) = Field(rest, v => v is InputView or DatePicker, (_, _) => true)
+        // "FIELD#N TEXT" types into the Nth field of that name, as a finger picks the second pack's MRP.
+        var numbered = NthField().Match(rest);
+        var nth = numbered.Success ? int.Parse(numbered.Groups[2].Value) : 1;
+        if (numbered.Success) rest = $"\"{numbered.Groups[1].Value.Trim('"')}\" {numbered.Groups[3].Value}";
+        var seen = new HashSet<VisualElement>();
+        var (view, text) = Field(rest, v => v is InputView or DatePicker, (v, _) => seen.Add(v) && seen.Count == nth)
             ?? throw new CommandException($"no field to type in matches '{rest}'");
         if (!view.IsEnabled || view is InputView { IsReadOnly: true }) throw new CommandException("that field is read-only");
         if (view is DatePicker date)
@@ -182,6 +187,9 @@ internal static partial class Commands
 
     [GeneratedRegex(@"\S+")]
     private static partial Regex Word();
+
+    [GeneratedRegex(@"^(""[^""]+""|\S+)#(\d+)\s(.*)$")]
+    private static partial Regex NthField();
 
     /// <summary>Closes the first dialog offering the answer as a button; else a prompt takes it as its text.</summary>
     private static string? Answer(string rest)

@@ -39,6 +39,8 @@ public static class ServerHost
         var api = app.MapGroup("/api");
         api.MapAuth();
         api.MapFeatures();
+        api.MapCatalogue();
+        app.MapMedia();
         return app;
     }
 

@@ -12,6 +12,13 @@ public partial class AdminHubPage : ContentPage
         BindingContext = vm;
     }
 
+    /// <summary>Loads on each showing: which doors show follows the signed-in person's role and features.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((ViewModels.AdminHubViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
+
     private void InitializeComponent()
     {
         Title = "Manage";

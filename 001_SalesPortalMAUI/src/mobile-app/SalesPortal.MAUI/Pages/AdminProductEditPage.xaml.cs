@@ -26,6 +26,17 @@ public partial class AdminProductEditPage : ContentPage
         BindingContext = viewModel;
     }
 
+    /// <summary>Loads once: coming back from the camera or gallery must not wipe what was typed.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        if (_loaded) return;
+        _loaded = true;
+        await _vm.LoadCommand.ExecuteAsync(null);
+    }
+
+    private bool _loaded;
+
     private async void OnViewModelClose()
     {
         if (Navigation?.NavigationStack.Count > 1)
