@@ -40,6 +40,8 @@ public static class ServerHost
         api.MapAuth();
         api.MapFeatures();
         api.MapQuotes();
+        api.MapCatalogue();
+        app.MapMedia();
         return app;
     }
 
