@@ -130,8 +130,8 @@ internal static partial class Commands
 
     /// <summary>
     /// Splits "FIELD TEXT" at the field: named by its placeholder or picker title, its x:Name, or a label shown
-    /// before it (since the previous field); exact names first, then contained in a placeholder, then in a label,
-    /// longest field name first.
+    /// before it (since the previous field); exact names first, then contained in a placeholder, then starting a
+    /// label, then in a label, longest field name first.
     /// </summary>
     private static (VisualElement View, string Text)? Field(string rest, Func<VisualElement, bool> kind, Func<VisualElement, string, bool> fits)
     {
@@ -147,7 +147,7 @@ internal static partial class Commands
             labels.Clear();
         }
         var splits = Splits(rest).ToList();
-        foreach (var pass in new[] { 0, 1, 2 })
+        foreach (var pass in new[] { 0, 1, 2, 3 })
         {
             foreach (var (name, tail) in splits)
             {
@@ -158,6 +158,7 @@ internal static partial class Commands
                     {
                         0 => view == named || keys.Any(k => k.Equals(name, AnyCase)),
                         1 => own?.Contains(name, AnyCase) == true,
+                        2 => keys.Any(k => k.StartsWith(name, AnyCase)),
                         _ => keys.Any(k => k.Contains(name, AnyCase)),
                     };
                     if (hit && fits(view, tail)) return (view, tail);

@@ -42,12 +42,14 @@ public static class AuthApi
             user = store.Users.FirstOrDefault(u => !u.IsDeleted && u.Email.Equals(email, StringComparison.OrdinalIgnoreCase));
         if (user is null || !Passwords.Verify(req.Password ?? "", user.PasswordHash))
             return ApiError.Result(400, "Invalid email or password");
+        if (!user.IsActive)
+            return ApiError.Result(403, "Your account has been switched off. Ask your administrator.");
 
         var client = new LoginClient(req.DeviceType ?? "Unknown", req.DeviceName,
             http.Request.Headers["X-App-Version"].FirstOrDefault(), http.Request.Headers["X-Device-Risk"].FirstOrDefault());
         lock (store.Gate)
         {
-            var session = new Session { Id = store.NextId<Session>(), UserId = user.Id, Client = client };
+            var session = new Session { Id = store.NextId<Session>(), UserId = user.Id, Role = user.Role, Client = client };
             Issue(session, settings);
             store.Sessions.Add(session);
             return Results.Ok(new LoginResponse(session.AccessToken, session.RefreshToken,
@@ -150,7 +152,7 @@ public static class AuthApi
         return tail.Length < 10 ? null : store.Users.FirstOrDefault(u => !u.IsDeleted && LastTenDigits(u.PhoneNumber) == tail);
     }
 
-    private static string LastTenDigits(string? phone)
+    internal static string LastTenDigits(string? phone)
     {
         var digits = new string((phone ?? "").Where(char.IsAsciiDigit).ToArray());
         return digits.Length > 10 ? digits[^10..] : digits;

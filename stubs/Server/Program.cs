@@ -39,6 +39,7 @@ public static class ServerHost
         var api = app.MapGroup("/api");
         api.MapAuth();
         api.MapFeatures();
+        api.MapStaff();
         return app;
     }
 

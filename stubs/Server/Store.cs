@@ -31,6 +31,8 @@ public sealed class UserAccount : User
     public string PhoneNumber { get; set; } = "";
     public UserRole Role { get; set; }
     public string PasswordHash { get; set; } = "";
+    /// <summary>Switched off, a person cannot sign in; their history stays.</summary>
+    public bool IsActive { get; set; } = true;
 
     /// <summary>This person's exceptions to their role; a key left out follows the role.</summary>
     public Dictionary<string, bool> FeatureOverrides { get; set; } = [];
@@ -41,6 +43,9 @@ public sealed class Session
 {
     public int Id { get; init; }
     public int UserId { get; init; }
+    /// <summary>The role signed in with: a role changed since applies at the next sign-in.</summary>
+    public UserRole Role { get; init; }
+    public DateTime StartedAt { get; init; } = DateTime.UtcNow;
     public required LoginClient Client { get; set; }
     public string AccessToken { get; set; } = "";
     public DateTime AccessExpiresAt { get; set; }

@@ -12,6 +12,13 @@ public partial class AdminHubPage : ContentPage
         BindingContext = vm;
     }
 
+    /// <summary>The doors shown depend on who is signed in and what their tenant has on.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((ViewModels.AdminHubViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
+
     private void InitializeComponent()
     {
         Title = "Manage";
