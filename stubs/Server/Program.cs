@@ -42,6 +42,7 @@ public static class ServerHost
         api.MapQuotes();
         api.MapCatalogue();
         app.MapMedia();
+        api.MapStaff();
         return app;
     }
 
