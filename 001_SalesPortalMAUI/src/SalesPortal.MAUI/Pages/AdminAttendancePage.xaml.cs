@@ -10,4 +10,11 @@ public partial class AdminAttendancePage : ContentPage
         InitializeComponent();
         BindingContext = vm;
     }
+
+    /// <summary>Loads the day each time the page shows: nothing else starts the first load.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((AdminAttendanceViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
 }
