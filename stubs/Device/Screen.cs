@@ -140,10 +140,19 @@ internal static class Screen
         CheckBox box => $"({(box.IsChecked ? "x" : " ")}) {LabelBeside(box)}".TrimEnd(),
         DatePicker date => $"<date: {date.Date?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "-"}>",
         ActivityIndicator busy => busy.IsRunning ? "(busy)" : "",
-        WebView => "(web view)",
+        WebView web => WebLine(web),
         Image or BoxView => "",
         _ => null,
     };
+
+    /// <summary>Nothing is rendered: the page's HTML is put in webview.html in the app data folder, to be read there.</summary>
+    private static string WebLine(WebView web)
+    {
+        if (web.Source is not HtmlWebViewSource { Html: { Length: > 0 } html }) return "(web view)";
+        var path = Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "webview.html");
+        File.WriteAllText(path, html);
+        return $"(web view: {html.Length} characters of HTML in {path})";
+    }
 
     private static string Typed(InputView input) =>
         input is Entry { IsPassword: true } ? new string('•', input.Text?.Length ?? 0) : input.Text?.ReplaceLineEndings(" ") ?? "";

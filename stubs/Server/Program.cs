@@ -43,6 +43,7 @@ public static class ServerHost
         api.MapCatalogue();
         app.MapMedia();
         api.MapStaff();
+        api.MapShops();
         return app;
     }
 

@@ -434,12 +434,12 @@ public partial class AdminShopsViewModel(IApiService api, SalesPortal.MAUI.Field
             var result = await _api.PostAsync<CloseShopResultDto>(
                 $"field/admin/shops/{shop.Id}/close", new ReasonDto(reason.Trim()));
 
-            Message = result?.Message ?? $"{shop.ShopName} is closed.";
-
             // The shop is no longer sellable, so the shared reference data is stale.
             _reference.Invalidate();
 
             await LoadAsync();
+
+            Message = result?.Message ?? $"{shop.ShopName} is closed.";
         }
         catch (Exception ex)
         {
@@ -473,12 +473,12 @@ public partial class AdminShopsViewModel(IApiService api, SalesPortal.MAUI.Field
             var result = await _api.PostAsync<CloseShopResultDto>(
                 $"field/admin/shops/{shop.Id}/reopen", new ReasonDto(reopen_shop_name));
 
-            Message = result?.Message ?? $"{shop.ShopName} is open again.";
-
             // The shop is sellable again, so the shared reference data is stale.
             _reference.Invalidate();
 
             await LoadAsync();
+
+            Message = result?.Message ?? $"{shop.ShopName} is open again.";
         }
         catch (Exception ex)
         {

@@ -216,7 +216,7 @@ public partial class FieldMapViewModel : ObservableObject, IQueryAttributable
         var open = ordered.Count(s => !s.Done);
         if (IsDeliveryMode && open != ordered.Count) parts.Add($"{open} still open");
 
-        var nearest = ordered.Where(s => !s.Done).OrderBy(s => s.MetresFromMe).FirstOrDefault();
+        var nearest = ordered.Where(s => !s.Done && s.MetresFromMe is not null).OrderBy(s => s.MetresFromMe).FirstOrDefault();
         if (nearest is not null) parts.Add($"nearest {nearest.Name}, {nearest.DistanceLabel}");
 
         if (UnlocatedCount > 0) parts.Add($"{UnlocatedCount} not on the map (no location saved)");

@@ -12,6 +12,13 @@ public partial class AdminShopsPage : ContentPage
         BindingContext = viewModel;
     }
 
+    /// <summary>Reloads on every return, so a shop just added or edited shows as it now is.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((AdminShopsViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
+
     private void InitializeComponent()
     {
         var countLabel = new Label { FontSize = 20, FontAttributes = FontAttributes.Bold };
