@@ -44,6 +44,7 @@ public static class ServerHost
         app.MapMedia();
         api.MapStaff();
         api.MapStockAttendance();
+        api.MapShops();
         return app;
     }
 
