@@ -45,6 +45,7 @@ public static class ServerHost
         api.MapStaff();
         api.MapStockAttendance();
         api.MapShops();
+        api.MapFieldDay();
         return app;
     }
 

@@ -261,7 +261,7 @@ public static class StockAttendanceApi
         {
             var r = records.GetValueOrDefault(s.Id);
             return new AttendanceDayRowDto(s.Id, s.Name, s.StaffType, s.UserId is not null, r?.Status, r?.Source,
-                r?.MarkedAt, r?.DistanceMetres, r?.Note, null);
+                r?.MarkedAt, r?.DistanceMetres, r?.Note, s.UserId is { } userId ? store.DayOf(userId, date)?.CheckedInAt : null);
         })]);
     }
 

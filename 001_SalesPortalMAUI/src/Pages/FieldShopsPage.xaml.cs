@@ -18,4 +18,11 @@ public partial class FieldShopsPage : ContentPage
         InitializeComponent();
         BindingContext = vm;
     }
+
+    /// <summary>The shops are read each time the tab shows, so a shop approved meanwhile is there.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((FieldShopsViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
 }

@@ -16,6 +16,14 @@ public partial class TodayRoutePage : ContentPage
         Shell.SetNavBarIsVisible(this, false);
     }
 
+    /// <summary>Today's beat and the day card are read each time the tab shows.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        var vm = (TodayRouteViewModel)BindingContext;
+        await Task.WhenAll(vm.LoadCommand.ExecuteAsync(null), vm.CheckIn.LoadCommand.ExecuteAsync(null));
+    }
+
     protected override bool OnBackButtonPressed()
     {
         _ = Shell.Current.GoToAsync("..");
