@@ -151,7 +151,7 @@ public static class FieldDayApi
                 AccuracyMetres = p.AccuracyMetres, RecordedAt = p.RecordedAt, BatteryPercent = p.BatteryPercent,
             }));
             return new SyncPushResponse(
-                Each(store, "order", req.Orders, o => o.ClientRefId, o => Refused(o.ClientRefId, "Orders cannot be sent to this server yet.")),
+                Each(store, "order", req.Orders, o => o.ClientRefId, o => OrdersApi.Take(store, me, o)),
                 Each(store, "shop", req.Shops, s => s.ClientRefId, s =>
                 {
                     if (string.IsNullOrWhiteSpace(s.ShopName))

@@ -46,6 +46,7 @@ public static class ServerHost
         api.MapStockAttendance();
         api.MapShops();
         api.MapFieldDay();
+        api.MapOrders();
         return app;
     }
 

@@ -56,8 +56,8 @@ public sealed partial class Store
     /// <summary>Delivery vehicles; <c>AssignedUserId</c> is the driver.</summary>
     public List<DeliveryVehicle> Vehicles { get; } = [];
 
-    /// <summary>What a shop owes. No invoices or receipts are kept yet, so nothing is owed until the ledger keeps them.</summary>
-    public decimal OutstandingOf(int shopId) => 0m;
+    /// <summary>What a shop owes: the sum of its account (<see cref="Ledger"/>). Hold <see cref="Gate"/>.</summary>
+    public decimal OutstandingOf(int shopId) => Ledger.Where(e => e.ShopId == shopId && !e.IsDeleted).Sum(e => e.Amount);
 }
 
 /// <summary>E22. The app sends <c>shopId</c>; Core's <see cref="SaveShopRequest"/> says <c>id</c>, so both count.</summary>

@@ -185,7 +185,7 @@ public static class StockAttendanceApi
                     l.Movement.Rate, l.Movement.Kind == StockMovementKind.Count
                         ? string.Join(" · ", new[] { $"Counted {l.Movement.Quantity:0.###}", l.Movement.Note }.Where(s => s is not null))
                         : l.Movement.Note,
-                    l.Movement.FieldOrderId, null, l.Movement.ReturnNoteId,
+                    l.Movement.FieldOrderId, store.Orders.FirstOrDefault(o => o.Id == l.Movement.FieldOrderId)?.OrderNumber, l.Movement.ReturnNoteId,
                     store.Users.FirstOrDefault(u => u.Id == l.Movement.RecordedByUserId)?.FullName!,
                     l.Movement.CreatedAt, CanDelete(l.Movement)))
                 .ToList());

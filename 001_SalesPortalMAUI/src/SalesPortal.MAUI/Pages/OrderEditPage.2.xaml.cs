@@ -16,6 +16,13 @@ public partial class OrderEditPage : ContentPage
         BindingContext = vm;
     }
 
+    /// <summary>The order is read as the page opens.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((OrderEditViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
+
     /// <summary>
     /// Template for one order line: title and total, quantity/rate/discount entries,
     /// the working note and a button that removes the line.

@@ -16,6 +16,13 @@ public partial class ShopOrderDetailPage
         BindingContext = vm;
     }
 
+    /// <summary>The order is read each time the page shows, so an edit made meanwhile is on it.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((ShopOrderDetailViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
+
     private void InitializeComponent()
     {
         Title = "Order";

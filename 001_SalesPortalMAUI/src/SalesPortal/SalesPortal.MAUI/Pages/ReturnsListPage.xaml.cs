@@ -12,6 +12,13 @@ public partial class ReturnsListPage : ContentPage
 		this.BindingContext = viewModel;
 	}
 
+	/// <summary>The returns are read each time the page shows.</summary>
+	protected override async void OnAppearing()
+	{
+		base.OnAppearing();
+		await ((ReturnsListViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+	}
+
     protected override bool OnBackButtonPressed()
     {
 		Shell.Current.GoToAsync("//portal");

@@ -88,6 +88,7 @@ public partial class OrderEntryPage : ContentPage
         selectionHeader.Children.Add(selectionSubtitle);
 
         var variantPicker = new Picker { Title = "Variant" };
+        variantPicker.ItemDisplayBinding = new Binding(nameof(VariantOption.Display));
         variantPicker.SetBinding(VisualElement.IsVisibleProperty, static (OrderEntryViewModel vm) => vm.HasVariantChoice);
         variantPicker.SetBinding(Picker.ItemsSourceProperty, static (OrderEntryViewModel vm) => vm.VariantOptions);
         variantPicker.SetBinding(Picker.SelectedIndexProperty, static (OrderEntryViewModel vm) => vm.SelectedVariantIndex, BindingMode.TwoWay);
