@@ -96,6 +96,8 @@ public class ShopsTests(AppFixture app)
         Assert.Contains("1 pending", (await ScreenAsync()).Texts);
 
         await DoAsync(() => Vm<AdminShopsViewModel>().Search = "gupta");
+        await Task.Delay(500);   // the list asks the server once typing has paused (350 ms)
+        await IdleAsync();
         Assert.Equal(["Gupta Medicals", "Gupta Traders"], await ShopsShownAsync());
         await DoAsync(() => Vm<AdminShopsViewModel>().SelectedFilterIndex = 2);
         Assert.Equal(["Gupta Traders"], await ShopsShownAsync());
