@@ -205,7 +205,9 @@ public static class OrdersApi
     private static void Post(Store store, ShopOrder order, LedgerEntryType type, decimal amount, LedgerReferenceType reference, int id, string notes) =>
         store.PostLedger(new ShopLedgerEntry
         {
-            TenantId = order.TenantId, ShopId = order.ShopId, EntryType = type, Amount = amount, EntryDate = DateTime.UtcNow,
+            TenantId = order.TenantId, ShopId = order.ShopId, EntryType = type, Amount = amount,
+            // An invoice is dated when the order was taken, so a sale synced late ages from its real day.
+            EntryDate = type == LedgerEntryType.Invoice ? order.PlacedAt : DateTime.UtcNow,
             ReferenceType = reference, ReferenceId = id, Notes = notes,
         });
 

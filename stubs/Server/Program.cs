@@ -47,6 +47,7 @@ public static class ServerHost
         api.MapShops();
         api.MapFieldDay();
         api.MapOrders();
+        api.MapMoney();
         return app;
     }
 

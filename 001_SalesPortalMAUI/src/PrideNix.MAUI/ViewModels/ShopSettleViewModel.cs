@@ -205,8 +205,8 @@ public partial class ShopSettleViewModel : ObservableObject, IQueryAttributable
                 deliveryId,
             });
 
-            Message = result?.Message ?? "Written off.";
             await LoadAsync();
+            Message = result?.Message ?? "Written off.";
         }
         catch (Exception ex)
         {
@@ -243,8 +243,8 @@ public partial class ShopSettleViewModel : ObservableObject, IQueryAttributable
             var result = await _api.PostAsync<SettleResultDto>(
                 $"field/ledger/write-offs/{row.Id}/reverse",
                 new { reason = reason.Trim() });
-            Message = result?.Message ?? "Write-off reversed.";
             await LoadAsync();
+            Message = result?.Message ?? "Write-off reversed.";
         }
         catch (Exception ex)
         {

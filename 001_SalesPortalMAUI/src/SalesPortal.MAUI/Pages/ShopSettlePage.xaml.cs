@@ -11,6 +11,13 @@ public partial class ShopSettlePage : ContentPage
         BindingContext = vm;
     }
 
+    /// <summary>The account is read each time the page shows, so a payment recorded meanwhile is on it.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((ShopSettleViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
+
     /// <summary>The write-off card (ShopSettlePage.2) binds Reverse through the page's write-off list.</summary>
     private sealed partial class WriteOffRowTemplate
     {
