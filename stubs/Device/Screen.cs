@@ -141,6 +141,7 @@ internal static class Screen
         DatePicker date => $"<date: {date.Date?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "-"}>",
         ActivityIndicator busy => busy.IsRunning ? "(busy)" : "",
         WebView web => WebLine(web),
+        Image { Source: { } source } => ImageLine(source),
         Image or BoxView => "",
         _ => null,
     };
@@ -152,6 +153,14 @@ internal static class Screen
         var path = Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "webview.html");
         File.WriteAllText(path, html);
         return $"(web view: {html.Length} characters of HTML in {path})";
+    }
+
+    /// <summary>Nothing is drawn: an image with a source says what it is, a picture in memory its size (a QR code).</summary>
+    private static string ImageLine(ImageSource source)
+    {
+        if (source is not StreamImageSource { Stream: { } open }) return $"(image: {source})";
+        using var stream = open(CancellationToken.None).GetAwaiter().GetResult();
+        return $"(image: {stream.Length:N0} bytes)";
     }
 
     private static string Typed(InputView input) =>

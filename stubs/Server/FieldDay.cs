@@ -40,8 +40,8 @@ public sealed partial class Store
     public FieldDayCheckIn? DayOf(int userId, DateTime workDate) =>
         DayCheckIns.FirstOrDefault(d => d.UserId == userId && d.WorkDate == workDate.Date);
 
-    /// <summary>The deliveries given to a person. None are kept yet, so there are none until deliveries are.</summary>
-    public List<SyncDeliveryDto> DeliveriesFor(UserAccount user) => [];
+    /// <summary>The deliveries given to a person (Deliveries.cs).</summary>
+    public List<SyncDeliveryDto> DeliveriesFor(UserAccount user) => RoundOf(user);
 }
 
 public static class FieldDayApi
@@ -133,7 +133,8 @@ public static class FieldDayApi
 
     /// <summary>
     /// E19. What the phone captured, each item with its own result: new shops (waiting for approval), a shop's first
-    /// location, no-sale visits, and pings, which are kept only while tracking is on for the tenant and the person.
+    /// location, no-sale visits, drops' outcomes (Deliveries.cs), and pings, which are kept only while tracking is on
+    /// for the tenant and the person.
     /// </summary>
     private static SyncPushResponse Push(SyncPushRequest req, HttpContext http, Store store)
     {
@@ -173,7 +174,7 @@ public static class FieldDayApi
                     store.Shops.Add(shop);
                     return new SyncItemResult(s.ClientRefId, SyncOutcome.Created, shop.Id, null);
                 }),
-                [.. (req.Deliveries ?? []).Select(d => Refused(d.ReturnClientRefId ?? Guid.Empty, "That delivery was not found."))],
+                DeliveriesApi.Complete(store, me, req.Deliveries),
                 pings.Count,
                 DateTime.UtcNow,
                 Each(store, "return", req.Returns, r => r.ClientRefId, r => Refused(r.ClientRefId, "Returns cannot be sent to this server yet.")),

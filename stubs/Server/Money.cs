@@ -40,8 +40,8 @@ public sealed partial class Store
     public ShopOrder? OrderOfDelivery(int? deliveryId) =>
         deliveryId is null ? null : Orders.FirstOrDefault(o => DeliveryOf(o)?.DeliveryId == deliveryId);
 
-    /// <summary>The bill number a delivery was handed over with. Deliveries are not kept yet, so none until they are.</summary>
-    public string? BillNumberOf(int? deliveryId) => null;
+    /// <summary>The bill number a delivery was handed over with.</summary>
+    public string? BillNumberOf(int? deliveryId) => Deliveries.FirstOrDefault(d => d.Id == deliveryId)?.BillNumber;
 
     /// <summary>
     /// Records money received from a shop (E42; a delivery's collection at the door comes with <paramref name="source"/>

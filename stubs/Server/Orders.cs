@@ -94,8 +94,8 @@ public sealed partial class Store
         return entry;
     }
 
-    /// <summary>The delivery booked for an order. Deliveries are not kept yet, so none is booked until they are.</summary>
-    public OrderDeliveryDto? DeliveryOf(ShopOrder order) => null;
+    /// <summary>The delivery booked for an order (Deliveries.cs), or null while none is.</summary>
+    public OrderDeliveryDto? DeliveryOf(ShopOrder order) => BookingOf(order);
 }
 
 public static class OrdersApi
@@ -247,7 +247,7 @@ public static class OrdersApi
     private static ShopOrderListItemDto Item(Store store, ShopOrder o)
     {
         var delivery = store.DeliveryOf(o);
-        return new(o.Id, o.OrderNumber, null, o.Status, o.PlacedAt, o.DeliveryDate, NameOf(store, o.PlacedByUserId) ?? "", o.SubTotal,
+        return new(o.Id, o.OrderNumber, store.BillNumberOf(delivery?.DeliveryId), o.Status, o.PlacedAt, o.DeliveryDate, NameOf(store, o.PlacedByUserId) ?? "", o.SubTotal,
             o.DiscountAmount, o.GstAmount, o.TotalAmount, o.Items.Count, o.Notes, delivery?.ScheduledDate, delivery?.Status,
             delivery?.DeliveryPersonName, o.PlacedByUserId);
     }
@@ -330,7 +330,7 @@ public static class OrdersApi
             const int take = 200;
             return Results.Ok(new OrderBookDto(
                 [.. orders.Take(take).Select(x => (x.Shop, Item: Item(store, x.Order))).Select(x => new OrderBookItemDto(x.Item.Id, x.Shop.Id,
-                    x.Shop.ShopName, x.Shop.Address ?? x.Shop.City, x.Item.OrderNumber, null!, x.Item.Status, x.Item.PlacedAt, x.Item.DeliveryDate,
+                    x.Shop.ShopName, x.Shop.Address ?? x.Shop.City, x.Item.OrderNumber, x.Item.BillNumber!, x.Item.Status, x.Item.PlacedAt, x.Item.DeliveryDate,
                     x.Item.PlacedByName, x.Item.SubTotal, x.Item.DiscountAmount, x.Item.GstAmount, x.Item.TotalAmount, x.Item.ItemCount,
                     x.Item.Notes, x.Item.ScheduledDate, x.Item.DeliveryStatus, x.Item.DeliveryPersonName, x.Item.PlacedByUserId))],
                 orders.Count, orders.Where(x => x.Order.Status != FieldOrderStatus.Cancelled).Sum(x => x.Order.TotalAmount),
@@ -531,8 +531,8 @@ public static class OrdersApi
     }
 
     /// <summary>
-    /// E52. The shop is credited what it was billed for the goods (unless the return was taken off the bill at the door),
-    /// and the resaleable goods go back on the shelf.
+    /// E52. The shop is credited what it was billed for the goods and the resaleable goods go back on the shelf, unless
+    /// they came back at the door: the drop took them off the bill and put them on the shelf then.
     /// </summary>
     private static IResult Approve(int id, HttpContext http, Store store)
     {
@@ -543,7 +543,7 @@ public static class OrdersApi
             if (note is null)
                 return refused!;
             (note.Status, note.ApprovedByUserId, note.ApprovedAt) = (ReturnStatus.Approved, me.User.Id, DateTime.UtcNow);
-            foreach (var item in note.Items.Where(i => i.IsResaleable && i.ProductId is not null))
+            foreach (var item in note.Items.Where(i => i.IsResaleable && i.ProductId is not null && !note.RaisedAtDelivery))
                 store.PostStock(new StockMovement
                 {
                     TenantId = note.TenantId, ProductId = item.ProductId!.Value, Kind = StockMovementKind.Return, Quantity = item.Quantity,

@@ -12,6 +12,13 @@ public partial class DeliveriesPage : ContentPage
         BindingContext = viewModel;
     }
 
+    /// <summary>The day is read each time the page shows, so a drop booked or completed meanwhile is there.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((DeliveriesViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
+
     /// <summary>The drop card (generated under obj/) reads its commands through the page's drop list.</summary>
     private sealed partial class DeliveryItemTemplate
     {

@@ -11,6 +11,13 @@ public partial class ManagerBoardPage : ContentPage
         BindingContext = vm;
     }
 
+    /// <summary>The board is read each time it shows, so drops booked or completed meanwhile are on it.</summary>
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((ManagerBoardViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
+
     /// <summary>The drop card (maui-app/Pages) looks its converters up through the page.</summary>
     private sealed partial class BoardRowTemplate
     {

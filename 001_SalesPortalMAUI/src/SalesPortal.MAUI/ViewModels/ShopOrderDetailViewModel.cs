@@ -186,7 +186,7 @@ public partial class ShopOrderDetailViewModel : ObservableObject
         }
         else
         {
-            _isSchedulable = delivery.Status is not (DeliveryStatus.Delivered or DeliveryStatus.Cancelled);
+            _isSchedulable = delivery.Status is not (DeliveryStatus.Delivered or DeliveryStatus.PartiallyDelivered or DeliveryStatus.Cancelled);
             ScheduledDate = delivery.ScheduledDate.Date;
             var driverIdx = _driverIds.IndexOf(delivery.DeliveryPersonUserId);
             SelectedDriverIndex = driverIdx >= 0 ? driverIdx : 0;
