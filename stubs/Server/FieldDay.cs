@@ -216,7 +216,7 @@ public static class FieldDayApi
             day.CheckedOutAt, day.CheckedOutPlaceName);
 
     /// <summary>Where a position is, in the tenant's own terms: at a shop it sells to, or at the office; null elsewhere.</summary>
-    private static string? PlaceAt(Store store, int tenant, double? lat, double? lng)
+    public static string? PlaceAt(Store store, int tenant, double? lat, double? lng)
     {
         if (lat is not { } la || lng is not { } lo)
             return null;

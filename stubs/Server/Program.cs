@@ -48,6 +48,7 @@ public static class ServerHost
         api.MapFieldDay();
         api.MapOrders();
         api.MapMoney();
+        api.MapTracking();
         return app;
     }
 

@@ -15,6 +15,12 @@ public partial class AdminStaffActivityPage : ContentPage
         BindingContext = vm;
     }
 
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((AdminStaffActivityViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
+
     private void InitializeComponent()
     {
         Title = "Activity";

@@ -14,6 +14,12 @@ public partial class ReportViewPage : ContentPage
         BindingContext = vm;
     }
 
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        await ((ReportViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
+    }
+
     private void InitializeComponent()
     {
         var stringToBool = (IValueConverter)Application.Current!.Resources["StringToBool"];
