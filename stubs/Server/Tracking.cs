@@ -404,9 +404,9 @@ public sealed class StoreReports(Store store) : IReportService
     private static ReportTable Visits(Scope s)
     {
         var calls = s.Orders.Where(o => s.Keeps(o.PlacedAt, o.ShopId, o.PlacedByUserId))
-            .Select(o => (At: o.PlacedAt, o.ShopId, UserId: o.PlacedByUserId, Outcome: $"Order {o.OrderNumber}", Reason: (string?)null, Value: o.TotalAmount))
+            .Select(o => (At: o.PlacedAt, o.ShopId, UserId: o.PlacedByUserId, Outcome: $"Order {o.OrderNumber}", Reason: (string?)null, Value: (decimal?)o.TotalAmount))
             .Concat(s.Visits.Where(v => s.Keeps(v.At, v.ShopId, v.UserId))
-                .Select(v => (v.At, v.ShopId, v.UserId, Outcome: "No order", Reason: (string?)TrackingApi.ReasonLabel(v.Reason), Value: 0m)))
+                .Select(v => (v.At, v.ShopId, v.UserId, Outcome: "No order", Reason: (string?)TrackingApi.ReasonLabel(v.Reason), Value: (decimal?)null)))
             .Where(c => s.Finds(s.Shop(c.ShopId), s.Person(c.UserId), s.Beat(c.ShopId), c.Outcome, c.Reason))
             .OrderBy(c => c.At).ToList();
         ReportColumn[] columns = [Text("Shop", 1.6f), Text("Outcome"), Text("Date", 1.2f), Text("Salesperson"), Text("Reason", 1.2f), Text("Beat"),
