@@ -49,6 +49,7 @@ public static class ServerHost
         api.MapOrders();
         api.MapMoney();
         api.MapDeliveries();
+        api.MapTracking();
         return app;
     }
 
