@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
+using SalesPortal.Core.Enums;
 using SalesPortal.Server;
 
 namespace SalesPortal.MAUI.Tests;
@@ -86,6 +87,30 @@ public sealed class AppFixture : IAsyncLifetime
     }
 
     public static Task<T> ReadAsync<T>(Func<T> read) => UiThread.InvokeAsync(read);
+
+    /// <summary>The view model of the page on screen.</summary>
+    public static T Vm<T>() => (T)Phone.CurrentPage!.BindingContext!;
+
+    /// <summary>The password of everyone <see cref="Person"/> adds.</summary>
+    public const string Password = "Staff@2026";
+
+    public static string Email(string name) => $"{name.Split(' ')[0].ToLowerInvariant()}@demo.local";
+    public static string PhoneOf(string name) => $"+919800000{(int)name[0]:D3}";
+
+    /// <summary>Someone added earlier (set-up data): "Ravi Kumar" signs in as ravi@demo.local with <see cref="Password"/>.</summary>
+    public int Person(string name, UserRole role = UserRole.SalesPerson)
+    {
+        lock (Store.Gate)
+        {
+            var id = Store.NextId<UserAccount>();
+            Store.Users.Add(new UserAccount
+            {
+                Id = id, TenantId = 1, FullName = name, Email = Email(name), PhoneNumber = PhoneOf(name), Role = role,
+                PasswordHash = Passwords.Hash(Password),
+            });
+            return id;
+        }
+    }
 
     public static Task TypeAsync(string placeholder, string text) =>
         DoAsync(() => Shown().OfType<InputView>().Single(v => v.Placeholder == placeholder).Text = text);

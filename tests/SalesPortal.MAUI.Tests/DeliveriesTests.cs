@@ -20,7 +20,6 @@ namespace SalesPortal.MAUI.Tests;
 [Collection(AppCollection.Name)]
 public class DeliveriesTests(AppFixture app)
 {
-    private const string Password = "Staff@2026";
     private int dinesh, sai, om, tea;
 
     /// <summary>A fresh server with Dinesh, a delivery person who drives MH12AB1234, two shops and tea in the catalogue (set-up data).</summary>
@@ -96,8 +95,6 @@ public class DeliveriesTests(AppFixture app)
         lock (app.Store.Gate)
             return app.Store.OutstandingOf(shop);
     }
-
-    private static T Vm<T>() => (T)Phone.CurrentPage!.BindingContext!;
 
     private static Task GoAsync(string route) => DoAsync(() => Shell.Current.GoToAsync(route));
 

@@ -18,26 +18,10 @@ namespace SalesPortal.MAUI.Tests;
 [Collection(AppCollection.Name)]
 public class FieldDayTests(AppFixture app) : IDisposable
 {
-    private const string Password = "Staff@2026";
     private const double Lat = 18.5204, Lng = 73.8567;
 
     /// <summary>The phone's position is the device's, shared by every test: none is left behind.</summary>
     public void Dispose() => (Headless.Gps, Headless.Online) = (null, true);
-
-    /// <summary>Someone on the staff (set-up data); "Ravi Kumar" signs in as ravi@demo.local.</summary>
-    private int Person(string name, UserRole role = UserRole.SalesPerson)
-    {
-        lock (app.Store.Gate)
-        {
-            var id = app.Store.NextId<UserAccount>();
-            app.Store.Users.Add(new UserAccount
-            {
-                Id = id, TenantId = 1, FullName = name, Email = $"{name.Split(' ')[0].ToLowerInvariant()}@demo.local", Role = role,
-                PasswordHash = Passwords.Hash(Password),
-            });
-            return id;
-        }
-    }
 
     /// <summary>A shop on the books (set-up data).</summary>
     private int Shop(string name, double? lat = null, ShopApprovalStatus status = ShopApprovalStatus.Approved)
@@ -77,14 +61,12 @@ public class FieldDayTests(AppFixture app) : IDisposable
     private async Task<int> RaviAsync(Action<int>? setUp = null)
     {
         await app.LaunchAsync();
-        var ravi = Person("Ravi Kumar");
+        var ravi = app.Person("Ravi Kumar");
         setUp?.Invoke(ravi);
         Headless.Gps = new Location(Lat, Lng) { Accuracy = 10 };
         await SignInAsync("ravi@demo.local", Password);
         return ravi;
     }
-
-    private static T Vm<T>() => (T)Phone.CurrentPage!.BindingContext!;
 
     private static Task<List<string>> ShopsAsync<T>(Func<T, IEnumerable<RouteShopItem>> shops) =>
         ReadAsync(() => shops(Vm<T>()).Select(s => s.ShopName).ToList());
@@ -119,7 +101,7 @@ public class FieldDayTests(AppFixture app) : IDisposable
             var (sai, ganesh, laxmi, om) = (Shop("Sai Stores"), Shop("Ganesh Traders"), Shop("Laxmi General"), Shop("Om Kirana"));
             Shop("Navin Pending", status: ShopApprovalStatus.Pending);
             Beat("Aundh", ravi, [(today + 3) % 7], laxmi);
-            Beat("Baner", Person("Sita Devi"), [today], om);
+            Beat("Baner", app.Person("Sita Devi"), [today], om);
             kothrud = Beat("Kothrud", ravi, [today], sai, ganesh);
         });
 

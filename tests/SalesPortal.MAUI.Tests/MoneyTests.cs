@@ -62,8 +62,6 @@ public class MoneyTests(AppFixture app)
             return app.Store.RecordPayment(1, by, new RecordShopPaymentRequest(shop, mode, amount, on, null, null, null)).Receipt!;
     }
 
-    private static T Vm<T>() => (T)Phone.CurrentPage!.BindingContext!;
-
     private static Task GoAsync(string route) => DoAsync(() => Shell.Current.GoToAsync(route));
 
     private static Task PromptAsync(string? text) => DoAsync(() => Headless.OpenDialogs.Single(d => d.Kind == "prompt").Close(text));

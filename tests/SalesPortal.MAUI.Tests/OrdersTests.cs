@@ -18,26 +18,10 @@ namespace SalesPortal.MAUI.Tests;
 [Collection(AppCollection.Name)]
 public class OrdersTests(AppFixture app) : IDisposable
 {
-    private const string Password = "Staff@2026";
     private const double Lat = 18.5204, Lng = 73.8567;
     private int shop;
 
     public void Dispose() => Headless.Gps = null;
-
-    /// <summary>Someone on the staff (set-up data); "Ravi Kumar" signs in as ravi@demo.local.</summary>
-    private int Person(string name, UserRole role = UserRole.SalesPerson)
-    {
-        lock (app.Store.Gate)
-        {
-            var id = app.Store.NextId<UserAccount>();
-            app.Store.Users.Add(new UserAccount
-            {
-                Id = id, TenantId = 1, FullName = name, Email = $"{name.Split(' ')[0].ToLowerInvariant()}@demo.local", Role = role,
-                PasswordHash = Passwords.Hash(Password),
-            });
-            return id;
-        }
-    }
 
     /// <summary>
     /// A fresh server with a grocery shop at (<see cref="Lat"/>, <see cref="Lng"/>) on Ravi's beat for today, and the
@@ -46,7 +30,7 @@ public class OrdersTests(AppFixture app) : IDisposable
     private async Task<int> SetUpAsync()
     {
         await app.LaunchAsync();
-        var ravi = Person("Ravi Kumar");
+        var ravi = app.Person("Ravi Kumar");
         lock (app.Store.Gate)
         {
             var store = app.Store;
@@ -79,8 +63,6 @@ public class OrdersTests(AppFixture app) : IDisposable
         }
         return ravi;
     }
-
-    private static T Vm<T>() => (T)Phone.CurrentPage!.BindingContext!;
 
     private static async Task SignInAtTheShopAsync(string email = "ravi@demo.local", double lat = Lat)
     {
@@ -223,7 +205,7 @@ public class OrdersTests(AppFixture app) : IDisposable
     public async Task Cancelling_needs_a_reason_the_order_taker_or_the_office_and_from_the_field_the_same_day()
     {
         var ravi = await SetUpAsync();
-        var (sitas, yesterdays, todays) = (Placed(Person("Sita Devi")), Placed(ravi, daysAgo: 1), Placed(ravi));
+        var (sitas, yesterdays, todays) = (Placed(app.Person("Sita Devi")), Placed(ravi, daysAgo: 1), Placed(ravi));
         await SignInAtTheShopAsync();
         var api = app.App.Services.GetRequiredService<IApiService>();
         async Task<string> CancelAsync(ShopOrder order, string reason) =>
@@ -240,8 +222,8 @@ public class OrdersTests(AppFixture app) : IDisposable
     public async Task The_manager_finds_an_order_in_the_book_by_its_filters_and_opens_it()
     {
         var ravi = await SetUpAsync();
-        Person("Sita Devi");
-        Person("Mala Iyer", UserRole.Manager);
+        app.Person("Sita Devi");
+        app.Person("Mala Iyer", UserRole.Manager);
         var order = Placed(ravi);
         await SignInAsync("mala@demo.local", Password);
         await MenuAsync("Orders");
@@ -285,7 +267,7 @@ public class OrdersTests(AppFixture app) : IDisposable
     public async Task Approving_a_return_credits_the_shop_and_rejecting_needs_no_more_than_a_reason()
     {
         var ravi = await SetUpAsync();
-        Person("Mala Iyer", UserRole.Manager);
+        app.Person("Mala Iyer", UserRole.Manager);
         var order = Placed(ravi);
         lock (app.Store.Gate)
             foreach (var quantity in new[] { 1m, 2m })

@@ -37,17 +37,6 @@ public class ShopsTests(AppFixture app)
         }
     }
 
-    /// <summary>Someone on the staff (set-up data).</summary>
-    private int Person(string name, UserRole role)
-    {
-        lock (app.Store.Gate)
-        {
-            var id = app.Store.NextId<UserAccount>();
-            app.Store.Users.Add(new UserAccount { Id = id, TenantId = 1, FullName = name, Email = $"{id}@demo.local", Role = role });
-            return id;
-        }
-    }
-
     /// <summary>A beat walked by someone on some days, with shops in call order (set-up data).</summary>
     private void Beat(string name, int? walker, params int[] shopIds)
     {
@@ -67,8 +56,6 @@ public class ShopsTests(AppFixture app)
         lock (app.Store.Gate)
             return app.Store.Shops.Single(s => s.Id == id);
     }
-
-    private static T Vm<T>() => (T)Phone.CurrentPage!.BindingContext!;
 
     private static Task FillAsync<T>(Action<T> fill) => DoAsync(() => fill(Vm<T>()));
 
@@ -232,8 +219,8 @@ public class ShopsTests(AppFixture app)
     public async Task A_beat_is_made_for_the_salesman_on_his_days_and_edited()
     {
         await app.LaunchAsync();
-        var ravi = Person("Ravi Kumar", UserRole.SalesPerson);
-        Person("Dinesh Rao", UserRole.Accountant);
+        var ravi = app.Person("Ravi Kumar", UserRole.SalesPerson);
+        app.Person("Dinesh Rao", UserRole.Accountant);
         await SignInAsync();
         await MenuAsync("Beats");
         await TapAsync("Add beat");
@@ -317,8 +304,8 @@ public class ShopsTests(AppFixture app)
     public async Task A_vehicle_is_added_with_the_delivery_person_as_driver()
     {
         await app.LaunchAsync();
-        var dinesh = Person("Dinesh Rao", UserRole.DeliveryPerson);
-        Person("Ravi Kumar", UserRole.SalesPerson);
+        var dinesh = app.Person("Dinesh Rao", UserRole.DeliveryPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
         await SignInAsync();
         await MenuAsync("Vehicles");
         await TapAsync("Add vehicle");

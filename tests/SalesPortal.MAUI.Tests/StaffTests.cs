@@ -14,7 +14,6 @@ namespace SalesPortal.MAUI.Tests;
 [Collection(AppCollection.Name)]
 public class StaffTests(AppFixture app)
 {
-    private const string Password = "Staff@2026";
     private string home = "";
 
     [Fact]
@@ -72,7 +71,7 @@ public class StaffTests(AppFixture app)
     public async Task Switching_someone_off_signs_them_out_until_switched_on()
     {
         await LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
         await SignInOnTheirPhoneAsync("Ravi Kumar");
 
         await AsAdminAsync();
@@ -97,7 +96,7 @@ public class StaffTests(AppFixture app)
     public async Task A_changed_role_applies_at_the_next_sign_in()
     {
         await LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
         await SignInOnTheirPhoneAsync("Ravi Kumar");
 
         await AsAdminAsync();
@@ -117,7 +116,7 @@ public class StaffTests(AppFixture app)
     public async Task A_reset_password_goes_to_whatsapp_and_is_shown()
     {
         await LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
         await AsAdminAsync();
         await TapOnAsync<StaffRow>("Password", r => r.FullName == "Ravi Kumar");
         await AnswerAsync("Send them a random one");
@@ -133,7 +132,7 @@ public class StaffTests(AppFixture app)
     public async Task A_typed_password_is_checked_then_set_without_whatsapp_unless_asked()
     {
         await LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
         await AsAdminAsync();
         await TapOnAsync<StaffRow>("Password", r => r.FullName == "Ravi Kumar");
         await AnswerAsync("Type a password");
@@ -153,7 +152,7 @@ public class StaffTests(AppFixture app)
     public async Task A_removed_person_leaves_the_list_and_cannot_sign_in()
     {
         await LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
         await AsAdminAsync();
         await TapOnAsync<StaffRow>("Delete", r => r.FullName == "Ravi Kumar");
         await AnswerAsync("Delete");
@@ -169,7 +168,7 @@ public class StaffTests(AppFixture app)
     public async Task Blocking_field_orders_sends_a_salesman_to_quotations_at_his_next_sign_in()
     {
         await LaunchAsync();
-        var ravi = Person("Ravi Kumar", UserRole.SalesPerson);
+        var ravi = app.Person("Ravi Kumar", UserRole.SalesPerson);
         await AsAdminAsync();
         await TapOnAsync<StaffRow>("Permissions", r => r.FullName == "Ravi Kumar");
         await TapOnAsync<UserFeatureRow>("Block", r => r.Key == "field_orders");
@@ -186,8 +185,8 @@ public class StaffTests(AppFixture app)
     public async Task A_roles_defaults_reach_those_who_follow_it_but_not_an_allowed_exception()
     {
         await LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
-        var sita = Person("Sita Devi", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
+        var sita = app.Person("Sita Devi", UserRole.SalesPerson);
         lock (app.Store.Gate)
             app.Store.Users.Single(u => u.Id == sita).FeatureOverrides["field_orders"] = true;
         await AsAdminAsync();
@@ -206,9 +205,9 @@ public class StaffTests(AppFixture app)
     public async Task The_people_pickers_list_the_tenants_field_staff_switched_off_ones_marked()
     {
         await LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
-        var dinesh = Person("Dinesh Rao", UserRole.DeliveryPerson);
-        var gone = Person("Gopal Das", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
+        var dinesh = app.Person("Dinesh Rao", UserRole.DeliveryPerson);
+        var gone = app.Person("Gopal Das", UserRole.SalesPerson);
         lock (app.Store.Gate)
         {
             app.Store.Users.Single(u => u.Id == dinesh).IsActive = false;
@@ -226,7 +225,7 @@ public class StaffTests(AppFixture app)
     public async Task Only_the_three_staff_roles_are_given_and_only_by_the_office()
     {
         await LaunchAsync();
-        var ravi = Person("Ravi Kumar", UserRole.SalesPerson);
+        var ravi = app.Person("Ravi Kumar", UserRole.SalesPerson);
         await SignInAsync();
         var api = app.App.Services.GetRequiredService<IApiService>();
 
@@ -238,7 +237,7 @@ public class StaffTests(AppFixture app)
 
         await MenuAsync("Log out");
         await AnswerAsync("Log out");
-        Person("Sita Devi", UserRole.SalesPerson);
+        app.Person("Sita Devi", UserRole.SalesPerson);
         await SignInAsync(Email("Sita Devi"), Password);
         var refused = await Assert.ThrowsAsync<HttpRequestException>(() => api.PostAsync<object>("admin/users",
             new { firstName = "Gopal", lastName = "Das", email = "gopal@demo.local", phone = "+919800000099", tempPassword = Password, role = 3 }));
@@ -274,24 +273,6 @@ public class StaffTests(AppFixture app)
         await MenuAsync("Staff");
     }
 
-    /// <summary>Someone added earlier (set-up data): "Ravi Kumar" signs in as ravi@demo.local with <see cref="Password"/>.</summary>
-    private int Person(string name, UserRole role)
-    {
-        lock (app.Store.Gate)
-        {
-            var id = app.Store.NextId<UserAccount>();
-            app.Store.Users.Add(new UserAccount
-            {
-                Id = id, TenantId = 1, FullName = name, Email = Email(name), PhoneNumber = PhoneOf(name), Role = role,
-                PasswordHash = Passwords.Hash(Password),
-            });
-            return id;
-        }
-    }
-
-    private static string Email(string name) => $"{name.Split(' ')[0].ToLowerInvariant()}@demo.local";
-    private static string PhoneOf(string name) => $"+919800000{(int)name[0]:D3}";
-
     private static Task TapOnAsync<T>(string button, Func<T, bool> which) =>
         DoAsync(() => Shown().OfType<Button>().First(b => b.Text == button && b.BindingContext is T row && which(row)).SendClicked());
 
@@ -301,8 +282,6 @@ public class StaffTests(AppFixture app)
         await MenuAsync("Depot setup");
         await DoAsync(() => Shown().OfType<Frame>().First(f => Shown(f).OfType<Label>().Any(l => l.Text == door)).Tap());
     }
-
-    private static T Vm<T>() => (T)Phone.CurrentPage!.BindingContext!;
 
     private static Task PromptAsync(string text) => DoAsync(() => Headless.OpenDialogs.Single(d => d.Kind == "prompt").Close(text));
 }

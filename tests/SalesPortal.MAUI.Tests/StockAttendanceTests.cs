@@ -17,7 +17,6 @@ namespace SalesPortal.MAUI.Tests;
 [Collection(AppCollection.Name)]
 public class StockAttendanceTests(AppFixture app) : IDisposable
 {
-    private const string Password = "Staff@2026";
     private const double OfficeLat = 12.9716, OfficeLon = 77.5946;
 
     /// <summary>The phone's position is the device's, shared by every test: none is left behind.</summary>
@@ -123,7 +122,7 @@ public class StockAttendanceTests(AppFixture app) : IDisposable
     public async Task A_day_is_marked_one_by_one_and_the_rest_present_people_without_a_login_included()
     {
         await app.LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
         Member("Sunil Yadav", StaffType.Labour);
         Member("Mohan Lal", StaffType.Labour);
         await OpenAsync("Attendance");
@@ -164,7 +163,7 @@ public class StockAttendanceTests(AppFixture app) : IDisposable
     public async Task The_staff_list_holds_everyone_with_a_login_and_takes_people_without_one()
     {
         await app.LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
         await OpenAsync("Attendance");
         await TapAsync("Staff list");
         await TapAsync("Add person");
@@ -176,7 +175,7 @@ public class StockAttendanceTests(AppFixture app) : IDisposable
         await TapAsync("Save");
 
         Assert.Equal(["Demo Admin Admin · +919800000001 · has app login Not taken",
-                "Ravi Kumar Sales person · +919800000044 · has app login On the list",
+                $"Ravi Kumar Sales person · {PhoneOf("Ravi Kumar")} · has app login On the list",
                 "Sunil Yadav Accountant · 9876543210 · no login On the list"],
             await ReadAsync(() => Vm<AdminAttendanceStaffViewModel>().Rows.Select(r => $"{r.Name} {r.Subtitle} {r.StatusLabel}").ToList()));
     }
@@ -185,7 +184,7 @@ public class StockAttendanceTests(AppFixture app) : IDisposable
     public async Task A_person_with_a_login_keeps_their_account_name_and_can_be_taken_off_the_list()
     {
         await app.LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
         await OpenAsync("Attendance");
         await TapAsync("Staff list");
         await DoAsync(() => Vm<AdminAttendanceStaffViewModel>().EditCommand.Execute(Vm<AdminAttendanceStaffViewModel>().Rows[1]));
@@ -246,7 +245,7 @@ public class StockAttendanceTests(AppFixture app) : IDisposable
     private async Task MyAttendanceAsync(double lat, double lon)
     {
         await app.LaunchAsync();
-        Person("Ravi Kumar", UserRole.SalesPerson);
+        app.Person("Ravi Kumar", UserRole.SalesPerson);
         lock (app.Store.Gate)
             (app.Store.AttendanceSettingsOf(1).OfficeLatitude, app.Store.AttendanceSettingsOf(1).OfficeLongitude) = (OfficeLat, OfficeLon);
         Headless.Gps = new Location(lat, lon) { Accuracy = 10 };
@@ -280,17 +279,6 @@ public class StockAttendanceTests(AppFixture app) : IDisposable
         TenantId = 1, ProductId = product, ProductVariantId = pack, Kind = kind, Quantity = quantity, MovementDate = Ist.Today, RecordedByUserId = 1,
     });
 
-    /// <summary>Someone who signs in (set-up data): "Ravi Kumar" is ravi@demo.local with <see cref="Password"/>.</summary>
-    private void Person(string name, UserRole role)
-    {
-        lock (app.Store.Gate)
-            app.Store.Users.Add(new UserAccount
-            {
-                Id = app.Store.NextId<UserAccount>(), TenantId = 1, FullName = name, Email = $"{name.Split(' ')[0].ToLowerInvariant()}@demo.local",
-                PhoneNumber = "+919800000044", Role = role, PasswordHash = Passwords.Hash(Password),
-            });
-    }
-
     /// <summary>Someone on the attendance list without a login (set-up data).</summary>
     private int Member(string name, StaffType type)
     {
@@ -301,8 +289,6 @@ public class StockAttendanceTests(AppFixture app) : IDisposable
             return id;
         }
     }
-
-    private static T Vm<T>() => (T)Phone.CurrentPage!.BindingContext!;
 
     private static Task TapOnAsync<T>(string button, Func<T, bool> which) =>
         DoAsync(() => Shown().OfType<Button>().First(b => b.Text == button && b.BindingContext is T row && which(row)).SendClicked());

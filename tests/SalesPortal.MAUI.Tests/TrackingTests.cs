@@ -29,14 +29,6 @@ public class TrackingTests(AppFixture app)
             return make(app.Store);
     }
 
-    /// <summary>Someone on the field staff (set-up data).</summary>
-    private int Person(string name) => Add(s =>
-    {
-        var user = new UserAccount { Id = s.NextId<UserAccount>(), TenantId = 1, FullName = name, Email = $"{name[..4]}@demo.local", Role = UserRole.SalesPerson };
-        s.Users.Add(user);
-        return user.Id;
-    });
-
     private int Shop(string name) => Add(s =>
     {
         var shop = new FieldShop { Id = s.NextId<FieldShop>(), TenantId = 1, ShopName = name, ApprovalStatus = ShopApprovalStatus.Approved, Latitude = Lat, Longitude = Lng };
@@ -68,8 +60,6 @@ public class TrackingTests(AppFixture app)
         return 0;
     });
 
-    private static T Vm<T>() => (T)Phone.CurrentPage!.BindingContext!;
-
     private static Task GoAsync(string route) => DoAsync(() => Shell.Current.GoToAsync(route));
 
     private static Task TapRowAsync<T>(Func<T, bool> row) =>
@@ -79,8 +69,8 @@ public class TrackingTests(AppFixture app)
     public async Task The_live_map_lists_each_person_with_his_last_position_and_how_fresh_it_is()
     {
         await app.LaunchAsync();
-        var ravi = Person("Ravi Kumar");
-        Person("Sunil Deshmukh");
+        var ravi = app.Person("Ravi Kumar");
+        app.Person("Sunil Deshmukh");
         Ping(ravi, Lat + 0.001, DateTime.UtcNow.AddMinutes(-3));
         Ping(ravi, Lat, DateTime.UtcNow.AddMinutes(-40));
         await SignInAsync();
@@ -95,7 +85,7 @@ public class TrackingTests(AppFixture app)
     public async Task His_trail_for_a_day_joins_that_days_pings_in_time_order_with_the_stops_he_made()
     {
         await app.LaunchAsync();
-        var ravi = Person("Ravi Kumar");
+        var ravi = app.Person("Ravi Kumar");
         var sai = Shop("Sai Stores");
         Ping(ravi, 18.53, IstAt(0, 10));
         Ping(ravi, 18.52, IstAt(0, 9));
@@ -115,7 +105,7 @@ public class TrackingTests(AppFixture app)
     public async Task Switching_one_person_off_on_the_tracking_page_keeps_his_other_exceptions_and_ends_his_tracking()
     {
         await app.LaunchAsync();
-        var ravi = Person("Ravi Kumar");
+        var ravi = app.Person("Ravi Kumar");
         Add(s => s.Users.Single(u => u.Id == ravi).FeatureOverrides["field_orders"] = true);
         await SignInAsync();
         await GoAsync("admintracking");
@@ -136,7 +126,7 @@ public class TrackingTests(AppFixture app)
     public async Task The_team_list_opens_his_timeline_which_counts_his_orders_and_visits_by_ist_day()
     {
         await app.LaunchAsync();
-        var ravi = Person("Ravi Kumar");
+        var ravi = app.Person("Ravi Kumar");
         var sai = Shop("Sai Stores");
         // Both on the same UTC day (yesterday), on two IST days.
         Order(ravi, sai, IstAt(0, 0.1));
@@ -158,7 +148,7 @@ public class TrackingTests(AppFixture app)
     private async Task<ReportViewModel> OrdersReportAsync()
     {
         await app.LaunchAsync();
-        var ravi = Person("Ravi Kumar");
+        var ravi = app.Person("Ravi Kumar");
         var (sai, om) = (Shop("Sai Stores"), Shop("Om Traders"));
         Order(ravi, sai, IstAt(-3, 11));
         Order(ravi, om, IstAt(0, 0.5));
