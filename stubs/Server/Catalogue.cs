@@ -3,6 +3,7 @@ using SalesPortal.Core.Entities;
 using SalesPortal.Core.Enums;
 using SalesPortal.Core.Interfaces;
 using SalesPortal.Core.Time;
+using static SalesPortal.Server.Input;
 
 namespace SalesPortal.Server;
 
@@ -150,14 +151,11 @@ public static class CatalogueApi
                     ? Results.File(file.Bytes, file.ContentType) : ApiError.Result(404, "No such picture.");
         });
 
-    private static int TenantOf(HttpContext http) => http.Me().TenantId ?? 0;
-
     /// <summary>Everyone signed in reads the catalogue; only administrators and managers change it.</summary>
     private static IResult? Refused(HttpContext http) =>
-        http.Me().User.Role is UserRole.SuperAdmin or UserRole.TenantAdmin or UserRole.Manager
+        http.Me().IsOffice
             ? null : ApiError.Result(403, "Only a manager or an administrator can change the catalogue and field settings.");
 
-    private static string? Clean(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
 
     /// <summary>Two date windows share a day; an open end reaches forever.</summary>
     private static bool Overlap(DateTime? fromA, DateTime? toA, DateTime? fromB, DateTime? toB) =>
@@ -175,7 +173,7 @@ public static class CatalogueApi
     private static List<ProductListItem> Products(HttpContext http, Store store)
     {
         lock (store.Gate)
-            return [.. Catalogue(store, TenantOf(http)).OrderBy(p => p.Name).Select(p => new ProductListItem(p.Id, p.Name,
+            return [.. Catalogue(store, http.TenantOf()).OrderBy(p => p.Name).Select(p => new ProductListItem(p.Id, p.Name,
                 p.Sku, p.Unit, p.Mrp, p.SellingPrice, p.DefaultDiscountPercent, p.GstRatePercent, p.IsGstApplicable,
                 p.CasePackSize, p.IsActive, p.ImageUrl))];
     }
@@ -185,7 +183,7 @@ public static class CatalogueApi
     {
         lock (store.Gate)
         {
-            if (Catalogue(store, TenantOf(http)).FirstOrDefault(p => p.Id == id) is not { } p)
+            if (Catalogue(store, http.TenantOf()).FirstOrDefault(p => p.Id == id) is not { } p)
                 return ApiError.Result(404, "That product was not found.");
             return Results.Ok(new ProductDetail(p.Id, p.Name, p.Description, p.ImageUrl, p.Unit, p.Sku, p.Mrp,
                 p.DefaultDiscountPercent, p.IsActive, p.SellingPrice, p.HsnCode, p.GstRatePercent, p.IsGstApplicable,
@@ -202,7 +200,7 @@ public static class CatalogueApi
     {
         if (Refused(http) is { } refused)
             return refused;
-        var tenantId = TenantOf(http);
+        var tenantId = http.TenantOf();
         var packs = (req.Variants ?? []).Select(v => v with { Label = Clean(v.Label ?? v.VariantLabel), Sku = Clean(v.Sku) }).ToList();
         lock (store.Gate)
         {
@@ -307,7 +305,7 @@ public static class CatalogueApi
             return refused;
         lock (store.Gate)
         {
-            if (Catalogue(store, TenantOf(http)).FirstOrDefault(p => p.Id == id) is not { } product)
+            if (Catalogue(store, http.TenantOf()).FirstOrDefault(p => p.Id == id) is not { } product)
                 return ApiError.Result(404, "That product was not found.");
             product.IsDeleted = true;
             product.UpdatedAt = DateTime.UtcNow;
@@ -341,7 +339,7 @@ public static class CatalogueApi
     {
         lock (store.Gate)
         {
-            if (Catalogue(store, TenantOf(http)).FirstOrDefault(p => p.Id == productId) is not { } product)
+            if (Catalogue(store, http.TenantOf()).FirstOrDefault(p => p.Id == productId) is not { } product)
                 return ApiError.Result(404, "That product was not found.");
             return Results.Ok(store.ProductPrices.Where(p => p.ProductId == productId)
                 .OrderBy(p => p.Scope).ThenBy(p => p.ScopeValue).ThenByDescending(p => p.Priority)
@@ -370,7 +368,7 @@ public static class CatalogueApi
             return ApiError.Result(400, "The end date is before the start date.");
         lock (store.Gate)
         {
-            var tenantId = TenantOf(http);
+            var tenantId = http.TenantOf();
             if (Catalogue(store, tenantId).FirstOrDefault(p => p.Id == req.ProductId) is not { } product)
                 return ApiError.Result(404, "That product was not found.");
             var price = req.Id is { } id ? store.ProductPrices.FirstOrDefault(p => p.Id == id && p.ProductId == product.Id)
@@ -403,7 +401,7 @@ public static class CatalogueApi
         if (Refused(http) is { } refused)
             return refused;
         lock (store.Gate)
-            return rows(store).RemoveAll(r => r.Id == id && tenantOf(r) == TenantOf(http)) > 0
+            return rows(store).RemoveAll(r => r.Id == id && tenantOf(r) == http.TenantOf()) > 0
                 ? Results.NoContent() : ApiError.Result(404, missing);
     }
 
@@ -414,7 +412,7 @@ public static class CatalogueApi
     {
         lock (store.Gate)
         {
-            var products = Catalogue(store, TenantOf(http)).ToDictionary(p => p.Id);
+            var products = Catalogue(store, http.TenantOf()).ToDictionary(p => p.Id);
             return [.. store.MandatorySkus.Where(m => products.ContainsKey(m.ProductId)).Select(m => new MandatorySkuItem(
                 m.Id, m.ProductId, products[m.ProductId].Name, products[m.ProductId].Sku, m.MinQuantity, m.Message,
                 m.AppliesTo, m.AppliesToValue, m.AppliesToValue, m.Mode, m.ValidFrom, m.ValidTo, m.IsActive))];
@@ -441,7 +439,7 @@ public static class CatalogueApi
             return ApiError.Result(400, "The end date is before the start date.");
         lock (store.Gate)
         {
-            var tenantId = TenantOf(http);
+            var tenantId = http.TenantOf();
             if (Catalogue(store, tenantId).FirstOrDefault(p => p.Id == req.ProductId) is not { } product)
                 return ApiError.Result(404, "That product was not found.");
             var rule = req.Id is { } id ? store.MandatorySkus.FirstOrDefault(m => m.Id == id && m.TenantId == tenantId)
@@ -473,7 +471,7 @@ public static class CatalogueApi
     private static List<OfferDto> Offers(HttpContext http, Store store)
     {
         lock (store.Gate)
-            return [.. store.Offers.Where(o => o.TenantId == TenantOf(http) && !o.IsDeleted)
+            return [.. store.Offers.Where(o => o.TenantId == http.TenantOf() && !o.IsDeleted)
                 .OrderBy(o => o.SortOrder).ThenBy(o => o.Title)
                 .Select(o => new OfferDto(o.Id, o.Title, o.Description, o.Price, o.Currency, o.ImageUrl, o.ValidUntil, o.IsActive, o.SortOrder))];
     }
@@ -493,7 +491,7 @@ public static class CatalogueApi
             return ApiError.Result(400, "The price cannot be negative.");
         lock (store.Gate)
         {
-            var tenantId = TenantOf(http);
+            var tenantId = http.TenantOf();
             var offers = store.Offers.Where(o => o.TenantId == tenantId && !o.IsDeleted).ToList();
             var offer = id is null ? new FieldOffer { TenantId = tenantId } : offers.FirstOrDefault(o => o.Id == id);
             if (offer is null)
@@ -527,7 +525,7 @@ public static class CatalogueApi
             return refused;
         lock (store.Gate)
         {
-            if (store.Offers.FirstOrDefault(o => o.Id == id && o.TenantId == TenantOf(http) && !o.IsDeleted) is not { } offer)
+            if (store.Offers.FirstOrDefault(o => o.Id == id && o.TenantId == http.TenantOf() && !o.IsDeleted) is not { } offer)
                 return ApiError.Result(404, "That offer was not found.");
             offer.IsDeleted = true;
         }
@@ -540,7 +538,7 @@ public static class CatalogueApi
     private static List<ReturnReasonDto> ReturnReasons(bool? includeInactive, HttpContext http, Store store)
     {
         lock (store.Gate)
-            return [.. store.ReturnReasonsOf(TenantOf(http)).Where(r => r.IsActive || includeInactive == true)
+            return [.. store.ReturnReasonsOf(http.TenantOf()).Where(r => r.IsActive || includeInactive == true)
                 .Select(r => new ReturnReasonDto(r.Id, r.Name, r.IsResaleableByDefault, r.SortOrder, r.IsActive))];
     }
 
@@ -557,7 +555,7 @@ public static class CatalogueApi
             return ApiError.Result(400, "A reason needs a name.");
         lock (store.Gate)
         {
-            var tenantId = TenantOf(http);
+            var tenantId = http.TenantOf();
             var reasons = store.ReturnReasonsOf(tenantId);
             var reason = req.Id is { } id ? reasons.FirstOrDefault(r => r.Id == id) : new TenantReturnReason { TenantId = tenantId };
             if (reason is null)
@@ -590,7 +588,7 @@ public static class CatalogueApi
     {
         lock (store.Gate)
         {
-            var s = store.FieldSettingsOf(TenantOf(http));
+            var s = store.FieldSettingsOf(http.TenantOf());
             return new(s.OrderGeofenceRadiusMetres, s.ShopMatchRadiusMetres, s.PingIntervalSeconds, s.TrackingEnabled,
                 s.LocationPingRetentionDays);
         }
@@ -612,7 +610,7 @@ public static class CatalogueApi
             return ApiError.Result(400, "Locations can be kept for 1 to 180 days.");
         lock (store.Gate)
         {
-            var s = store.FieldSettingsOf(TenantOf(http));
+            var s = store.FieldSettingsOf(http.TenantOf());
             s.OrderGeofenceRadiusMetres = req.OrderGeofenceRadiusMetres;
             s.ShopMatchRadiusMetres = req.ShopMatchRadiusMetres;
             s.PingIntervalSeconds = Math.Max(60, req.PingIntervalSeconds);

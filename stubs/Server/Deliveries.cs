@@ -3,6 +3,7 @@ using SalesPortal.Core.Entities;
 using SalesPortal.Core.Enums;
 using SalesPortal.Core.Interfaces;
 using SalesPortal.Core.Time;
+using static SalesPortal.Server.Input;
 
 namespace SalesPortal.Server;
 
@@ -34,8 +35,6 @@ public sealed partial class Store
     /// <summary>The money taken at a drop's door, as it stands (reversed receipts left out).</summary>
     public List<ShopReceipt> DoorReceiptsOf(OrderDelivery d) =>
         [.. Receipts.Where(r => r.DeliveryId == d.Id && r.Source == CollectionSource.Door && !r.IsVoided)];
-
-    private string? FullNameOf(int? userId) => Users.FirstOrDefault(u => u.Id == userId)?.FullName;
 
     public static bool IsDeliveryOffice(UserAccount user) =>
         user.Role is UserRole.SuperAdmin or UserRole.TenantAdmin or UserRole.Manager or UserRole.Accountant;
@@ -77,13 +76,13 @@ public sealed partial class Store
             [.. order.Items.Select(Line)],
             [.. receipts.Select(r => new DropPaymentDto(r.Mode, r.Amount, r.ReferenceNumber)),
                 .. d.CreditBooked > 0 ? [new DropPaymentDto(PaymentMode.Credit, d.CreditBooked, null)] : Array.Empty<DropPaymentDto>()],
-            FullNameOf(d.DeliveryPersonUserId));
+            NameOf(d.DeliveryPersonUserId));
     }
 
     /// <summary>An order's drop as the order pages show it (the body of <see cref="DeliveryOf"/>).</summary>
     private OrderDeliveryDto? BookingOf(ShopOrder order) => DeliveryOfOrder(order.Id) is not { } d ? null
-        : new(d.Id, d.ScheduledDate, d.Status, d.DeliveryPersonUserId, FullNameOf(d.DeliveryPersonUserId),
-            Vehicles.FirstOrDefault(v => v.Id == d.VehicleId)?.RegistrationNumber, d.ScheduleNote, d.ScheduleNoteAt, FullNameOf(d.ScheduleNoteByUserId),
+        : new(d.Id, d.ScheduledDate, d.Status, d.DeliveryPersonUserId, NameOf(d.DeliveryPersonUserId),
+            Vehicles.FirstOrDefault(v => v.Id == d.VehicleId)?.RegistrationNumber, d.ScheduleNote, d.ScheduleNoteAt, NameOf(d.ScheduleNoteByUserId),
             [.. DoorReceiptsOf(d).Select(r => new DeliveryCollectionDto(r.Mode, r.Amount, r.ReferenceNumber, r.ReceivedAt))], d.FailureReason);
 
     /// <summary>A delivery person's drops, every day's: the phone picks the day (the body of <see cref="DeliveriesFor"/>).</summary>
@@ -114,8 +113,6 @@ public static class DeliveriesApi
         signedIn.MapPost("field/my-deliveries/{id:int}/correct", Correct);
         signedIn.MapGet("field/orders/{id:int}/delivery", OrderDrop);
     }
-
-    private static string? Clean(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
 
     private static string Describe(DeliveryStatus status) => status switch
     {

@@ -4,6 +4,7 @@ using SalesPortal.Core.Enums;
 using SalesPortal.Core.Geo;
 using SalesPortal.Core.Interfaces;
 using SalesPortal.Core.Time;
+using static SalesPortal.Server.Input;
 
 namespace SalesPortal.Server;
 
@@ -159,7 +160,6 @@ public static class FieldDayApi
                         return Refused(s.ClientRefId, "A shop name is required.");
                     if ((s.Latitude ?? s.Longitude) is not null && !Placed(s.Latitude, s.Longitude))
                         return Refused(s.ClientRefId, "A location needs a latitude (-90 to 90) and a longitude (-180 to 180).");
-                    static string? Clean(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
                     // The phone number is what tells a shop a colleague registered already (the last ten digits).
                     static string Digits(string? phone) => new([.. (phone ?? "").Where(char.IsDigit).TakeLast(10)]);
                     if (Digits(s.Phone) is { Length: 10 } phone && store.Shops.FirstOrDefault(x => x.TenantId == tenant && !x.IsDeleted

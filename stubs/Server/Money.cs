@@ -169,9 +169,7 @@ public static class MoneyApi
     private static IResult Refused(int status, WriteOffOutcome outcome, string message) =>
         Results.Json(new SettleRefusal(message, false, message, outcome), statusCode: status);
 
-    private static bool IsOffice(Caller me) => me.User.Role is UserRole.SuperAdmin or UserRole.TenantAdmin or UserRole.Manager;
 
-    private static string? NameOf(Store store, int? userId) => store.Users.FirstOrDefault(u => u.Id == userId)?.FullName;
 
     private static FieldShop? ShopOf(Store store, Caller me, int shopId) =>
         store.Shops.FirstOrDefault(s => s.Id == shopId && s.TenantId == (me.TenantId ?? 0) && !s.IsDeleted);
@@ -187,7 +185,7 @@ public static class MoneyApi
 
     private static ShopPaymentDto Dto(Store store, ShopReceipt r) => new(r.Id, r.ShopId, store.Shops.Single(s => s.Id == r.ShopId).ShopName,
         r.Mode, r.Amount, r.ReceivedAt, r.ReferenceNumber, r.DeliveryId, store.BillNumberOf(r.DeliveryId), r.Notes,
-        NameOf(store, r.ReceivedByUserId) ?? "", r.IsVoided, r.VoidedAt, NameOf(store, r.VoidedByUserId), r.VoidReason);
+        store.NameOf(r.ReceivedByUserId) ?? "", r.IsVoided, r.VoidedAt, store.NameOf(r.VoidedByUserId), r.VoidReason);
 
     // ---- A shop's account (E39-E41)
 
@@ -254,7 +252,7 @@ public static class MoneyApi
         {
             if (store.Receipts.FirstOrDefault(r => r.Id == id && r.TenantId == (me.TenantId ?? 0)) is not { } receipt)
                 return ApiError.Result(404, "That receipt was not found.");
-            if (!IsOffice(me) && receipt.ReceivedByUserId != me.User.Id)
+            if (!me.IsOffice && receipt.ReceivedByUserId != me.User.Id)
                 return ApiError.Result(403, "Only the person who took this receipt, or the office, can reverse it.");
             if (receipt.IsVoided)
                 return ApiError.Result(409, "That receipt was already reversed.");
@@ -274,8 +272,8 @@ public static class MoneyApi
     // ---- Write-offs (E44-E46)
 
     private static ShopWriteOffDto Dto(Store store, ShopWriteOff w) => new(w.Id, w.ShopId, store.Shops.Single(s => s.Id == w.ShopId).ShopName,
-        w.Amount, w.WrittenOffAt, w.Reason, w.DeliveryId, store.BillNumberOf(w.DeliveryId), NameOf(store, w.WrittenOffByUserId) ?? "",
-        w.IsReversed, w.ReversedAt, NameOf(store, w.ReversedByUserId), w.ReversalReason);
+        w.Amount, w.WrittenOffAt, w.Reason, w.DeliveryId, store.BillNumberOf(w.DeliveryId), store.NameOf(w.WrittenOffByUserId) ?? "",
+        w.IsReversed, w.ReversedAt, store.NameOf(w.ReversedByUserId), w.ReversalReason);
 
     /// <summary>E44. Write-offs, newest first, for one shop or all.</summary>
     private static IResult WriteOffs(int? shopId, HttpContext http, Store store)
@@ -293,7 +291,7 @@ public static class MoneyApi
     private static IResult WriteOff(RecordWriteOffRequest req, HttpContext http, Store store)
     {
         var me = http.Me();
-        if (!IsOffice(me))
+        if (!me.IsOffice)
             return ApiError.Result(403, "Only a manager or an administrator can write off a balance.");
         lock (store.Gate)
         {
@@ -334,7 +332,7 @@ public static class MoneyApi
     private static IResult ReverseWriteOff(int id, ReverseWriteOffRequest req, HttpContext http, Store store)
     {
         var me = http.Me();
-        if (!IsOffice(me))
+        if (!me.IsOffice)
             return ApiError.Result(403, "Only a manager or an administrator can reverse a write-off.");
         lock (store.Gate)
         {
@@ -371,7 +369,7 @@ public static class MoneyApi
         var me = http.Me();
         lock (store.Gate)
         {
-            var receipts = store.Receipts.Where(r => r.TenantId == (me.TenantId ?? 0) && (IsOffice(me) || r.ReceivedByUserId == me.User.Id)
+            var receipts = store.Receipts.Where(r => r.TenantId == (me.TenantId ?? 0) && (me.IsOffice || r.ReceivedByUserId == me.User.Id)
                     && r.ReceivedAt.ToIst().Date >= first && r.ReceivedAt.ToIst().Date <= last)
                 .OrderByDescending(r => r.ReceivedAt).ThenByDescending(r => r.Id).ToList();
             var rows = receipts.Select(r =>
@@ -380,14 +378,14 @@ public static class MoneyApi
                 var order = store.OrderOfDelivery(r.DeliveryId);
                 var bill = order is null ? null : store.BillsOf(shop.Id).FirstOrDefault(b => b.Order == order);
                 return new CollectionRowDto(r.Id, r.Source, r.ReceivedAt, r.Mode, r.Amount, shop.Id, shop.ShopName, shop.Phone, r.ReceivedByUserId,
-                    NameOf(store, r.ReceivedByUserId), r.DeliveryId, store.BillNumberOf(r.DeliveryId), order?.OrderNumber, r.ReferenceNumber, r.Notes,
+                    store.NameOf(r.ReceivedByUserId), r.DeliveryId, store.BillNumberOf(r.DeliveryId), order?.OrderNumber, r.ReferenceNumber, r.Notes,
                     bill?.Invoiced, store.OutstandingOf(shop.Id), r.IsVoided, r.VoidReason);
             }).ToList();
             var counted = receipts.Where(r => !r.IsVoided).ToList();
             decimal Total(PaymentMode mode) => counted.Where(r => r.Mode == mode).Sum(r => r.Amount);
             return Results.Ok(new CollectionsDto(first, last, rows, counted.Sum(r => r.Amount), Total(PaymentMode.Cash), Total(PaymentMode.Upi),
                 Total(PaymentMode.Online), Total(PaymentMode.Cheque),
-                [.. counted.GroupBy(r => r.ReceivedByUserId).Select(g => new CollectorTotalDto(g.Key, NameOf(store, g.Key), g.Count(),
+                [.. counted.GroupBy(r => r.ReceivedByUserId).Select(g => new CollectorTotalDto(g.Key, store.NameOf(g.Key), g.Count(),
                     g.Sum(r => r.Amount), g.Where(r => r.Mode == PaymentMode.Cash).Sum(r => r.Amount))).OrderByDescending(c => c.Total)],
                 receipts.Count - counted.Count));
         }
@@ -397,7 +395,7 @@ public static class MoneyApi
     private static (List<ShopBalanceDto>? Owing, IResult? Refused) Owing(HttpContext http, Store store)
     {
         var me = http.Me();
-        if (!IsOffice(me))
+        if (!me.IsOffice)
             return (null, ApiError.Result(403, "Only a manager or an administrator can see the outstanding book."));
         return ([.. store.Shops.Where(s => s.TenantId == (me.TenantId ?? 0) && !s.IsDeleted).Select(s => BalanceOf(store, s))
             .Where(b => b.Outstanding > 0).OrderByDescending(b => b.Outstanding).ThenBy(b => b.ShopName)], null);

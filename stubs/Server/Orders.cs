@@ -136,9 +136,7 @@ public static class OrdersApi
     }
 
     /// <summary>Administrators and managers see and change every order and approve returns; the field, its own orders.</summary>
-    private static bool IsOffice(Caller me) => me.User.Role is UserRole.SuperAdmin or UserRole.TenantAdmin or UserRole.Manager;
 
-    private static string? NameOf(Store store, int? userId) => store.Users.FirstOrDefault(u => u.Id == userId)?.FullName;
 
     private static ShopOrder? OrderOf(Store store, Caller me, int id) =>
         store.Orders.FirstOrDefault(o => o.Id == id && o.TenantId == (me.TenantId ?? 0));
@@ -247,7 +245,7 @@ public static class OrdersApi
     private static ShopOrderListItemDto Item(Store store, ShopOrder o)
     {
         var delivery = store.DeliveryOf(o);
-        return new(o.Id, o.OrderNumber, store.BillNumberOf(delivery?.DeliveryId), o.Status, o.PlacedAt, o.DeliveryDate, NameOf(store, o.PlacedByUserId) ?? "", o.SubTotal,
+        return new(o.Id, o.OrderNumber, store.BillNumberOf(delivery?.DeliveryId), o.Status, o.PlacedAt, o.DeliveryDate, store.NameOf(o.PlacedByUserId) ?? "", o.SubTotal,
             o.DiscountAmount, o.GstAmount, o.TotalAmount, o.Items.Count, o.Notes, delivery?.ScheduledDate, delivery?.Status,
             delivery?.DeliveryPersonName, o.PlacedByUserId);
     }
@@ -292,7 +290,7 @@ public static class OrdersApi
             if (OrderOf(store, http.Me(), id) is not { } order)
                 return ApiError.Result(404, "That order was not found.");
             return Results.Ok(store.OrderAudits.Where(a => a.OrderId == order.Id).OrderByDescending(a => a.Id)
-                .Select(a => new ShopOrderAuditDto(a.Id, a.CreatedAt, a.Action, NameOf(store, a.CreatedBy)!, a.StatusAtEdit, a.OldTotalAmount,
+                .Select(a => new ShopOrderAuditDto(a.Id, a.CreatedAt, a.Action, store.NameOf(a.CreatedBy)!, a.StatusAtEdit, a.OldTotalAmount,
                     a.NewTotalAmount, a.ChangeSummary, a.Reason, a.LedgerAdjustmentAmount)).ToList());
         }
     }
@@ -311,7 +309,7 @@ public static class OrdersApi
         lock (store.Gate)
         {
             var route = store.Routes.FirstOrDefault(r => r.Id == routeId && r.TenantId == (me.TenantId ?? 0));
-            var orders = store.Orders.Where(o => o.TenantId == (me.TenantId ?? 0) && (IsOffice(me) || o.PlacedByUserId == me.User.Id)
+            var orders = store.Orders.Where(o => o.TenantId == (me.TenantId ?? 0) && (me.IsOffice || o.PlacedByUserId == me.User.Id)
                     && (from is null || o.PlacedAt.ToIst().Date >= from.Value.Date) && (to is null || o.PlacedAt.ToIst().Date <= to.Value.Date)
                     && (placedBy is null || o.PlacedByUserId == placedBy) && (routeId is null || route?.Shops.Any(s => s.ShopId == o.ShopId) == true))
                 .Where(o => tab switch
@@ -346,7 +344,7 @@ public static class OrdersApi
     /// </summary>
     private static IResult? Locked(Store store, Caller me, ShopOrder order, string change)
     {
-        if (!IsOffice(me) && order.PlacedByUserId != me.User.Id)
+        if (!me.IsOffice && order.PlacedByUserId != me.User.Id)
             return ApiError.Result(403, $"Only the salesman who took this order, or the office, can {change} it.");
         if (order.Status == FieldOrderStatus.Cancelled)
             return ApiError.Result(409, $"{order.OrderNumber} is already cancelled.");
@@ -420,7 +418,7 @@ public static class OrdersApi
                 return ApiError.Result(404, "That order was not found.");
             if (Locked(store, me, order, "cancel") is { } locked)
                 return locked;
-            if (!IsOffice(me) && order.PlacedAt.ToIst().Date < Ist.Today)
+            if (!me.IsOffice && order.PlacedAt.ToIst().Date < Ist.Today)
                 return ApiError.Result(409, $"{order.OrderNumber} was taken on an earlier day; ask the office to cancel it.");
             var amount = order.TotalAmount;
             var audit = new ShopOrderAudit
@@ -451,7 +449,7 @@ public static class OrdersApi
         var names = r.Items.Select(i => i.ReasonName).Distinct().ToList();
         return new(r.Id, shop.Id, shop.ShopName, r.DeliveryId, null, r.FieldOrderId,
             store.Orders.FirstOrDefault(o => o.Id == r.FieldOrderId)?.OrderNumber, shop.Phone, r.Reason, r.Status, r.TotalAmount, r.ReturnedAt,
-            r.Notes, NameOf(store, r.ApprovedByUserId), r.ApprovedAt, r.RejectionReason,
+            r.Notes, store.NameOf(r.ApprovedByUserId), r.ApprovedAt, r.RejectionReason,
             [.. r.Items.Select(i => new ReturnLineDto(i.Id, i.ProductId, i.Sku!, i.ProductName, i.Quantity, i.UnitPrice, i.LineTotal, i.Reason,
                 i.IsResaleable, i.ReturnReasonId, i.ReasonName))],
             names.Count == 1 ? names[0] : string.Join(", ", names), r.RaisedAtDelivery);
@@ -463,7 +461,7 @@ public static class OrdersApi
         var me = http.Me();
         lock (store.Gate)
             return Results.Ok(store.ReturnNotes.Where(r => r.TenantId == (me.TenantId ?? 0) && (status is null || r.Status == status)
-                    && (IsOffice(me) || r.CreatedBy == me.User.Id))
+                    && (me.IsOffice || r.CreatedBy == me.User.Id))
                 .OrderByDescending(r => r.ReturnedAt).Select(r => Dto(store, r)).ToList());
     }
 
@@ -522,7 +520,7 @@ public static class OrdersApi
     /// <summary>A pending return the office may decide on, or why not.</summary>
     private static (ReturnNote? Note, IResult? Refused) Pending(Store store, Caller me, int id)
     {
-        if (!IsOffice(me))
+        if (!me.IsOffice)
             return (null, ApiError.Result(403, "Only a manager or an administrator can approve or reject a return."));
         if (store.ReturnNotes.FirstOrDefault(r => r.Id == id && r.TenantId == (me.TenantId ?? 0)) is not { } note)
             return (null, ApiError.Result(404, "That return was not found."));

@@ -9,6 +9,12 @@ public record ApiError(string Error)
     public static IResult Result(int status, string message) => Results.Json(new ApiError(message), statusCode: status);
 }
 
+/// <summary>What a request's free text becomes when stored: trimmed, and null when blank.</summary>
+public static class Input
+{
+    public static string? Clean(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
+}
+
 /// <summary>
 /// Builds the server. Each build has its own fresh in-memory state, so a test fixture can start one on a
 /// free port: <c>await ServerHost.StartAsync("--urls=http://127.0.0.1:0", "--AccessTokenMinutes=0.05")</c>.

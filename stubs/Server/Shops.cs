@@ -2,6 +2,7 @@
 using SalesPortal.Core.Entities;
 using SalesPortal.Core.Enums;
 using SalesPortal.Core.Interfaces;
+using static SalesPortal.Server.Input;
 
 namespace SalesPortal.Server;
 
@@ -95,18 +96,11 @@ public static class ShopsApi
         signedIn.MapPost("field/admin/vehicles", SaveVehicle);
     }
 
-    private static int TenantOf(HttpContext http) => http.Me().TenantId ?? 0;
-
-    private static bool IsOffice(HttpContext http) => http.Me().User.Role is UserRole.SuperAdmin or UserRole.TenantAdmin or UserRole.Manager;
-
     /// <summary>Shops, beats and vans are the office's to change; everyone signed in may read a shop and the beats.</summary>
     private static IResult? Refused(HttpContext http) =>
-        IsOffice(http) ? null : ApiError.Result(403, "Only a manager or an administrator can manage shops, beats and vehicles.");
+        http.Me().IsOffice ? null : ApiError.Result(403, "Only a manager or an administrator can manage shops, beats and vehicles.");
 
-    private static string? Clean(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
 
-    private static string? NameOf(Store store, int? userId) =>
-        userId is null ? null : store.Users.FirstOrDefault(u => u.Id == userId)?.FullName;
 
     // ---- Shops (E20-E27)
 
@@ -118,9 +112,9 @@ public static class ShopsApi
 
     private static AdminShopDto ShopDto(Store store, FieldShop s) => new(s.Id, s.ShopName, s.OwnerName!, s.Phone!, s.Category!,
         s.City!, s.Address!, s.GstNumber!, s.Latitude, s.Longitude, s.IsActive, s.IsVerified, s.ApprovalStatus, s.ApprovalNote!,
-        s.CancellationNote!, s.ApprovalAt, NameOf(store, s.ApprovalByUserId)!, s.ResubmitCount, s.RegisteredByUserId,
-        NameOf(store, s.RegisteredByUserId)!, store.OutstandingOf(s.Id), s.CreditLimit, s.CreatedAt, s.ClosedAt, s.ClosureReason,
-        NameOf(store, s.ClosedByUserId), s.ReopenedAt,
+        s.CancellationNote!, s.ApprovalAt, store.NameOf(s.ApprovalByUserId)!, s.ResubmitCount, s.RegisteredByUserId,
+        store.NameOf(s.RegisteredByUserId)!, store.OutstandingOf(s.Id), s.CreditLimit, s.CreatedAt, s.ClosedAt, s.ClosureReason,
+        store.NameOf(s.ClosedByUserId), s.ReopenedAt,
         [.. RoutesOf(store, s.TenantId).Where(r => r.Shops.Any(x => x.ShopId == s.Id)).OrderBy(r => r.Name).Select(r => r.Name)]);
 
     /// <summary>E20. One approval state, a search over names, phone and place; closed shops only when asked.</summary>
@@ -130,7 +124,7 @@ public static class ShopsApi
             return refused;
         var term = Clean(search);
         lock (store.Gate)
-            return Results.Ok(ShopsOf(store, TenantOf(http))
+            return Results.Ok(ShopsOf(store, http.TenantOf())
                 .Where(s => status is null || s.ApprovalStatus == status)
                 .Where(s => includeClosed == true || s.ClosedAt is null)
                 .Where(s => term is null || new[] { s.ShopName, s.OwnerName, s.Phone, s.City, s.Address }.Any(t => t?.Contains(term, AnyCase) == true))
@@ -141,7 +135,7 @@ public static class ShopsApi
     private static IResult ById(int id, HttpContext http, Store store)
     {
         lock (store.Gate)
-            return ShopsOf(store, TenantOf(http)).FirstOrDefault(s => s.Id == id) is { } shop
+            return ShopsOf(store, http.TenantOf()).FirstOrDefault(s => s.Id == id) is { } shop
                 ? Results.Ok(ShopDto(store, shop)) : ApiError.Result(404, "That shop was not found.");
     }
 
@@ -167,8 +161,8 @@ public static class ShopsApi
         var me = http.Me();
         lock (store.Gate)
         {
-            var shop = id is null ? new FieldShop { TenantId = TenantOf(http), CreatedBy = me.User.Id }
-                : ShopsOf(store, TenantOf(http)).FirstOrDefault(s => s.Id == id);
+            var shop = id is null ? new FieldShop { TenantId = http.TenantOf(), CreatedBy = me.User.Id }
+                : ShopsOf(store, http.TenantOf()).FirstOrDefault(s => s.Id == id);
             if (shop is null)
                 return ApiError.Result(404, "That shop was not found.");
             shop.ShopName = name;
@@ -200,7 +194,7 @@ public static class ShopsApi
     /// <summary>A shop of the caller's tenant, for a decision by the office.</summary>
     private static IResult? Find(int id, HttpContext http, Store store, out FieldShop shop)
     {
-        shop = ShopsOf(store, TenantOf(http)).FirstOrDefault(s => s.Id == id)!;
+        shop = ShopsOf(store, http.TenantOf()).FirstOrDefault(s => s.Id == id)!;
         return Refused(http) ?? (shop is null ? ApiError.Result(404, "That shop was not found.") : null);
     }
 
@@ -244,10 +238,10 @@ public static class ShopsApi
             return ApiError.Result(400, "Say why the registration is withdrawn.");
         lock (store.Gate)
         {
-            var shop = ShopsOf(store, TenantOf(http)).FirstOrDefault(s => s.Id == id);
+            var shop = ShopsOf(store, http.TenantOf()).FirstOrDefault(s => s.Id == id);
             if (shop is null)
                 return ApiError.Result(404, "That shop was not found.");
-            if (!IsOffice(http) && shop.RegisteredByUserId != http.Me().User.Id)
+            if (!http.Me().IsOffice && shop.RegisteredByUserId != http.Me().User.Id)
                 return ApiError.Result(403, "Only the office or the salesman who registered a shop can withdraw it.");
             if (shop.ApprovalStatus is not (ShopApprovalStatus.Pending or ShopApprovalStatus.Rejected))
                 return ApiError.Result(409, $"{shop.ShopName} is {shop.ApprovalStatus.ToString().ToLowerInvariant()}; only a registration still undecided can be withdrawn.");
@@ -302,7 +296,7 @@ public static class ShopsApi
     // ---- Beats (E65-E69)
 
     private static RouteDto RouteDto(Store store, SalesRoute r) => new(r.Id, r.Name, r.Code, r.AssignedUserId,
-        NameOf(store, r.AssignedUserId), r.IsActive, [.. r.Schedules.Select(d => d.DayOfWeek).Order()],
+        store.NameOf(r.AssignedUserId), r.IsActive, [.. r.Schedules.Select(d => d.DayOfWeek).Order()],
         [.. r.Shops.OrderBy(x => x.SortOrder).Select(x => (Row: x, Shop: (FieldShop)x.Shop)).Select(p => new RouteShopRowDto(
             p.Row.Id, p.Shop.Id, p.Shop.ShopName, p.Shop.Address ?? p.Shop.City, p.Row.SortOrder, p.Shop.Latitude, p.Shop.Longitude))]);
 
@@ -310,14 +304,14 @@ public static class ShopsApi
     private static List<RouteDto> Routes(HttpContext http, Store store)
     {
         lock (store.Gate)
-            return [.. RoutesOf(store, TenantOf(http)).OrderBy(r => r.Name).Select(r => RouteDto(store, r))];
+            return [.. RoutesOf(store, http.TenantOf()).OrderBy(r => r.Name).Select(r => RouteDto(store, r))];
     }
 
     /// <summary>E66.</summary>
     private static IResult RouteById(int id, HttpContext http, Store store)
     {
         lock (store.Gate)
-            return RoutesOf(store, TenantOf(http)).FirstOrDefault(r => r.Id == id) is { } route
+            return RoutesOf(store, http.TenantOf()).FirstOrDefault(r => r.Id == id) is { } route
                 ? Results.Ok(RouteDto(store, route)) : ApiError.Result(404, "That beat was not found.");
     }
 
@@ -332,7 +326,7 @@ public static class ShopsApi
             return ApiError.Result(400, "A beat needs a name.");
         if (days.Any(d => d is < 0 or > 6))
             return ApiError.Result(400, "Days run from 0 (Sunday) to 6 (Saturday).");
-        var tenantId = TenantOf(http);
+        var tenantId = http.TenantOf();
         lock (store.Gate)
         {
             var route = req.Id is > 0 ? RoutesOf(store, tenantId).FirstOrDefault(r => r.Id == req.Id)
@@ -375,7 +369,7 @@ public static class ShopsApi
         var ids = req.ShopIds ?? req.ShopIdsInOrder ?? [];
         lock (store.Gate)
         {
-            var tenantId = TenantOf(http);
+            var tenantId = http.TenantOf();
             if (RoutesOf(store, tenantId).FirstOrDefault(r => r.Id == id) is not { } route)
                 return ApiError.Result(404, "That beat was not found.");
             var shops = new List<Shop>();
@@ -411,7 +405,7 @@ public static class ShopsApi
             return refused;
         lock (store.Gate)
         {
-            if (RoutesOf(store, TenantOf(http)).FirstOrDefault(r => r.Id == id) is not { } route)
+            if (RoutesOf(store, http.TenantOf()).FirstOrDefault(r => r.Id == id) is not { } route)
                 return ApiError.Result(404, "That beat was not found.");
             (route.IsDeleted, route.UpdatedAt) = (true, DateTime.UtcNow);
         }
@@ -429,8 +423,8 @@ public static class ShopsApi
         if (Refused(http) is { } refused)
             return refused;
         lock (store.Gate)
-            return Results.Ok(VehiclesOf(store, TenantOf(http)).OrderBy(v => v.RegistrationNumber).Select(v => new VehicleDto(v.Id,
-                v.RegistrationNumber, v.VehicleType!, v.CapacityKg, v.AssignedUserId, NameOf(store, v.AssignedUserId), v.IsActive)).ToList());
+            return Results.Ok(VehiclesOf(store, http.TenantOf()).OrderBy(v => v.RegistrationNumber).Select(v => new VehicleDto(v.Id,
+                v.RegistrationNumber, v.VehicleType!, v.CapacityKg, v.AssignedUserId, store.NameOf(v.AssignedUserId), v.IsActive)).ToList());
     }
 
     /// <summary>E71. A registration is one vehicle however it is spaced; the driver is an active delivery person.</summary>
@@ -445,7 +439,7 @@ public static class ShopsApi
             return ApiError.Result(400, "Capacity cannot be negative.");
         static string Plate(string text) => new([.. text.Where(char.IsLetterOrDigit)]);
         var id = req.VehicleId ?? req.Id;
-        var tenantId = TenantOf(http);
+        var tenantId = http.TenantOf();
         lock (store.Gate)
         {
             var vehicle = id is null ? new DeliveryVehicle { Id = store.NextId<DeliveryVehicle>(), TenantId = tenantId }

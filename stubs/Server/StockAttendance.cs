@@ -4,6 +4,7 @@ using SalesPortal.Core.Enums;
 using SalesPortal.Core.Geo;
 using SalesPortal.Core.Interfaces;
 using SalesPortal.Core.Time;
+using static SalesPortal.Server.Input;
 
 namespace SalesPortal.Server;
 
@@ -124,11 +125,9 @@ public static class StockAttendanceApi
     /// <summary>A distance as people say it: metres up close, kilometres further.</summary>
     private static string Distance(double metres) => metres < 1000 ? $"{metres:0} m" : $"{metres / 1000:0.0} km";
 
-    private static int TenantOf(HttpContext http) => http.Me().TenantId ?? 0;
-
     /// <summary>Stock and attendance are kept by the office; a salesman only marks himself.</summary>
     private static IResult? Refused(HttpContext http, string what) =>
-        http.Me().User.Role is UserRole.SuperAdmin or UserRole.TenantAdmin or UserRole.Manager
+        http.Me().IsOffice
             ? null : ApiError.Result(403, $"Only a manager or an administrator can {what}.");
 
     // ---- Stock (E72-E75)
@@ -155,7 +154,7 @@ public static class StockAttendanceApi
     {
         if (Refused(http, "see the stock") is { } refused)
             return refused;
-        var tenant = TenantOf(http);
+        var tenant = http.TenantOf();
         lock (store.Gate)
             return Results.Ok(Items(store, tenant).Select(i =>
             {
@@ -171,7 +170,7 @@ public static class StockAttendanceApi
     {
         if (Refused(http, "see the stock") is { } refused)
             return refused;
-        var tenant = TenantOf(http);
+        var tenant = http.TenantOf();
         lock (store.Gate)
         {
             var variant = variantId is > 0 ? variantId : null;
@@ -207,7 +206,7 @@ public static class StockAttendanceApi
         var date = (req.MovementDate ?? Ist.Today).Date;
         if (date > Ist.Today)
             return ApiError.Result(400, "Stock cannot be recorded for a day that has not come yet.");
-        var tenant = TenantOf(http);
+        var tenant = http.TenantOf();
         lock (store.Gate)
         {
             if (!store.Products.Any(p => p.Id == req.ProductId && p.TenantId == tenant && !p.IsDeleted))
@@ -234,7 +233,7 @@ public static class StockAttendanceApi
             return refused;
         lock (store.Gate)
         {
-            if (store.StockMovements.FirstOrDefault(m => m.Id == id && m.TenantId == TenantOf(http)) is not { } movement)
+            if (store.StockMovements.FirstOrDefault(m => m.Id == id && m.TenantId == http.TenantOf()) is not { } movement)
                 return ApiError.Result(404, "That entry was not found.");
             if (!CanDelete(movement))
                 return ApiError.Result(400, "A sale or return goes with its order or return note.");
@@ -243,7 +242,6 @@ public static class StockAttendanceApi
         return Results.NoContent();
     }
 
-    private static string? Clean(string? text) => string.IsNullOrWhiteSpace(text) ? null : text.Trim();
 
     // ---- Attendance (E76-E84)
 
@@ -273,7 +271,7 @@ public static class StockAttendanceApi
         if (date.Date > Ist.Today)
             return ApiError.Result(400, "Attendance cannot be taken for a day that has not come yet.");
         lock (store.Gate)
-            return Results.Ok(DayOf(store, TenantOf(http), date.Date));
+            return Results.Ok(DayOf(store, http.TenantOf(), date.Date));
     }
 
     /// <summary>E77. Marks the people sent (the office's mark replaces a self-mark) and answers the whole day.</summary>
@@ -286,7 +284,7 @@ public static class StockAttendanceApi
             return ApiError.Result(400, "Attendance cannot be taken for a day that has not come yet.");
         if ((req.Items ?? []).Any(i => !Enum.IsDefined(i.Status)))
             return ApiError.Result(400, "Mark each person present, absent, half day or on leave.");
-        var tenant = TenantOf(http);
+        var tenant = http.TenantOf();
         lock (store.Gate)
         {
             var staff = store.StaffOf(tenant).ToDictionary(s => s.Id);
@@ -320,7 +318,7 @@ public static class StockAttendanceApi
         var first = new DateTime(year, month, 1);
         var days = first > Ist.Today ? 0
             : first.AddMonths(1) > Ist.Today ? Ist.Today.Day : DateTime.DaysInMonth(year, month);
-        var tenant = TenantOf(http);
+        var tenant = http.TenantOf();
         bool InMonth(AttendanceRecord r) => r.WorkDate >= first && r.WorkDate < first.AddMonths(1);
         lock (store.Gate)
             return Results.Ok(new AttendanceMonthDto(year, month, days, [.. Listed(store, tenant, InMonth).Select(s =>
@@ -339,7 +337,7 @@ public static class StockAttendanceApi
         if (Refused(http, "see the attendance list") is { } refused)
             return refused;
         lock (store.Gate)
-            return Results.Ok(store.StaffOf(TenantOf(http))
+            return Results.Ok(store.StaffOf(http.TenantOf())
                 .Select(s => new StaffMemberDto(s.Id, s.UserId, s.Name, s.PhoneNumber, s.StaffType, s.IsActive)).ToList());
     }
 
@@ -348,7 +346,7 @@ public static class StockAttendanceApi
     {
         if (Refused(http, "change the attendance list") is { } refused)
             return refused;
-        var tenant = TenantOf(http);
+        var tenant = http.TenantOf();
         lock (store.Gate)
         {
             var member = req.Id is { } id ? store.StaffOf(tenant).FirstOrDefault(s => s.Id == id) : null;
@@ -382,7 +380,7 @@ public static class StockAttendanceApi
         if (Refused(http, "set the office") is { } refused)
             return refused;
         lock (store.Gate)
-            return Results.Ok(SettingsDto(store.AttendanceSettingsOf(TenantOf(http))));
+            return Results.Ok(SettingsDto(store.AttendanceSettingsOf(http.TenantOf())));
     }
 
     /// <summary>E82. The office position (both or neither) and how near it staff must stand to mark themselves.</summary>
@@ -397,7 +395,7 @@ public static class StockAttendanceApi
             return ApiError.Result(400, "Enter the distance in metres.");
         lock (store.Gate)
         {
-            var settings = store.AttendanceSettingsOf(TenantOf(http));
+            var settings = store.AttendanceSettingsOf(http.TenantOf());
             (settings.OfficeLatitude, settings.OfficeLongitude, settings.RadiusMetres) = (req.OfficeLatitude, req.OfficeLongitude, req.RadiusMetres);
             settings.UpdatedAt = DateTime.UtcNow;
             return Results.Ok(SettingsDto(settings));

@@ -95,6 +95,9 @@ public sealed partial class Store
         });
     }
 
+    /// <summary>A person's full name for a row that names who did something; null when nobody or nobody known.</summary>
+    public string? NameOf(int? userId) => Users.FirstOrDefault(u => u.Id == userId)?.FullName;
+
     /// <summary>The next id for one kind of record; call it holding <see cref="Gate"/>.</summary>
     public int NextId<T>() => lastIds[typeof(T)] = lastIds.GetValueOrDefault(typeof(T)) + 1;
 }

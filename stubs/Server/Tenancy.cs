@@ -1,10 +1,15 @@
 // Stand-in for the SalesPortal REST API: who is calling, read from the bearer access token.
+using SalesPortal.Core.Enums;
+
 namespace SalesPortal.Server;
 
 /// <summary>The signed-in person behind a request, and the device session their token belongs to.</summary>
 public sealed record Caller(UserAccount User, Session Session)
 {
     public int? TenantId => User.TenantId;
+
+    /// <summary>Administrators and managers: the office, who keep the books every other person works from.</summary>
+    public bool IsOffice => User.Role is UserRole.SuperAdmin or UserRole.TenantAdmin or UserRole.Manager;
 }
 
 public static class Tenancy
@@ -25,6 +30,9 @@ public static class Tenancy
 
     /// <summary>The caller that <see cref="SignedIn"/> let through.</summary>
     public static Caller Me(this HttpContext http) => (Caller)http.Items[typeof(Caller)]!;
+
+    /// <summary>The caller's tenant; 0 matches nothing stored.</summary>
+    public static int TenantOf(this HttpContext http) => http.Me().TenantId ?? 0;
 
     private static Caller? Find(HttpContext http)
     {
