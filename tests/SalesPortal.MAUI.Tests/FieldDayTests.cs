@@ -128,16 +128,19 @@ public class FieldDayTests(AppFixture app) : IDisposable
     }
 
     [Fact]
-    public async Task A_shops_details_open_from_his_list()
+    public async Task A_shops_details_open_from_todays_beat_and_from_his_list()
     {
-        await RaviAsync(ravi => Beat("Kothrud", ravi, [1], Shop("Sai Stores")));
-        await MenuAsync("Shops");
-        await TapOnShopAsync("Details", "Sai Stores");
+        await RaviAsync(ravi => Beat("Kothrud", ravi, [(int)Ist.Today.DayOfWeek], Shop("Sai Stores")));
+        foreach (var (tab, route) in new[] { ("Today", "//fieldtoday"), ("Shops", "//fieldshops") })
+        {
+            await MenuAsync(tab);
+            await TapOnShopAsync("Details", "Sai Stores");
 
-        var (location, texts) = await ScreenAsync();
-        Assert.Equal("//fieldshops/shopdetail", location);
-        Assert.Equal(["Sai Stores", "Approved", "Beat: Kothrud", "No GPS location saved yet."], texts.Where(t => t is "Sai Stores" or "Approved"
-            or "Beat: Kothrud" or "No GPS location saved yet.").ToList());
+            var (location, texts) = await ScreenAsync();
+            Assert.Equal(route + "/shopdetail", location);
+            Assert.Equal(["Sai Stores", "Approved", "Beat: Kothrud", "No GPS location saved yet."], texts.Where(t => t is "Sai Stores" or "Approved"
+                or "Beat: Kothrud" or "No GPS location saved yet.").ToList());
+        }
     }
 
     [Fact]

@@ -522,7 +522,7 @@ public partial class FieldShopsViewModel(
 
     /// <summary>Opens the shop's detail page.</summary>
     [RelayCommand]
-    private static async Task ViewShopAsync(RouteShopItem? shop)
+    internal static async Task ViewShopAsync(RouteShopItem? shop)
     {
         if (shop is null || shop.ShopId == 0 || Shell.Current is null) return;
         await Shell.Current.GoToAsync($"shopdetail?shopId={shop.ShopId}");

@@ -178,6 +178,10 @@ public partial class TodayRouteViewModel : ObservableObject
         await Shell.Current.GoToAsync($"shoporders?shopId={shop.ShopId}");
     }
 
+    /// <summary>Opens the shop's detail page, as its card on Shops does.</summary>
+    [RelayCommand]
+    private static Task ViewShopAsync(RouteShopItem? shop) => FieldShopsViewModel.ViewShopAsync(shop);
+
     /// <summary>
     /// Lays today's located shops on the map page in beat mode.
     /// </summary>
