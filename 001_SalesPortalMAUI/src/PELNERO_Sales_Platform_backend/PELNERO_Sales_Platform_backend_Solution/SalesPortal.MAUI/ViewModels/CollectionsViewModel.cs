@@ -163,6 +163,16 @@ public partial class CollectionsViewModel : ObservableObject
         }
         catch (Exception ex)
         {
+            await MainThread.InvokeOnMainThreadAsync(() =>
+            {
+                Rows.Clear();
+                ByCollector.Clear();
+                Total = 0m;
+                CashTotal = 0m;
+                DigitalTotal = 0m;
+                VoidedCount = 0;
+                RaiseListProperties();
+            });
             Message = "Could not load collections: " + ex.Message;
         }
         finally
@@ -202,7 +212,7 @@ public partial class CollectionsViewModel : ObservableObject
     {
         if (row?.ShopId is not > 0 || Shell.Current == null) return;
         await Shell.Current.GoToAsync(
-            $"shopsettle?shopId={row.ShopId}&shopName={Uri.EscapeDataString(row.ShopName)}");
+            $"shopsettle?shopId={row.ShopId}&shopName={Uri.EscapeDataString(row.ShopName ?? string.Empty)}");
     }
 
     [RelayCommand]
