@@ -95,7 +95,7 @@ public partial class FieldMapPage : ContentPage
                 }
                 else if (e.Type == TouchActionType.Moved && _isDragging)
                 {
-                    if (px > 0 && py > 0 && px < canvas.Width && py < canvas.Height)
+                    if (pt.X > 0 && pt.Y > 0 && pt.X < canvas.Width && pt.Y < canvas.Height)
                     {
                         pin.X = pt.X;
                         pin.Y = pt.Y;
