@@ -179,7 +179,12 @@ public partial class OrderEntryPage : ContentPage
             {
                 if (string.IsNullOrWhiteSpace(line.TitleText)) continue;
                 var book = await _sales.GetBookByTitleAsync(line.TitleText);
-                if (book is null) continue;
+                if (book is null)
+                {
+                    OrderStatusLabel.Text = $"Book '{line.TitleText}' not found.";
+                    OrderStatusLabel.TextColor = Colors.Red;
+                    return;
+                }
                 if (!int.TryParse(line.QuantityText, out var qty) || qty <= 0)
                 {
                     OrderStatusLabel.Text = $"Invalid quantity for '{line.TitleText}'.";
