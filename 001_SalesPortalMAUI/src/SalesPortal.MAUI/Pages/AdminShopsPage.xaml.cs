@@ -332,6 +332,7 @@ public partial class AdminShopsPage : ContentPage
                 var freshShops = await Vm.Data.GetLiveShopsAsync();
                 if (freshShops.FirstOrDefault(s => s.Id == row.ShopId) is { } shop)
                     await Vm.Data.SetShopGeotagAsync(shop, geotag);
+                await LoadAsync();
             }
 
             await ToastService.ShowAsync(renamed
