@@ -2,7 +2,7 @@ namespace SalesPortal.MAUI.Pages;
 
 using SalesPortal.MAUI.ViewModels;
 
-public class CollectionsPage : ContentPage
+public partial class CollectionsPage : ContentPage
 {
     public CollectionsPage()
     {
