@@ -138,6 +138,8 @@ public partial class CollectionsPage : ContentPage
         voidLine.SetBinding(VisualElement.IsVisibleProperty, nameof(CollectionRow.HasVoidLine));
 
         var settle = new Button { Text = "Settle" };
+        settle.SetBinding(Button.CommandProperty, new Binding("SettleCommand",
+            source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(AdminStaffViewModel))));
         settle.SetBinding(Button.CommandParameterProperty, ".");
         settle.SetBinding(VisualElement.IsVisibleProperty, nameof(CollectionRow.CanSettle));
 
