@@ -69,6 +69,7 @@ public partial class ShopOrderDetailPage
             },
         };
         refresh.SetBinding(RefreshView.CommandProperty, nameof(ShopOrderDetailViewModel.LoadCommand));
+        refresh.SetBinding(RefreshView.IsRefreshingProperty, $"{nameof(ShopOrderDetailViewModel.LoadCommand)}.IsRunning");
         Content = refresh;
     }
 
