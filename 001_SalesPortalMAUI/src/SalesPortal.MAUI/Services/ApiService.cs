@@ -26,6 +26,9 @@ public class ApiService : IApiService
     // this gate both would spend the same refresh token at once.
     private readonly SemaphoreSlim _refreshGate = new(1, 1);
 
+    // The token to send, attached to each request message on its own.
+    private volatile string? _token;
+
     public ApiService(string baseUrl)
     {
         _http = new HttpClient(DeviceSecurity.CreateApiHandler())
@@ -39,9 +42,16 @@ public class ApiService : IApiService
 
     public void SetBearerToken(string? token)
     {
-        _http.DefaultRequestHeaders.Authorization = token is null
+        _token = token;
+    }
+
+    private HttpRequestMessage WithToken(HttpRequestMessage message)
+    {
+        var token = _token;
+        message.Headers.Authorization = token is null
             ? null
             : new AuthenticationHeaderValue("Bearer", token);
+        return message;
     }
 
     /// <summary>
@@ -134,7 +144,7 @@ public class ApiService : IApiService
     private async Task<HttpResponseMessage> SendAsync(Func<HttpRequestMessage> request)
     {
         await AttachTokenAsync();
-        var response = await _http.SendAsync(request());
+        var response = await _http.SendAsync(WithToken(request()));
         if (response.StatusCode != HttpStatusCode.Unauthorized)
             return response;
 
@@ -144,7 +154,7 @@ public class ApiService : IApiService
                 // Dispose the 401 before sending again, so its body does not
                 // hold a connection for the life of the app.
                 response.Dispose();
-                return await _http.SendAsync(request());
+                return await _http.SendAsync(WithToken(request()));
 
             // The refresh token really was refused — only signing in will do.
             case RefreshResult.Rejected:
