@@ -85,7 +85,16 @@ public partial class AdminOfferEditViewModel : ObservableObject
         if (OfferId <= 0) return;   // new offer - there is nothing to fetch
 
         // There is no per-offer endpoint, and the list is the list every salesman reads.
-        var all = await api.GetAsync<List<AdminOffersViewModel.OfferDto>>("fieldsales/offers");
+        List<AdminOffersViewModel.OfferDto>? all;
+        try
+        {
+            all = await api.GetAsync<List<AdminOffersViewModel.OfferDto>>("fieldsales/offers");
+        }
+        catch (Exception ex)
+        {
+            Message = ex.Message;
+            return;
+        }
         var offer = all?.Find(o => o.Id == OfferId);
         if (offer is null)
         {
