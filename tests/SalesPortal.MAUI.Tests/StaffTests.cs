@@ -192,6 +192,11 @@ public class StaffTests(AppFixture app)
         await AsAdminAsync();
         await OpenHubAsync("Role permissions");
         await DoAsync(() => Shown().OfType<Switch>().Single(s => s.BindingContext is RoleFeatureRow { Key: "field_orders" }).IsToggled = false);
+        await DoAsync(() => Shown().OfType<Picker>().Single().SelectedIndex = 1);   // Manager, with the change unsaved
+        Assert.Equal("What sales people can do has been changed but not saved.", await ReadAsync(() => Headless.OpenDialogs.Single().Message));
+        await AnswerAsync("Stay");
+        Assert.Equal((0, false), await ReadAsync(() => (Vm<AdminRolePermissionsViewModel>().SelectedRoleIndex,
+            Shown().OfType<Switch>().Single(s => s.BindingContext is RoleFeatureRow { Key: "field_orders" }).IsToggled)));
         await TapAsync("Save permissions");
         Assert.Contains("Saved — sales people get 13 feature(s). Personal exceptions still apply.", (await ScreenAsync()).Texts);
 

@@ -17,6 +17,7 @@ public partial class AdminRolePermissionsViewModel : ObservableObject
 {
     private readonly IApiService api;
     private bool loaded;
+    private int shownRoleIndex;
 
     public AdminRolePermissionsViewModel(IApiService api)
     {
@@ -65,7 +66,22 @@ public partial class AdminRolePermissionsViewModel : ObservableObject
     /// <summary>Picking another role shows that role's ceiling (once the screen has loaded).</summary>
     partial void OnSelectedRoleIndexChanged(int value)
     {
-        if (loaded) LoadCommand.Execute(null);
+        if (loaded) _ = SwitchRoleAsync(value);
+    }
+
+    private async Task SwitchRoleAsync(int value)
+    {
+        if (value == shownRoleIndex) return;
+        var shown = StaffRoles.Assignable[Math.Clamp(shownRoleIndex, 0, StaffRoles.Assignable.Count - 1)].Role;
+        if (HasUnsavedChanges && (Shell.Current is null || !await Shell.Current.DisplayAlert(
+                "Discard changes?",
+                $"What {PluralLabel(shown)} can do has been changed but not saved.",
+                "Discard", "Stay")))
+        {
+            SelectedRoleIndex = shownRoleIndex;
+            return;
+        }
+        LoadCommand.Execute(null);
     }
 
     /// <summary>GET features/role/{role}: every feature the tenant has, with whether this role gets it.</summary>
@@ -73,6 +89,7 @@ public partial class AdminRolePermissionsViewModel : ObservableObject
     public async Task LoadAsync()
     {
         loaded = true;
+        shownRoleIndex = SelectedRoleIndex;
         var role = Role;
         Caption = $"What {PluralLabel(role)} can do";
 
