@@ -99,6 +99,23 @@ public class QuotationTests(AppFixture app)
     }
 
     [Fact]
+    public async Task A_quote_the_server_refuses_shows_why_and_stays_on_the_form()
+    {
+        await StartWithAsync(_ => 0);
+        await GoAsync("//quotes");
+        await TapAsync("New quote");
+        await DoAsync(() => Shown().OfType<Picker>().Single().SelectedIndex = 2);
+        await TypeInAsync("Description", 1, "Ceiling panels");
+        await TypeInAsync("Quantity", 1, "0");
+        await TapAsync("Create quote");
+
+        Assert.Equal("Could not create quote: Each item needs a quantity above zero and a price of zero or more.",
+            await ReadAsync(() => Headless.OpenDialogs.Single().Message));
+        await AnswerAsync("OK");
+        Assert.Equal("//quotes/quotes/create", (await ScreenAsync()).Location);
+    }
+
+    [Fact]
     public async Task Quotes_are_found_by_number_or_by_client_name_in_any_case()
     {
         await StartWithAsync(store =>

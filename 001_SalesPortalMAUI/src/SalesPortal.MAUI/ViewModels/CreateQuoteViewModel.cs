@@ -45,8 +45,15 @@ public partial class CreateQuoteViewModel : ObservableObject
     [RelayCommand]
     async Task LoadClientsAsync()
     {
-        var list = await api.GetAsync<List<ClientModel>>("clients");
-        Clients = list ?? [];
+        try
+        {
+            var list = await api.GetAsync<List<ClientModel>>("clients");
+            Clients = list ?? [];
+        }
+        catch (Exception ex)
+        {
+            await Shell.Current.DisplayAlert("Error", $"Could not load clients: {ex.Message}", "OK");
+        }
     }
 
     [RelayCommand]
@@ -96,6 +103,10 @@ public partial class CreateQuoteViewModel : ObservableObject
             });
 
             await Shell.Current.GoToAsync("..");
+        }
+        catch (Exception ex)
+        {
+            await Shell.Current.DisplayAlert("Error", $"Could not create quote: {ex.Message}", "OK");
         }
         finally
         {
