@@ -215,6 +215,22 @@ public class DeliveriesTests(AppFixture app)
     }
 
     [Fact]
+    public async Task A_drop_paid_by_its_qr_alone_is_taken_once_by_upi_in_place_of_the_cash_filled_in()
+    {
+        await SetUpAsync();
+        Booked(Order(sai));
+        await OpenTheDropAsync();
+        await TapAsync("Show payment QR");
+        Assert.Equal((0m, 1210m), await ReadAsync(() => (Vm<DeliveryDetailViewModel>().CashAmount, Vm<DeliveryDetailViewModel>().UpiAmount)));
+        await TapAsync("Mark delivered");
+        await AnswerAsync("OK");
+
+        Assert.Equal(0m, Balance(sai));
+        lock (app.Store.Gate)
+            Assert.Equal((PaymentMode.Upi, 1210m), (Assert.Single(app.Store.Receipts).Mode, app.Store.Receipts.Single().Amount));
+    }
+
+    [Fact]
     public async Task A_failed_drop_needs_a_reason_in_a_few_words_and_leaves_the_shop_unbilled()
     {
         await SetUpAsync();

@@ -262,8 +262,10 @@ public partial class DeliveryDetailViewModel : ObservableObject
     [RelayCommand]
     private async Task ShowUpiQrAsync()
     {
-        // Uses the typed UPI amount when there is one, otherwise whatever is still owed.
-        var amount = UpiAmount > 0 ? UpiAmount : Math.Max(0m, BilledNow - AmountCollected);
+        // Uses the typed UPI amount when there is one, otherwise whatever is still owed; cash still at the
+        // amount filled in for the collector is only a suggestion, and the QR takes its place.
+        if (UpiAmount <= 0 && CashAmount == _lastSuggestion) CashAmount = 0m;
+        var amount = UpiAmount > 0 ? UpiAmount : Math.Max(0m, Unaccounted);
 
         UpiQr? qr = await _upi.CreateAsync(amount, BillNumber is null ? null : "Bill " + BillNumber);
         if (qr is null)
@@ -354,6 +356,7 @@ public partial class DeliveryDetailViewModel : ObservableObject
             if (UpiAmount > 0) payments.Add(new PaymentEntry(PaymentMode.Upi, UpiAmount, OnlineReference));
             if (OnlineAmount > 0) payments.Add(new PaymentEntry(PaymentMode.BankTransfer, OnlineAmount, OnlineReference));
             if (CreditAmount > 0) payments.Add(new PaymentEntry(PaymentMode.Credit, CreditAmount, null));
+            if (status == DeliveryStatus.Failed) payments.Clear();
 
             // The one-time identifier sent below means a retried upload cannot return the same
             // goods twice.
