@@ -136,7 +136,7 @@ public partial class ReportViewModel : ObservableObject
     [RelayCommand]
     private async Task ShowDetailAsync()
     {
-        if (!IsSummary) return;
+        if (!IsSummary || IsBusy) return;
         IsSummary = false;
         await LoadAsync();
     }
@@ -144,7 +144,7 @@ public partial class ReportViewModel : ObservableObject
     [RelayCommand]
     private async Task ShowSummaryAsync()
     {
-        if (IsSummary) return;
+        if (IsSummary || IsBusy) return;
         IsSummary = true;
         await LoadAsync();
     }
