@@ -331,9 +331,14 @@ public partial class ShopOrderDetailViewModel : ObservableObject
         IsBusy = true;
         try
         {
-            await _api.PostAsync<CancelResultDto>(
+            var cancelled = await _api.PostAsync<CancelResultDto>(
                 $"field/orders/{Order.Id}/cancel",
                 new { reason = reason.Trim() });
+            if (cancelled is { Success: false })
+            {
+                Message = cancelled.Message ?? "The order was not cancelled.";
+                return;
+            }
             await LoadAsync();
             Message = $"{label} cancelled.";
         }
