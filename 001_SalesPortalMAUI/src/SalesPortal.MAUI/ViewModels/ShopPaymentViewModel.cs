@@ -199,7 +199,9 @@ public partial class ShopPaymentViewModel : ObservableObject
                 Notes = null;
             });
             await LoadAsync();
-            Message = $"Recorded {recorded:N2}. The shop's balance is now {Outstanding:N2}.";
+            Message = Message is null
+                ? $"Recorded {recorded:N2}. The shop's balance is now {Outstanding:N2}."
+                : $"Recorded {recorded:N2}. {Message}";
         }
         catch (Exception ex)
         {
