@@ -21,8 +21,8 @@ public partial class ReturnsListPage : ContentPage
 
     protected override bool OnBackButtonPressed()
     {
-		Shell.Current.GoToAsync("//portal");
-        return base.OnBackButtonPressed();
+		Shell.Current.GoToAsync("..");
+        return true;
     }
 
 	private static DataTemplate CreateReturnLineTemplate()
