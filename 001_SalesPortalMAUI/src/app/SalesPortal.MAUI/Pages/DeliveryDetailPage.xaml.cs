@@ -39,7 +39,7 @@ public partial class DeliveryDetailPage : ContentPage
             line.Title, _returnReasons, 0));
 
         if (result is not ReturnReasonPopupResult popupResult)
-            popupResult = new ReturnReasonPopupResult(0, false, false);
+            return;
 
         line.SelectedReasonIndex = popupResult.SelectedReasonIndex;
         line.IsOverDelivered = popupResult.IsOverDelivered;
