@@ -207,12 +207,12 @@ public partial class DeliveriesViewModel : ObservableObject
         catch (FieldOfflineException ex)
         {
             string message = ex.Message;
-            await MainThread.InvokeOnMainThreadAsync(() => StatusMessage = message);
+            await MainThread.InvokeOnMainThreadAsync(() => ShowNothing(message));
         }
         catch (Exception ex)
         {
             string message = "Could not load the delivered drops: " + ex.Message;
-            await MainThread.InvokeOnMainThreadAsync(() => StatusMessage = message);
+            await MainThread.InvokeOnMainThreadAsync(() => ShowNothing(message));
         }
         finally
         {
@@ -223,6 +223,17 @@ public partial class DeliveriesViewModel : ObservableObject
             });
             _loadGate.Release();
         }
+    }
+
+    /// <summary>A day or view that could not be read shows none of the one before.</summary>
+    private void ShowNothing(string message)
+    {
+        _loaded.Clear();
+        ApplySearch();
+        OnPropertyChanged(nameof(EmptyLabel));
+        OpenCount = DoneCount = 0;
+        TotalDue = TotalCollected = 0m;
+        StatusMessage = message;
     }
 
     private async Task LoadRoundAsync()

@@ -74,6 +74,7 @@ public partial class AdminAttendanceViewModel : ObservableObject
         }
         catch (Exception ex)
         {
+            if (WorkDate.Date == date) await MainThread.InvokeOnMainThreadAsync(() => Show([]));
             Message = "Could not load attendance: " + ex.Message;
         }
         finally

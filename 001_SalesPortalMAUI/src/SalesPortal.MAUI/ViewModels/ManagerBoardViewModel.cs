@@ -62,7 +62,11 @@ public partial class ManagerBoardViewModel : ObservableObject
                 TotalReturned = Rows.Sum(r => r.ReturnedAmount);
             });
         }
-        catch (Exception ex) { Error = "Could not load the board: " + ex.Message; }
+        catch (Exception ex)
+        {
+            await MainThread.InvokeOnMainThreadAsync(() => { Rows.Clear(); OpenCount = 0; TotalDue = TotalCollected = TotalReturned = 0m; });
+            Error = "Could not load the board: " + ex.Message;
+        }
         finally { IsBusy = false; IsRefreshing = false; _gate.Release(); }
 
         // Refresh the embedded live map alongside the deliveries.

@@ -58,6 +58,8 @@ public partial class AdminAttendanceMonthViewModel : ObservableObject
         }
         catch (Exception ex)
         {
+            await MainThread.InvokeOnMainThreadAsync(Rows.Clear);
+            PeriodLabel = "";
             Message = "Could not load the month: " + ex.Message;
         }
         finally
