@@ -81,7 +81,16 @@ public partial class AdminProductPriceEditViewModel : ObservableObject
     {
         // Prefill from the list so the screen is instant; then confirm against the
         // server, which stores times rather than dates.
-        var all = await _api.GetAsync<List<AdminProductPricesViewModel.ProductPriceDto>>($"field/admin/product-prices?productId={ProductId}");
+        List<AdminProductPricesViewModel.ProductPriceDto>? all;
+        try
+        {
+            all = await _api.GetAsync<List<AdminProductPricesViewModel.ProductPriceDto>>($"field/admin/product-prices?productId={ProductId}");
+        }
+        catch (Exception ex)
+        {
+            Message = ex.Message;
+            return;
+        }
         var existing = all?.Find(p => p.Id == PriceId);
         if (existing == null)
         {
