@@ -36,6 +36,10 @@ public partial class QuotesViewModel : ObservableObject
             _allQuotes = await _api.GetAsync<List<QuoteSummaryModel>>("quotes") ?? new();
             FilterQuotes();
         }
+        catch (Exception ex)
+        {
+            await Shell.Current.DisplayAlert("Error", $"Could not load quotes: {ex.Message}", "OK");
+        }
         finally
         {
             IsBusy = false;
@@ -106,6 +110,10 @@ public partial class QuoteDetailViewModel : ObservableObject
         {
             Quote = await _api.GetAsync<QuoteDetailModel>($"quotes/{QuoteId}");
         }
+        catch (Exception ex)
+        {
+            await Shell.Current.DisplayAlert("Error", $"Could not load the quote: {ex.Message}", "OK");
+        }
         finally
         {
             IsBusy = false;
@@ -117,8 +125,15 @@ public partial class QuoteDetailViewModel : ObservableObject
     {
         if (Quote == null) return;
 
-        await _api.PostAsync<object>($"quotes/{Quote.Id}/send-whatsapp", new { });
-        await Shell.Current.DisplayAlert("Sent", "Quote shared on WhatsApp", "OK");
+        try
+        {
+            await _api.PostAsync<object>($"quotes/{Quote.Id}/send-whatsapp", new { });
+            await Shell.Current.DisplayAlert("Sent", "Quote shared on WhatsApp", "OK");
+        }
+        catch (Exception ex)
+        {
+            await Shell.Current.DisplayAlert("Error", $"Could not share the quote: {ex.Message}", "OK");
+        }
     }
 
     [RelayCommand]
@@ -135,8 +150,15 @@ public partial class QuoteDetailViewModel : ObservableObject
 
         if (DateTime.TryParse(result, out var date))
         {
-            await _api.PostAsync<object>($"quotes/{Quote.Id}/follow-up", new { Date = date, Notes = "" });
-            await Shell.Current.DisplayAlert("Done", "Follow-up scheduled", "OK");
+            try
+            {
+                await _api.PostAsync<object>($"quotes/{Quote.Id}/follow-up", new { Date = date, Notes = "" });
+                await Shell.Current.DisplayAlert("Done", "Follow-up scheduled", "OK");
+            }
+            catch (Exception ex)
+            {
+                await Shell.Current.DisplayAlert("Error", $"Could not schedule the follow-up: {ex.Message}", "OK");
+            }
             await LoadAsync();
         }
     }
@@ -179,6 +201,10 @@ public partial class FollowUpsViewModel : ObservableObject
             TodayFollowUps = FollowUps.Where(f => !f.IsCompleted && f.ScheduledDate.Date == Ist.Today).ToList();
             UpcomingFollowUps = FollowUps.Where(f => !f.IsCompleted && f.ScheduledDate.Date > Ist.Today).ToList();
         }
+        catch (Exception ex)
+        {
+            await Shell.Current.DisplayAlert("Error", $"Could not load follow-ups: {ex.Message}", "OK");
+        }
         finally
         {
             IsBusy = false;
@@ -188,7 +214,14 @@ public partial class FollowUpsViewModel : ObservableObject
     [RelayCommand]
     private async Task CompleteAsync(FollowUpModel followUp)
     {
-        await _api.PatchAsync<object>($"followups/{followUp.Id}/complete", new { Notes = "" });
+        try
+        {
+            await _api.PatchAsync<object>($"followups/{followUp.Id}/complete", new { Notes = "" });
+        }
+        catch (Exception ex)
+        {
+            await Shell.Current.DisplayAlert("Error", $"Could not complete the follow-up: {ex.Message}", "OK");
+        }
         await LoadAsync();
     }
 }

@@ -65,6 +65,10 @@ public partial class DashboardViewModel : ObservableObject
             RecentQuotes = quotes.OrderByDescending(q => q.CreatedAt).Take(5).ToList();
             UpcomingFollowUps = followUps.Where(f => !f.IsCompleted).OrderBy(f => f.ScheduledDate).Take(5).ToList();
         }
+        catch (Exception ex)
+        {
+            await Shell.Current.DisplayAlert("Error", $"Could not load the dashboard: {ex.Message}", "OK");
+        }
         finally
         {
             IsBusy = false;

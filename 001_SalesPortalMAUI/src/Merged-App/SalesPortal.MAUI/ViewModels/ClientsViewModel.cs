@@ -26,6 +26,7 @@ public partial class ClientsViewModel : ObservableObject
             _allClients = await _api.GetAsync<List<ClientModel>>("clients") ?? new();
             Filter();
         }
+        catch (Exception ex) { await Shell.Current.DisplayAlert("Error", $"Could not load clients: {ex.Message}", "OK"); }
         finally { IsBusy = false; }
     }
 
