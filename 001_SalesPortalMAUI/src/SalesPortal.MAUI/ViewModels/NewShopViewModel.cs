@@ -15,7 +15,7 @@ namespace SalesPortal.MAUI.ViewModels;
 /// </summary>
 public partial class NewShopViewModel : ObservableObject
 {
-    private readonly IShopCaptureService deo;
+    private readonly IShopCaptureService _shopCapture;
 
     [ObservableProperty]
     private string _shopName;
@@ -43,7 +43,7 @@ public partial class NewShopViewModel : ObservableObject
 
     public NewShopViewModel(IShopCaptureService shopCapture)
     {
-        deo = shopCapture;
+        _shopCapture = shopCapture;
         _shopName = "";
     }
 
@@ -59,12 +59,12 @@ public partial class NewShopViewModel : ObservableObject
         IsBusy = true;
         try
         {
-            var (id, placed, deoResult) = await deo.RegisterShopAsync(
+            var (id, placed, result) = await _shopCapture.RegisterShopAsync(
                 ShopName, OwnerName, Phone, Category, City, Address);
 
-            if (!deoResult.IsSafe)
+            if (!result.IsSafe)
             {
-                Error = deoResult.Message;
+                Error = result.Message;
                 return;
             }
 

@@ -12,7 +12,7 @@ namespace SalesPortal.MAUI.ViewModels;
 [QueryProperty(nameof(KindParam), "kind")]
 public partial class ReportViewModel : ObservableObject
 {
-    private readonly IApiService dwb;
+    private readonly IApiService _api;
     private ReportTable? _table;
     private bool _defaultsApplied;
 
@@ -52,7 +52,7 @@ public partial class ReportViewModel : ObservableObject
 
     public ReportViewModel(IApiService api)
     {
-        dwb = api;
+        _api = api;
         _kindParam = ReportKind.Sales.ToString();
         _title = "Report";
         _from = Ist.Today;
@@ -81,7 +81,7 @@ public partial class ReportViewModel : ObservableObject
         try
         {
             await ApplyDefaultsAsync();
-            var t = await dwb.GetAsync<ReportTable>($"field/reports/{Kind}{QueryString(500)}");
+            var t = await _api.GetAsync<ReportTable>($"field/reports/{Kind}{QueryString(500)}");
             _table = t;
             if (_table is null) { Message = "Could not load the report. Check your connection and pull to retry."; Rows.Clear(); Summary.Clear(); return; }
             Title = _table.Title;
@@ -160,7 +160,7 @@ public partial class ReportViewModel : ObservableObject
         IsBusy = true; Message = null;
         try
         {
-            var bytes = await dwb.GetBytesAsync($"field/reports/{Kind}/download{QueryString(20000)}&format={format}");
+            var bytes = await _api.GetBytesAsync($"field/reports/{Kind}/download{QueryString(20000)}&format={format}");
             if (bytes.Length == 0) { Message = "The server returned an empty file."; return; }
             var extension = format == ReportFormat.Pdf ? "pdf" : "xlsx";
             var name = $"{Slug(Title)}-{Ist.Now:yyyyMMdd-HHmm}.{extension}";
@@ -181,7 +181,7 @@ public partial class ReportViewModel : ObservableObject
         To = Ist.Today;
         try
         {
-            var options = await dwb.GetAsync<ReportFilterOptions>("field/reports/options");
+            var options = await _api.GetAsync<ReportFilterOptions>("field/reports/options");
             _shops = options?.Shops?.ToList() ?? [];
             _salespeople = options?.Salespeople?.ToList() ?? [];
             CanChooseSalesperson = options?.CanChooseSalesperson ?? false;
