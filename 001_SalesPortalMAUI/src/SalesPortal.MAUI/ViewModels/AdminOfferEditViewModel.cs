@@ -75,9 +75,9 @@ public partial class AdminOfferEditViewModel : ObservableObject
     /// <summary>
     /// What the screen should call itself.
     /// </summary>
-    public string Title_ => OfferId > 0 ? "Edit offer" : "New offer";
+    public string PageTitle => OfferId > 0 ? "Edit offer" : "New offer";
 
-    partial void OnOfferIdChanged(int value) => OnPropertyChanged(nameof(Title_));
+    partial void OnOfferIdChanged(int value) => OnPropertyChanged(nameof(PageTitle));
 
     [RelayCommand]
     public async Task LoadAsync()
