@@ -459,19 +459,19 @@ public partial class AdminShopsViewModel(IApiService api, SalesPortal.MAUI.Field
     {
         if (shop == null || !shop.IsClosed || Shell.Current == null) return;
 
-        var reopen_shop_name = await Shell.Current.DisplayPromptAsync(
+        var reason = await Shell.Current.DisplayPromptAsync(
             $"Reopen {shop.ShopName}?",
             "It becomes sellable again. It will NOT go back on any beat — add it to one from Beats if it should be.",
             "Reopen", "Leave it closed", placeholder: $"Reopened under new management (optional)",
             maxLength: 300);
 
-        if (reopen_shop_name is null) return;       // cancelled
+        if (reason is null) return;       // cancelled
 
         IsBusy = true;
         try
         {
             var result = await _api.PostAsync<CloseShopResultDto>(
-                $"field/admin/shops/{shop.Id}/reopen", new ReasonDto(reopen_shop_name));
+                $"field/admin/shops/{shop.Id}/reopen", new ReasonDto(reason));
 
             // The shop is sellable again, so the shared reference data is stale.
             _reference.Invalidate();

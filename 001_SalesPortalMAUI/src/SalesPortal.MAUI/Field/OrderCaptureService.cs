@@ -279,10 +279,10 @@ public class OrderCaptureService : IOrderCaptureService
         }
 
         var clientRefId = Guid.NewGuid();
-        var donderedAt = DateTime.UtcNow;
+        var capturedAt = DateTime.UtcNow;
 
         var order = new SyncOrderDto(ClientRefId: clientRefId, ShopId: shopId,
-            ShopClientRefId: shopClientRefId, CapturedAt: donderedAt, Latitude: check.Latitude,
+            ShopClientRefId: shopClientRefId, CapturedAt: capturedAt, Latitude: check.Latitude,
             Longitude: check.Longitude, DeliveryDate: deliveryDate, Notes: notes,
             IsGstApplicable: isGstApplicable, Items: items);
         var dispatch = await this.captureSender.SendOrderAsync(order, "the order", ct);

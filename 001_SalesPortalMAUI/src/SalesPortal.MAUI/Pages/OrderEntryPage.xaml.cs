@@ -6,9 +6,9 @@ namespace SalesPortal.MAUI.Pages;
 
 public partial class OrderEntryPage : ContentPage
 {
-    public OrderEntryPage(OrderEntryViewModel tenantViewModel)
+    public OrderEntryPage(OrderEntryViewModel viewModel)
     {
         InitializeComponent();
-        BindingContext = tenantViewModel;
+        BindingContext = viewModel;
     }
 }

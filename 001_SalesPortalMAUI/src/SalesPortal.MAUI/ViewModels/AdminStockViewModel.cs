@@ -101,10 +101,10 @@ public partial class AdminStockViewModel : ObservableObject
             var balances = await _api.GetAsync<List<StockBalanceDto>>("stock") ?? [];
             _all = balances.Select(b => new StockRow { Balance = b }).ToList();
 
-            var out_ = balances.Count(r => r.Quantity <= 0);
+            var outOfStock = balances.Count(r => r.Quantity <= 0);
             Summary = balances.Count == 0 ? "No products yet"
-                : out_ == 0 ? $"{balances.Count} items in stock"
-                : $"{balances.Count} items · {out_} out of stock";
+                : outOfStock == 0 ? $"{balances.Count} items in stock"
+                : $"{balances.Count} items · {outOfStock} out of stock";
 
             Message = balances.Count == 0
                 ? "Add products under Depot setup → Products first." : null;

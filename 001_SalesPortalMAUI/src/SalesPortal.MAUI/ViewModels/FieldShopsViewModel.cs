@@ -50,8 +50,8 @@ public partial class FieldShopsViewModel(
     private int _selectedSortIndex;
 
     // A note about the order — empty when the order is simply what was asked for
-    // (§D deviation list: "say so — don't pretend the order is distance when it
-    // isn't"). Shown whenever it isn't empty, whichever option is picked, so a
+    // (say so — don't pretend the order is distance when it
+    // isn't). Shown whenever it isn't empty, whichever option is picked, so a
     // salesman who picked "Nearest" never sees a silently alphabetical list.
     [ObservableProperty] private string? _sortNote;
 
@@ -322,8 +322,8 @@ public partial class FieldShopsViewModel(
             _ => visible.OrderBy(shop => shop.ShopName, StringComparer.CurrentCultureIgnoreCase),
         };
 
-        var ordered_list = ordered.ToList();
-        var beatNote = BeatNoteFor(ordered_list.Count);
+        var orderedShops = ordered.ToList();
+        var beatNote = BeatNoteFor(orderedShops.Count);
 
         // Set on the UI thread, the notes and the list together.
         await MainThread.InvokeOnMainThreadAsync(() =>
@@ -331,7 +331,7 @@ public partial class FieldShopsViewModel(
             SortNote = note;
             BeatNote = beatNote;
             Shops.Clear();
-            foreach (var shop in ordered_list)
+            foreach (var shop in orderedShops)
                 Shops.Add(shop);
         });
     }
@@ -411,7 +411,7 @@ public partial class FieldShopsViewModel(
     }
 
     /// <summary>A list is for working; a map is for finding. Put the day on a map, or
-    /// one beat's shops (<c>specs/11-ui/11-05-map.md</c> §4). The shops that are
+    /// one beat's shops. The shops that are
     /// mapped are <see cref="Shops"/> exactly, so a search or a filter that narrows
     /// the list narrows the map with it.</summary>
     [RelayCommand]
