@@ -3,18 +3,18 @@ using SalesPortal.MAUI.ViewModels;
 namespace SalesPortal.MAUI.Pages;
 
 /// <summary>
-/// The halves of the day template (<c>xg</c>, generated under obj/) that the generator's output does not carry:
+/// The halves of the day template (<c>DayTemplate</c>, generated under obj/) that the generator's output does not carry:
 /// the page it belongs to, and the row template it hands each day's activities to.
 /// </summary>
 public partial class AdminStaffActivityPage
 {
-    private sealed partial class xg
+    private sealed partial class DayTemplate
     {
         internal AdminStaffActivityPage root = null!;
     }
 
     /// <summary>One activity: time, what kind, what happened, where, and the amount when there is one.</summary>
-    private sealed class xh
+    private sealed class ActivityRowTemplate
     {
         internal AdminStaffActivityPage root = null!;
 

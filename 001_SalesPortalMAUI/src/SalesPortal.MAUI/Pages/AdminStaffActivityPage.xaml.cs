@@ -142,7 +142,7 @@ public partial class AdminStaffActivityPage : ContentPage
 
         var timeline = new VerticalStackLayout { Spacing = 12 };
         timeline.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(nameof(AdminStaffActivityViewModel.Timeline)));
-        BindableLayout.SetItemTemplate(timeline, new DataTemplate(new xg { root = this }.LoadDataTemplate));
+        BindableLayout.SetItemTemplate(timeline, new DataTemplate(new DayTemplate { root = this }.LoadDataTemplate));
         content.Children.Add(timeline);
 
         var scrollView = new ScrollView { Content = content };

@@ -3,7 +3,7 @@ using global::Microsoft.Maui.Controls;
 using global::SalesPortal.MAUI.ViewModels;
 namespace SalesPortal.MAUI.Pages {
     public partial class AdminStaffActivityPage : global::Microsoft.Maui.Controls.ContentPage {
-        private sealed partial class xg
+        private sealed partial class DayTemplate
         {
             internal object LoadDataTemplate()
             {
@@ -61,7 +61,7 @@ namespace SalesPortal.MAUI.Pages {
                 itemsLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(nameof(ActivityDay.Items)));
 
                 var itemTemplate = new DataTemplate();
-                itemTemplate.LoadTemplate = new xh { root = root }.LoadDataTemplate;
+                itemTemplate.LoadTemplate = new ActivityRowTemplate { root = root }.LoadDataTemplate;
                 itemsLayout.SetValue(BindableLayout.ItemTemplateProperty, itemTemplate);
 
                 itemsFrame.SetValue(ContentView.ContentProperty, itemsLayout);
