@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
-using CoreMAUI = Microsoft.Maui.Controls;
 
 namespace SalesPortal.MAUI.Pages;
 
