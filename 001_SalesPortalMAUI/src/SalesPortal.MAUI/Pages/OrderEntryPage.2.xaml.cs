@@ -106,7 +106,7 @@ public partial class OrderEntryPage : ContentPage
             };
             Grid.SetColumn(removeButton, 1);
             removeButton.SetDynamicResource(Button.TextColorProperty, "Danger");
-            removeButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.RemoveLineCommand", source: ((Element)root).FindByName("LineList")));
+            removeButton.SetBinding(Button.CommandProperty, new Binding("BindingContext.RemoveLineCommand", source: root.FindByName("LineList")));
             removeButton.SetBinding(Button.CommandParameterProperty, ".");
 
             var headerGrid = new Grid

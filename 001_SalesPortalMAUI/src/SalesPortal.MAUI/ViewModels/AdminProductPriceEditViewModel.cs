@@ -98,10 +98,10 @@ public partial class AdminProductPriceEditViewModel : ObservableObject
         }
 
         ProductName = existing.ProductName;
-        SelectedScopeIndex = (int)existing.Scope switch
+        SelectedScopeIndex = existing.Scope switch
         {
-            (int)PriceScope.Category => 1,
-            (int)PriceScope.RatingBand => 2,
+            PriceScope.Category => 1,
+            PriceScope.RatingBand => 2,
             _ => 0,
         };
         ScopeValue = existing.ScopeValue;

@@ -111,10 +111,10 @@ public partial class DeliveryDetailViewModel : ObservableObject
     public IReadOnlyList<string> FailureReasons => DeliveryFailureReasons.All;
 
     /// <summary>What "Other" is capped at.</summary>
-    public int OtherFailureReasonMaxLength => 400;
+    public int OtherFailureReasonMaxLength => DeliveryFailureReasons.OtherMaxLength;
 
     /// <summary>True when the picked reason is the catch-all.</summary>
-    public bool IsOtherFailureReason => SelectedFailureReason == "Other";
+    public bool IsOtherFailureReason => SelectedFailureReason == DeliveryFailureReasons.Other;
 
     public ObservableCollection<DeliveryLineRow> Lines { get; }
 
@@ -328,7 +328,7 @@ public partial class DeliveryDetailViewModel : ObservableObject
             return;
         }
 
-        if (picked == "Other")
+        if (picked == DeliveryFailureReasons.Other)
         {
             var problem = DeliveryFailureReasons.OtherProblem(OtherFailureReason);
             if (problem is not null)

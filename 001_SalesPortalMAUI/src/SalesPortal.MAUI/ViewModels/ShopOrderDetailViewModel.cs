@@ -136,8 +136,7 @@ public partial class ShopOrderDetailViewModel : ObservableObject
                 Message = null;
             });
 
-            var canEdit = await OrderEditViewModel.CanEditAsync(_auth, detail.Order.PlacedByUserId);
-            CanEdit = canEdit;
+            CanEdit = await OrderEditViewModel.CanEditAsync(_auth, detail.Order.PlacedByUserId);
             OnPropertyChanged(nameof(CanCancel));
 
             await LoadHistoryAsync();

@@ -8,8 +8,7 @@ namespace SalesPortal.MAUI.Pages {
         private sealed partial class DeliveryItemTemplate {
             
             internal object LoadDataTemplate() {
-                var page = (DeliveriesPage)root;
-                var dropList = page.FindByName("DropList");
+                var dropList = root.FindByName("DropList");
 
                 var card = new Frame();
                 card.SetDynamicResource(VisualElement.BackgroundColorProperty, "Surface");
@@ -119,7 +118,7 @@ namespace SalesPortal.MAUI.Pages {
                 navigateButton.Text = "Navigate";
                 navigateButton.FontSize = 12D;
                 navigateButton.Padding = new Thickness(12D, 4D);
-                if (!page.Resources.TryGetValue("InvertBoolConverter", out var invertBool))
+                if (!root.Resources.TryGetValue("InvertBoolConverter", out var invertBool))
                     Application.Current?.Resources.TryGetValue("InvertBoolConverter", out invertBool);
                 navigateButton.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(DeliveryListItem.IsCompleted), converter: (IValueConverter)invertBool));
                 navigateButton.SetDynamicResource(VisualElement.BackgroundColorProperty, "BrandTint");
