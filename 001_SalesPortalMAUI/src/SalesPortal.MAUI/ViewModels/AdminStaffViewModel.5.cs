@@ -6,7 +6,7 @@ using SalesPortal.MAUI.Services;
 namespace SalesPortal.MAUI.ViewModels;
 
 /// <summary>
-/// A product the salesman can order — quantity and price are entered and edited on the basket (lp-v2.0),
+/// A product the salesman can order — quantity and price are entered and edited on the basket,
 /// not here.
 /// </summary>
 public partial class OrderLineItem : ObservableObject
@@ -30,14 +30,14 @@ public partial class OrderLineItem : ObservableObject
     public string ProductName { get; init; } = "";
     public decimal Mrp { get; init; }
 
-    /// <summary>The line's selling price — editable; initialised to the product's MRP (qp-v2.7).</summary>
+    /// <summary>The line's selling price — editable; initialised to the product's MRP.</summary>
     [ObservableProperty]
     private decimal _sellingPrice;
 
     [ObservableProperty]
     private decimal _quantity;
 
-    /// <summary>Positive = discount off the line, negative = an upcharge (qp-v2.5).</summary>
+    /// <summary>Positive = discount off the line, negative = an upcharge.</summary>
     [ObservableProperty]
     private decimal _discountPercent;
 
@@ -54,7 +54,7 @@ public partial class OrderLineItem : ObservableObject
     public bool HasGst => GstPercent > 0;
     public string GstLabel => HasGst ? $"GST {GstPercent:0.##}% · {GstAmount:N2}" : "No GST on this item";
 
-    // Qty and price are typed into text cells directly (lp-v2.11) — these mirror the underlying
+    // Qty and price are typed into text cells directly — these mirror the underlying
     // numeric property, kept in step both ways.
     private bool _syncing;
 

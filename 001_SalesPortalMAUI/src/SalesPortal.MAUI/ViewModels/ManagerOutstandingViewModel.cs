@@ -6,8 +6,8 @@ using SalesPortal.MAUI.Services;
 namespace SalesPortal.MAUI.ViewModels;
 
 /// <summary>
-/// Manager/Admin "Outstanding" screen (spec §6.11 / §14.7). Toggle between a per-shop credit-control list and the
-/// by-route / by-groupmember chase list, both backed by the Phase-6 ledger outstanding endpoints. Per-shop rows can
+/// Manager/Admin "Outstanding" screen. Toggle between a per-shop credit-control list and the
+/// by-route / by-groupmember chase list, both backed by the ledger outstanding endpoints. Per-shop rows can
 /// open record payment or settle for that shop.
 /// </summary>
 public partial class ManagerOutstandingViewModel : ObservableObject
@@ -78,7 +78,7 @@ public partial class ManagerOutstandingViewModel : ObservableObject
         finally { IsBusy = false; IsRefreshing = false; _gate.Release(); }
     }
 
-    /// <summary>"Collect" on a per-shop row (spec §6.11): open Record payment for that shop.</summary>
+    /// <summary>"Collect" on a per-shop row: open Record payment for that shop.</summary>
     [RelayCommand]
     private async Task CollectAsync(OutstandingRow row)
     {
@@ -86,7 +86,7 @@ public partial class ManagerOutstandingViewModel : ObservableObject
         await Shell.Current.GoToAsync($"shoppayment?shopId={row.ShopId}&shopName={Uri.EscapeDataString(row.Name)}");
     }
 
-    /// <summary>"Settle" on a per-shop row (spec §6.11): open the settle flow for that shop (zero its outstanding).</summary>
+    /// <summary>"Settle" on a per-shop row: open the settle flow for that shop (zero its outstanding).</summary>
     [RelayCommand]
     private async Task SettleAsync(OutstandingRow row)
     {

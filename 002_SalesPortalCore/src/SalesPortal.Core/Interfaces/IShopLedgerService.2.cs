@@ -3,10 +3,10 @@ using SalesPortal.Core.Entities;
 namespace SalesPortal.Core.Interfaces;
 
 /// <summary>
-/// Feature 4 — Phase 1. The shop balance ledger. Every money and stock move on
+/// The shop balance ledger. Every money and stock move on
 /// a shop's account funnels through this one service: how many cases a shop
 /// owes, what a delivery or a payment does to that balance, and how much of
-/// its credit limit is left. The WhatsApp payment link (Phase 2) is built on
+/// its credit limit is left. The WhatsApp payment link is built on
 /// top of it, not parallel to it.
 /// </summary>
 public interface IShopLedgerService
@@ -44,7 +44,7 @@ public interface IShopLedgerService
     /// <summary>
     /// Records a payment against the shop's account, optionally against a
     /// specific invoice. Returns the payment id. <paramref name="request"/> is
-    /// the same shape the extension will send, so Phase 2 does not have to
+    /// the same shape the extension will send, so the payment link does not have to
     /// translate.
     /// </summary>
     Task<int> RecordPaymentAsync(int tenantId, RecordShopPaymentRequest request, int userId, CancellationToken ct);
@@ -88,7 +88,7 @@ public interface IShopLedgerService
     /// <summary>Recent write-offs for the audit list - filterable by shop and date range.</summary>
     Task<IReadOnlyList<ShopWriteOffDto>> GetWriteOffsAsync(int tenantId, int? shopId, DateTime? from, DateTime? to, CancellationToken ct);
 
-    // -- Manual adjustments (Phase 2 — Sprint 2) -------------------------
+    // -- Manual adjustments -------------------------
 
     /// <summary>
     /// Posts a signed ledger entry: positive = charge-like, negative = credit-like.

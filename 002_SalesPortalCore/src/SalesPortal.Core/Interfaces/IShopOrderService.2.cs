@@ -1,7 +1,7 @@
 namespace SalesPortal.Core.Interfaces;
 
 /// <summary>
-/// Phase 3 — Sprint 4: the sales-rep ORDER portal. Order-book reads lean on
+/// The sales-rep ORDER portal. Order-book reads lean on
 /// Stock/FieldOrder/Delivery; update+cancel write an append-only audit and
 /// emit WhatsApp nudges, and cancel/credit posts through the shop ledger so
 /// the running balance never goes stale.

@@ -1,11 +1,11 @@
 namespace SalesPortal.Core.Interfaces;
 
 /// <summary>
-/// Phase 3 — Sprint 2. Products become a real inventory: opening stock,
+/// Products become a real inventory: opening stock,
 /// waste, and physical stock-takes by sales reps; orders POST against the
 /// stock when the rep takes them; cancellations and returns RESTORE it.
 /// The single entry point for every stock change — update THIS service
-/// (mirrors the rule for the Sprint-1 sale/payment writes).
+/// (mirrors the rule for the sale/payment writes).
 /// </summary>
 public interface IStockService
 {
@@ -17,7 +17,7 @@ public interface IStockService
     /// ArgumentException on an invalid kind / zero quantity / unknown product;
     /// <see cref="StockTakeFrequencyException"/> when a stock-take (Count) would
     /// exceed the tenant's configured weekly/fortnightly/monthly limit — the
-    /// controller surfaces it as HTTP 429 (Sprint 4).
+    /// controller surfaces it as HTTP 429.
     /// </summary>
     Task<int> RecordAsync(int tenantId, int userId, RecordStockRequest request, CancellationToken ct);
 

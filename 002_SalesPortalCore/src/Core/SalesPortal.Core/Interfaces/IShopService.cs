@@ -9,7 +9,7 @@ namespace SalesPortal.Core.Interfaces;
 public interface IShopService
 {
     /// <summary>
-    /// Phase 10d — create (fresh Pending_Approval, audit Submit) or edit-resubmit from Returned
+    /// Create (fresh Pending_Approval, audit Submit) or edit-resubmit from Returned
     /// (reset, audit Resubmit) depending on <paramref name="request"/>.Id.
     /// </summary>
     Task<Shop?> SaveShopAsync(Guid currentUserId, SaveShopRequest request, CancellationToken ct = default);
@@ -35,7 +35,7 @@ public interface IShopService
     /// <summary>
     /// <para>Deletes the shop by <paramref name="shopId"/> (rejects missing/wrong company and a recorded visit).</para>
     /// <para>
-    /// Phase 1c: when the shop still has a shop-scoped receipt it is refused outright; otherwise
+    /// When the shop still has a shop-scoped receipt it is refused outright; otherwise
     /// <paramref name="cascadePendingOrderItems"/> controls how a still-referencing (not yet delivered) order is handled —
     /// <c>false</c> reports <see cref="DeleteShopResult.HasPendingOrderItems"/> so the caller can confirm first,
     /// <c>true</c> removes those order items too (orders left empty are cancelled; approved ones are adjusted).
@@ -49,34 +49,34 @@ public interface IShopService
         CancellationToken cancellationToken = default,
         bool cascadePendingOrderItems = false);
 
-    // ---- Approval decisions (Phase 12a/12c). Authority enforced inside; false ⇒ not eligible. ----
+    // ---- Approval decisions. Authority enforced inside; false ⇒ not eligible. ----
     Task<bool> ApproveShopAsync(Guid currentUserId, Guid shopId, int companyId, string? note, CancellationToken ct = default);
     Task<bool> RejectShopAsync(Guid currentUserId, Guid shopId, int companyId, string? note, CancellationToken ct = default);
     Task<bool> ReturnShopForEditAsync(Guid currentUserId, Guid shopId, int companyId, string? note, CancellationToken ct = default);
 
     /// <summary>
-    /// Phase 13g — close (deactivate) a shop (soft): <c>IsActive = false</c>, orders/billing-on
+    /// Close (deactivate) a shop (soft): <c>IsActive = false</c>, orders/billing-on
     /// untouched, routes cleared (past downloads still replay). Docs → Closed_Pending_Approval
     /// (reversible); called by the shop's own creator it self-approves straight to Closed +
     /// cascade. Back-office list flags → Pending_Deletion.
     /// </summary>
     Task<CloseShopResult> CloseShopAsync(Guid currentUserId, Guid shopId, int companyId, string? reason, CancellationToken ct = default);
 
-    /// <summary>Phase 13g — approve a pending close: Closed_Pending_Approval → Closed + cascade.</summary>
+    /// <summary>Approve a pending close: Closed_Pending_Approval → Closed + cascade.</summary>
     Task<bool> ApproveCloseAsync(Guid currentUserId, Guid shopId, int companyId, string? note, CancellationToken ct = default);
 
-    /// <summary>Phase 13g — reject a pending close: Closed_Pending_Approval → Active_Closure_Rejected (reason required, notified).</summary>
+    /// <summary>Reject a pending close: Closed_Pending_Approval → Active_Closure_Rejected (reason required, notified).</summary>
     Task<bool> RejectCloseAsync(Guid currentUserId, Guid shopId, int companyId, string reason, CancellationToken ct = default);
 
     /// <summary>
-    /// Phase 11b (method introduced Phase 1b) — find a shop by its exact billing name so its
+    /// Find a shop by its exact billing name so its
     /// pending join request can be surfaced on the same full grid. Shops have no code field, so
     /// in practice this matches the name; scoped to the caller's company and visibility.
     /// </summary>
     Task<Shop?> FindShopByCodeAsync(Guid currentUserId, int companyId, string code, CancellationToken ct = default);
 
     /// <summary>
-    /// Phase 1b + 02-demo Workstream D — approver decision on a pending shop JOIN request.
+    /// Approver decision on a pending shop JOIN request.
     /// <c>Approve</c>: Active + company mapping + audit Approve + notify the submitter.
     /// <c>Reject</c>: Rejected (requires <paramref name="note"/>), deleted so the name is free again, approvers notified.
     /// </summary>
@@ -89,20 +89,20 @@ public interface IShopService
         CancellationToken cancellationToken = default);
 }
 
-/// <summary>Phase 10d — save a Quick Shop: new (Submit) or edit (Resubmit), depending on <see cref="Id"/>.</summary>
+/// <summary>Save a Quick Shop: new (Submit) or edit (Resubmit), depending on <see cref="Id"/>.</summary>
 public record SaveShopRequest(int Id, string ShopName, string OwnerName, string Phone,
     string? Category, string? City, string? Address, double? Latitude, double? Longitude, decimal? CreditLimit, string? GstNumber = null);
 
 /// <summary>Optional free-text note for an approve/reject decision.</summary>
 public record ShopDecisionRequest(string? Note);
 
-/// <summary>Phase 13g — optional reason for closing a shop.</summary>
+/// <summary>Optional reason for closing a shop.</summary>
 public record CloseShopRequest(string? Reason);
 
-/// <summary>Phase 13g — optional reason for reopening a deleted shop.</summary>
+/// <summary>Optional reason for reopening a deleted shop.</summary>
 public record ReopenShopRequest(string? Reason = null);
 
-/// <summary>Phase 13g shop-close result. <see cref="Outcome"/> mirrors <see cref="ShopDecisionOutcome"/>.</summary>
+/// <summary>Shop-close result. <see cref="Outcome"/> mirrors <see cref="ShopDecisionOutcome"/>.</summary>
 public record CloseShopResult(
     bool Success,
     string Message,
@@ -110,11 +110,11 @@ public record CloseShopResult(
     int RoutesRemovedFrom = 0,
     decimal OutstandingAtClosure = 0m);
 
-/// <summary>Phase 12e — optional comment recorded when a creator resubmits.</summary>
+/// <summary>Optional comment recorded when a creator resubmits.</summary>
 public record ShopResubmitRequest(string? Comment);
 
 /// <summary>
-/// Phase 14b — effective cold-shop fence + live-tracking settings for the sales app, from the
+/// Effective cold-shop fence + live-tracking settings for the sales app, from the
 /// caller's owning-company <c>SyncSettings</c>.
 /// </summary>
 public record SyncSettingsDto(
@@ -123,7 +123,7 @@ public record SyncSettingsDto(
     bool TrackingEnabled);
 
 /// <summary>
-/// 03-demo Workstream C — the owning company's receiving UPI settings, synced into every device
+/// The owning company's receiving UPI settings, synced into every device
 /// so the QR is rendered locally (works offline) instead of hitting a server image endpoint.
 /// </summary>
 public record SyncPaymentConfigDto(

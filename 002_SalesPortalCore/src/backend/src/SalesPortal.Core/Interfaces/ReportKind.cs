@@ -1,6 +1,6 @@
 namespace SalesPortal.Core.Interfaces;
 
-/// <summary>The device reports (2026-05-24). Web retains the richer legacy reports.</summary>
+/// <summary>The device reports. Web retains the richer legacy reports.</summary>
 public enum ReportKind
 {
     Orders = 1,
