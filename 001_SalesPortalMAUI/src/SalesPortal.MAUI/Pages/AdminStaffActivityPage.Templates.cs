@@ -3,7 +3,7 @@ using SalesPortal.MAUI.ViewModels;
 namespace SalesPortal.MAUI.Pages;
 
 /// <summary>
-/// The halves of the day template (<c>DayTemplate</c>, generated under obj/) that the generator's output does not carry:
+/// The halves of the day template (<c>DayTemplate</c>, generated in AdminStaffActivityPage.DayTemplate.cs) that the generator's output does not carry:
 /// the page it belongs to, and the row template it hands each day's activities to.
 /// </summary>
 public partial class AdminStaffActivityPage

@@ -19,7 +19,7 @@ public partial class DeliveriesPage : ContentPage
         await ((DeliveriesViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
     }
 
-    /// <summary>The drop card (generated under obj/) reads its commands through the page's drop list.</summary>
+    /// <summary>The drop card (DeliveriesPage.DeliveryItemTemplate.cs) reads its commands through the page's drop list.</summary>
     private sealed partial class DeliveryItemTemplate
     {
         internal DeliveriesPage root = null!;

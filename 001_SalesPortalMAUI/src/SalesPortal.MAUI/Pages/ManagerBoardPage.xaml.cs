@@ -18,7 +18,7 @@ public partial class ManagerBoardPage : ContentPage
         await ((ManagerBoardViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
     }
 
-    /// <summary>The drop card (maui-app/Pages) looks its converters up through the page.</summary>
+    /// <summary>The drop card (ManagerBoardPage.BoardRowTemplate.cs) looks its converters up through the page.</summary>
     private sealed partial class BoardRowTemplate
     {
         internal ManagerBoardPage root = null!;

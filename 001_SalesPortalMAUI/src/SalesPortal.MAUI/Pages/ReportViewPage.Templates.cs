@@ -1,7 +1,7 @@
 namespace SalesPortal.MAUI.Pages;
 
 /// <summary>
-/// The report's two item templates: the row template generated from the page's XAML (mobile/…/ReportViewPage,
+/// The report's two item templates: the row template generated from the page's XAML (ReportViewPage.ReportRowTemplate.cs,
 /// which lacks the page it belongs to) and the summary figure, which no copy holds.
 /// </summary>
 public partial class ReportViewPage

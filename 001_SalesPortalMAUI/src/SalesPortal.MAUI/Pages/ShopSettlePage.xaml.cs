@@ -18,7 +18,7 @@ public partial class ShopSettlePage : ContentPage
         await ((ShopSettleViewModel)BindingContext).LoadCommand.ExecuteAsync(null);
     }
 
-    /// <summary>The write-off card (ShopSettlePage.2) binds Reverse through the page's write-off list.</summary>
+    /// <summary>The write-off card (ShopSettlePage.WriteOffRowTemplate.cs) binds Reverse through the page's write-off list.</summary>
     private sealed partial class WriteOffRowTemplate
     {
         internal ShopSettlePage root = null!;

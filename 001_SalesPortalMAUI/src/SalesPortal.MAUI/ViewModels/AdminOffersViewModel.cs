@@ -1,35 +1,136 @@
-using Microsoft.Maui.Graphics;
-using SalesPortal.Core.Time;
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using SalesPortal.MAUI.Services;
 
 namespace SalesPortal.MAUI.ViewModels;
 
-/// <summary>One offer as a row, with its price, validity and status.</summary>
-public class OfferRow
+/// <summary>
+/// Customer-facing offers that salesmen are shown when they ask. This screen is
+/// the manager's library of them: list, add, edit and remove. They live on the
+/// server, so every manager's list is the same list.
+/// </summary>
+public partial class AdminOffersViewModel : ObservableObject
 {
-    public int Id { get; init; }
-    public string Title { get; init; } = "";
-    public string? Description { get; init; }
-    public decimal? Price { get; init; }
-    public string? Currency { get; init; }
-    public string? ImageUrl { get; init; }
-    public DateTime? ValidUntil { get; init; }
-    public bool IsActive { get; init; }
-    public int SortOrder { get; init; }
+    private readonly IApiService api;
 
-    public string? ImageSource => MediaUrls.Absolute(ImageUrl);
-    public bool HasImage => ImageSource is not null;
-
-    public string PriceLabel => Price is { } p ? $"{(string.IsNullOrWhiteSpace(Currency) ? "₹" : Symbol(Currency!))}{p:N2}" : "";
-    private static string Symbol(string currency) => currency.ToUpperInvariant() switch
+    public AdminOffersViewModel(IApiService api)
     {
-        "INR" => "₹", "USD" => "$", "EUR" => "€", "GBP" => "£", _ => currency + " ",
-    };
+        this.api = api;
+        Offers = new ObservableCollection<OfferRow>();
+    }
 
-    public bool HasExpired => ValidUntil is { } v && Ist.ToIst(v).Date < Ist.Today;
-    public string ValidLabel => ValidUntil is { } v ? $"Until {Ist.ToIst(v):d MMM yyyy}" : "No end date";
+    public ObservableCollection<OfferRow> Offers { get; }
+    public string CountLabel => Offers.Count == 1 ? "1 offer" : $"{Offers.Count} offers";
 
-    public string StatusLabel => !IsActive ? "Off" : HasExpired ? "Expired" : "Live";
-    public Color StatusColor => !IsActive ? ThemeColors.Get("TextMuted", "#0F172A")
-        : HasExpired ? ThemeColors.Get("Warning", "#0F172A") : ThemeColors.Get("Success", "#0F172A");
+    [ObservableProperty] private bool isBusy;
+    [ObservableProperty] private bool isRefreshing;
+    [ObservableProperty] private string? message;
+
+    private readonly SemaphoreSlim _gate = new(1, 1);
+
+    [RelayCommand]
+    public async Task LoadAsync()
+    {
+        await _gate.WaitAsync();
+        IsBusy = true;
+        try
+        {
+            var offers = await api.GetAsync<List<OfferDto>>("fieldsales/offers") ?? new();
+            var items = offers
+                .OrderByDescending(o => o.IsActive)
+                .ThenBy(o => o.SortOrder)
+                .ThenBy(o => o.Title)
+                .Select(o => new OfferRow
+                {
+                    Id = o.Id,
+                    Title = o.Title,
+                    Description = o.Description,
+                    Price = o.Price,
+                    Currency = o.Currency,
+                    ImageUrl = o.ImageUrl,
+                    ValidUntil = o.ValidUntil,
+                    IsActive = o.IsActive,
+                    SortOrder = o.SortOrder,
+                }).ToList();
+
+            await MainThread.InvokeOnMainThreadAsync(() =>
+            {
+                Offers.Clear();
+                foreach (var o in items) Offers.Add(o);
+                OnPropertyChanged(nameof(CountLabel));
+                Message = items.Count == 0
+                    ? "No offers yet. What you add here is what salesmen are shown when they ask."
+                    : null;
+            });
+        }
+        catch (Exception ex)
+        {
+            Message = "Could not load offers: " + ex.Message;
+        }
+        finally
+        {
+            IsBusy = false;
+            IsRefreshing = false;
+            _gate.Release();
+        }
+    }
+
+    [RelayCommand]
+    private async Task AddOfferAsync()
+    {
+        if (Shell.Current is not null)
+            await Shell.Current.GoToAsync("adminofferedit");
+    }
+
+    [RelayCommand]
+    private async Task EditOfferAsync(OfferRow? row)
+    {
+        if (row is null || Shell.Current is null) return;
+        await Shell.Current.GoToAsync($"adminofferedit?offerId={row.Id}");
+    }
+
+    [RelayCommand]
+    private async Task DeleteOfferAsync(OfferRow? row)
+    {
+        if (row is null || Shell.Current is null) return;
+        var ok = await Shell.Current.DisplayAlert(
+            $"Remove “{row.Title}”?",
+            "Salesmen stop being shown it. To take it down temporarily instead, edit it and turn it off — that keeps the wording and the picture.",
+            "Remove", "Cancel");
+        if (!ok) return;
+
+        IsBusy = true;
+        try
+        {
+            if (await api.DeleteAsync($"fieldsales/offers/{row.Id}"))
+            {
+                await LoadAsync();
+                Message = $"“{row.Title}” removed.";
+            }
+            else
+            {
+                Message = $"“{row.Title}” could not be removed.";
+            }
+        }
+        catch (Exception ex)
+        {
+            Message = ex.Message;
+        }
+        finally
+        {
+            IsBusy = false;
+        }
+    }
+
+    public record OfferDto(
+        int Id,
+        string Title,
+        string Description,
+        decimal? Price,
+        string Currency,
+        string? ImageUrl,
+        DateTime? ValidUntil,
+        bool IsActive,
+        int SortOrder);
 }
