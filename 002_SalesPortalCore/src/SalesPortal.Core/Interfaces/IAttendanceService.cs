@@ -1,25 +1,30 @@
-using SalesPortal.Core.Enums;
-
 namespace SalesPortal.Core.Interfaces;
 
-public record MarkAttendanceItem(int StaffMemberId, AttendanceStatus Status, string? Note);
+/// <summary>
+/// Staff attendance: admin marking plus optional GPS self-marking.
+/// </summary>
+public interface IAttendanceService
+{
+    Task<AttendanceSettingsDto> GetSettingsAsync(int tenantId, CancellationToken ct);
+    Task<AttendanceSettingsDto> SaveSettingsAsync(int tenantId, SaveAttendanceSettingsRequest request, CancellationToken ct);
 
-public record MarkAttendanceRequest(DateTime WorkDate, IReadOnlyList<MarkAttendanceItem> Items);
+    Task<IReadOnlyList<StaffMemberDto>> GetStaffAsync(int tenantId, CancellationToken ct);
 
-public record AttendanceMonthRowDto(
-    int StaffMemberId,
-    string Name,
-    StaffType StaffType,
-    int Present, int HalfDay, int Absent, int Leave, int NotMarked,
-    decimal DaysWorked);
+    /// <summary>
+    /// Creates a new staff member (Id = 0) or updates an existing one
+    /// (Id > 0 and belongs to this tenant).
+    /// </summary>
+    Task<int> SaveStaffAsync(int tenantId, SaveStaffMemberRequest request, CancellationToken ct);
 
-public record AttendanceMonthDto(int Year, int Month, int DaysInPeriod, IReadOnlyList<AttendanceMonthRowDto> Rows);
+    Task<AttendanceDayDto> GetDayAsync(int tenantId, DateTime workDate, CancellationToken ct);
+    Task<AttendanceDayDto> MarkAsync(int tenantId, int adminUserId, MarkAttendanceRequest request, CancellationToken ct);
 
-public record MyAttendanceDto(
-    DateTime WorkDate,
-    AttendanceStatus? Status,
-    AttendanceSource? Source,
-    DateTime? MarkedAt,
-    double? DistanceMetres,
-    bool IsOfficeSet,
-    int RadiusMetres);
+    Task<AttendanceMonthDto> GetMonthAsync(int tenantId, int year, int month, CancellationToken ct);
+
+    /// <summary>
+    /// Self-marking path — resolves the caller's own StaffMember link
+    /// (User↔StaffMember) rather than trusting a client-supplied id.
+    /// </summary>
+    Task<MyAttendanceDto> GetMineAsync(int tenantId, int userId, CancellationToken ct);
+    Task<SelfMarkResultDto> MarkSelfAsync(int tenantId, int userId, SelfMarkRequest request, CancellationToken ct);
+}

@@ -1,39 +1,10 @@
-using SalesPortal.Core.Enums;
-
 namespace SalesPortal.Core.Interfaces;
 
-/// <summary>
-/// One delivered order's closed-out view: what was billed, the value returned,
-/// what was collected and what is still owed.
-/// </summary>
-public record CompletedDropDto(
-    int DeliveryId,
-    int FieldOrderId,
-    string ShopName,
-    string? ShopPhone,
-    string? ShopAddress,
-    string? BillNumber,
-    string? OrderNumber,
-    DeliveryStatus Status,
-    DateTime? DeliveredAt,
-    decimal Billed,
-    decimal ReturnedValue,
-    decimal Collected,
-    decimal StillOwed,
-    string? DeliveryPersonName = null);
-
-public record DropLineDto(
-    int FieldOrderItemId,
-    string ProductName,
-    string? VariantLabel,
-    decimal Quantity,
-    decimal LineTotal,
-    decimal ReturnedQuantity,
-    int? ReturnReasonId,
-    string? ReasonName,
-    bool IsResaleable);
-
-public record DropPaymentDto(
-    PaymentMode Mode,
-    decimal Amount,
-    string? ReferenceNumber);
+public interface IDeliveryService
+{
+    Task<IReadOnlyList<DeliverableOrderDto>> GetUndeliveredOrdersAsync(int tenantId, CancellationToken ct);
+    Task<IReadOnlyList<DeliveryBoardItemDto>> GetBoardAsync(int tenantId, DateTime date, CancellationToken ct);
+    Task<int> CreateAsync(int tenantId, CreateDeliveryRequest request, CancellationToken ct);
+    Task<bool> AssignAsync(int tenantId, int deliveryId, AssignDeliveryRequest request, int actingUserId, CancellationToken ct);
+    Task<ScheduleDeliveriesResultDto> ScheduleManyAsync(int tenantId, ScheduleDeliveriesRequest request, int actingUserId, CancellationToken ct);
+}

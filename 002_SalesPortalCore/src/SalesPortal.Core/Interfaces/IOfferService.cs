@@ -1,15 +1,9 @@
 namespace SalesPortal.Core.Interfaces;
 
-public record OfferDto(
-    int Id, string Title, string? Description, decimal? Price,
-    string? Currency, string? ImageUrl, DateTime? ValidUntil, bool IsActive, int SortOrder);
-
-public record UpsertOfferRequest(
-    string Title, string? Description, decimal? Price,
-    string? Currency, string? ImageUrl, DateTime? ValidUntil, bool IsActive, int SortOrder);
-
-public record ExternalOfferDto(
-    int Id, string Title, string? Description, decimal? Price, string? Currency, string? ImageUrl);
-
-public record ShopVerifiedData(
-    string Mobile, string? Name, string? SalesmanWaId, DateTime? VerifiedAt);
+public interface IOfferService
+{
+    Task<IReadOnlyList<OfferDto>> ListAsync(int tenantId, CancellationToken ct = default);
+    Task<int> UpsertAsync(int tenantId, int? id, UpsertOfferRequest request, CancellationToken ct = default);
+    Task DeleteAsync(int tenantId, int id, CancellationToken ct = default);
+    Task<IReadOnlyList<ExternalOfferDto>> GetActiveForClientVerifiedAsync(Guid apiClientId, string signatureHeader, CancellationToken ct = default);
+}

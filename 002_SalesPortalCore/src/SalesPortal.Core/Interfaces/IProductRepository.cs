@@ -1,14 +1,11 @@
 using SalesPortal.Core.Entities;
-using SalesPortal.Core.Pagination;
 
 namespace SalesPortal.Core.Interfaces;
 
-public record StockBalanceDto(
-    int ProductId,
-    int? ProductVariantId,
-    string ProductName,
-    string? VariantLabel,
-    string? Unit,
-    string? Sku,
-    decimal Quantity,
-    DateTime? LastMovementDate);
+public interface IProductRepository : IRepository<Product>
+{
+    Task<IEnumerable<Product>> GetByTenantAsync(int tenantId, bool activeOnly = false, CancellationToken ct = default);
+    Task<IEnumerable<Product>> SearchAsync(int tenantId, string term, CancellationToken ct = default);
+    Task<IEnumerable<Product>> FindByCodeAsync(int tenantId, string code, CancellationToken ct = default);
+    Task<Product> GetWithVariantsAsync(int id, CancellationToken ct = default);
+}

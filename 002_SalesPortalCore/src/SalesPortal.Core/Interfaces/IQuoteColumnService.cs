@@ -1,12 +1,10 @@
-using SalesPortal.Core.Enums;
+using SalesPortal.Core.Entities;
 
 namespace SalesPortal.Core.Interfaces;
 
-public record QuoteColumnRequest(
-	int SortOrder,
-	string Header,
-	string Key,
-	QuoteColumnRole Role,
-	QuoteColumnDataType DataType,
-	bool IsVisible,
-	decimal? WidthWeight);
+public interface IQuoteColumnService
+{
+    Task<IReadOnlyList<QuoteColumn>> GetForTenantAsync(int tenantId);
+    Task ReplaceForTenantAsync(int tenantId, IEnumerable<QuoteColumnRequest> columns);
+    Task SeedDefaultsAsync(int tenantId);
+}

@@ -1,27 +1,16 @@
-using SalesPortal.Core.Enums;
-
 namespace SalesPortal.Core.Interfaces;
 
-public record ReportColumn(
-    string Header,
-    ReportAlign Align = ReportAlign.Left,
-    float Width = 1f,
-    bool Numeric = false);
+/// <summary>
+/// Builds the sales reports into a format-neutral <see cref="ReportTable"/>, which the exporter then renders.
+/// </summary>
+public interface IReportService
+{
+    /// <summary>The filter dropdowns' options, optionally narrowed to one salesperson.</summary>
+    Task<ReportFilterOptions> GetFilterOptionsAsync(int tenantId, int? salespersonId, CancellationToken ct);
 
-public record ReportRow(
-    System.Collections.Generic.IReadOnlyList<string> Cells,
-    System.Collections.Generic.IReadOnlyList<double?>? Numbers = null,
-    string? GroupHeading = null,
-    string? GroupValue = null);
+    /// <summary>Build one report for the tenant.</summary>
+    Task<ReportTable> BuildAsync(int tenantId, ReportKind kind, ReportQuery query, CancellationToken ct);
 
-public record ReportSummary(string Label, string Value);
-
-public record ReportSection(
-    string Heading,
-    System.Collections.Generic.IReadOnlyList<ReportColumn> Columns,
-    System.Collections.Generic.IReadOnlyList<ReportRow> Rows,
-    int TitleColumn,
-    int SubtitleColumn,
-    ReportRow? TotalsRow,
-    bool Truncated,
-    int GroupColumns = 0);
+    /// <summary>Serialise a built table into the chosen format.</summary>
+    (byte[] Bytes, string ContentType, string Extension) Render(ReportTable table, ReportFormat format);
+}

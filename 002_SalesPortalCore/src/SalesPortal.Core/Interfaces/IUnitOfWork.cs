@@ -1,13 +1,19 @@
 namespace SalesPortal.Core.Interfaces;
 
-public record ShopOrderAuditDto(
-    int Id,
-    DateTime ChangedAt,
-    string Action,
-    string ChangedByName,
-    SalesPortal.Core.Enums.FieldOrderStatus StatusAtEdit,
-    decimal? OldTotalAmount,
-    decimal? NewTotalAmount,
-    string? ChangeSummary,
-    string? Reason,
-    decimal? LedgerAdjustmentAmount);
+public interface IUnitOfWork : IDisposable
+{
+    ITenantRepository Tenants { get; }
+    IUserRepository Users { get; }
+    IClientRepository Clients { get; }
+    IProductRepository Products { get; }
+    IQuoteColumnRepository QuoteColumns { get; }
+    IQuoteRepository Quotes { get; }
+    IFollowUpRepository FollowUps { get; }
+    INotificationLogRepository NotificationLogs { get; }
+
+    Task<int> SaveChangesAsync(CancellationToken ct = default);
+    Task BeginTransactionAsync(CancellationToken ct = default);
+    Task CommitTransactionAsync(CancellationToken ct = default);
+    Task RollbackTransactionAsync(CancellationToken ct = default);
+    Task ExecuteInTransactionAsync(Func<Task> action, CancellationToken ct = default);
+}
