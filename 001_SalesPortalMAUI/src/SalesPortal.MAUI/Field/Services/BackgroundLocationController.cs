@@ -29,7 +29,7 @@ public class BackgroundLocationController : IBackgroundLocationController
                 new GeolocationRequest(GeolocationAccuracy.Medium, TimeSpan.FromSeconds(20)), ct);
             loc ??= await Geolocation.Default.GetLastKnownLocationAsync();
             return loc is null ? null
-                : new TrackedPosition(loc.Latitude, loc.Longitude, loc.Accuracy, null);
+                : new TrackedPosition(loc.Latitude, loc.Longitude, loc.Accuracy, loc.Timestamp.UtcDateTime);
         }
         catch
         {
