@@ -35,6 +35,7 @@ public partial class OrderEditPage : ContentPage
 
         var productsView = new CollectionView { SelectionMode = SelectionMode.Single };
         productsView.SetBinding(ItemsView.ItemsSourceProperty, nameof(OrderEditViewModel.FilteredProducts));
+        productsView.SetBinding(SelectableItemsView.SelectedItemProperty, nameof(OrderEditViewModel.SelectedProduct));
 
         var selectionSeparator = new BoxView { HeightRequest = 1 };
         selectionSeparator.SetBinding(VisualElement.IsVisibleProperty, nameof(OrderEditViewModel.HasSelection));
