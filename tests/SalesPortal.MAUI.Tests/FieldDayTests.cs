@@ -128,12 +128,17 @@ public class FieldDayTests(AppFixture app) : IDisposable
     }
 
     [Fact]
-    public async Task A_shops_details_open_from_todays_beat_and_from_his_list()
+    public async Task A_shops_details_and_its_place_on_the_map_open_from_todays_beat_and_from_his_list()
     {
-        await RaviAsync(ravi => Beat("Kothrud", ravi, [(int)Ist.Today.DayOfWeek], Shop("Sai Stores")));
+        await RaviAsync(ravi => Beat("Kothrud", ravi, [(int)Ist.Today.DayOfWeek], Shop("Sai Stores"), Shop("Ganesh Traders", Lat)));
         foreach (var (tab, route) in new[] { ("Today", "//fieldtoday"), ("Shops", "//fieldshops") })
         {
             await MenuAsync(tab);
+            Headless.TakeReports();
+            await TapOnShopAsync("📍 Map", "Ganesh Traders");
+            Assert.Equal(["map: 18.5204,73.8567 Ganesh Traders (None)"], Headless.TakeReports());
+            Assert.Equal(route, (await ScreenAsync()).Location);
+
             await TapOnShopAsync("Details", "Sai Stores");
 
             var (location, texts) = await ScreenAsync();

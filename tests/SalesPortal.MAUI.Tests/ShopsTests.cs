@@ -198,12 +198,17 @@ public class ShopsTests(AppFixture app)
     }
 
     [Fact]
-    public async Task A_shops_details_and_orders_open_from_the_list()
+    public async Task A_shops_details_orders_and_place_on_the_map_open_from_the_list()
     {
         await app.LaunchAsync();
         Shop("Gupta Traders");
+        Shop("Om Traders", lat: 18.5204, lng: 73.8567);
         await SignInAsync();
         await MenuAsync("Shops");
+        Headless.TakeReports();
+        await TapOnShopAsync("📍 Map", "Om Traders");
+        Assert.Equal(["map: 18.5204,73.8567 Om Traders (None)"], Headless.TakeReports());
+        Assert.Equal("//adminshops", (await ScreenAsync()).Location);
         await DoAsync(() => Shown().OfType<Grid>().First(g => g.GestureRecognizers.Count > 0 && Shown(g).OfType<Label>().Any(l => l.Text == "Gupta Traders")).Tap());
 
         Assert.Equal("//adminshops/shopdetail", (await ScreenAsync()).Location);

@@ -91,7 +91,7 @@ public partial class AdminShopsPage : ContentPage
         };
         Grid.SetColumn(map, 0);
         map.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasLocation"));
-        BindShopCommand(map, Button.CommandProperty, Button.CommandParameterProperty, "ViewShopCommand");
+        BindShopCommand(map, Button.CommandProperty, Button.CommandParameterProperty, "ShowOnMapCommand");
         map.SetDynamicResource(VisualElement.BackgroundColorProperty, "SuccessTint");
         map.SetDynamicResource(Button.TextColorProperty, "Success");
         locationRow.Children.Add(map);

@@ -37,7 +37,7 @@ internal sealed class ShopItemTemplate
         noLocation.SetBinding(VisualElement.IsVisibleProperty, nameof(RouteShopItem.HasNoLocation));
         noLocation.SetDynamicResource(Label.TextColorProperty, "Warning");
 
-        var map = Action("📍 Map", "ViewShopCommand", "SuccessTint", "Success", null);
+        var map = Action("📍 Map", "ShowOnMapCommand", "SuccessTint", "Success", null);
         map.SetBinding(VisualElement.IsVisibleProperty, nameof(RouteShopItem.HasLocation));
         var noSale = Action("No sale", "LogNoSaleCommand", "WarningTint", "WarningDeep", null);
         noSale.SetBinding(VisualElement.IsVisibleProperty, new Binding("BindingContext.CanTakeOrder", source: root));

@@ -325,6 +325,17 @@ public partial class AdminShopsViewModel(IApiService api, SalesPortal.MAUI.Field
     }
 
     /// <summary>
+    /// The shop's saved location, in the phone's maps app.
+    /// </summary>
+    [RelayCommand]
+    private static async Task ShowOnMapAsync(AdminShopRow row)
+    {
+        if (row?.Latitude is not { } lat || row.Longitude is not { } lng) return;
+        try { await Map.Default.OpenAsync(lat, lng, new MapLaunchOptions { Name = row.ShopName }); }
+        catch { /* no maps app */ }
+    }
+
+    /// <summary>
     /// The shop's order history.
     /// </summary>
     [RelayCommand]

@@ -527,4 +527,13 @@ public partial class FieldShopsViewModel(
         if (shop is null || shop.ShopId == 0 || Shell.Current is null) return;
         await Shell.Current.GoToAsync($"shopdetail?shopId={shop.ShopId}");
     }
+
+    /// <summary>Opens the shop's saved location in the phone's maps app.</summary>
+    [RelayCommand]
+    internal static async Task ShowOnMapAsync(RouteShopItem? shop)
+    {
+        if (shop?.Latitude is not { } lat || shop.Longitude is not { } lng) return;
+        try { await Map.Default.OpenAsync(lat, lng, new MapLaunchOptions { Name = shop.ShopName }); }
+        catch { /* no maps app */ }
+    }
 }

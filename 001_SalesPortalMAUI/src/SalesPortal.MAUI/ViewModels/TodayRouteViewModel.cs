@@ -182,6 +182,10 @@ public partial class TodayRouteViewModel : ObservableObject
     [RelayCommand]
     private static Task ViewShopAsync(RouteShopItem? shop) => FieldShopsViewModel.ViewShopAsync(shop);
 
+    /// <summary>Opens the shop's saved location in the maps app, as its card on Shops does.</summary>
+    [RelayCommand]
+    private static Task ShowOnMapAsync(RouteShopItem? shop) => FieldShopsViewModel.ShowOnMapAsync(shop);
+
     /// <summary>
     /// Lays today's located shops on the map page in beat mode.
     /// </summary>
